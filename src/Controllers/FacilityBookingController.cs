@@ -1,0 +1,297 @@
+using Grpc.Core;
+using Grpc.Net.Client;
+using Microsoft.AspNetCore.Mvc;
+using SOLRITRA.Utility.Models;
+using SOLRITRA.Web.Utility;
+
+namespace SOLRITRA.Web.Controllers
+{
+    public class FacilityBookingController : Controller
+    {
+        private object GetSessionData()
+        {
+            var token = HttpContext.Session.GetObject("accesstoken");
+            ViewBag.Refreshtoken = HttpContext.Session.GetObject("refreshtoken");
+            if (token != null)
+            {
+                return token;
+            }
+            else
+            {
+                return RedirectToAction("SignIn", "Authentication");
+            }
+        }
+
+
+        HttpConnect httpConnect = new HttpConnect();
+
+        [HttpGet]
+        public async Task<IActionResult> List(string msg, string Status, DateTime FromDate, DateTime ToDate, Guid UserId,Guid FacilityId, StatusModel ListStatus, bool byFilter)
+        {
+
+            try
+            {
+                ViewBag.FBTabExpand = "is-expanded";
+                ViewBag.FBMenuActiveL = "active";
+
+                if (msg != null)
+                {
+                    switch (msg)
+                    {
+                        case "Success":
+                            TempData["Success"] = Status;
+                            break;
+                        case "Update":
+                            TempData["Update"] = Status;
+                            break;
+                        case "Delete":
+                            TempData["Delete"] = Status;
+                            break;
+                        case "Invalid":
+                            TempData["Invalid"] = Status;
+                            break;
+                    }
+                }
+                var residenceId = HttpContext.Session.GetObject("residenceId");
+
+
+                FacilityBookingVM facilityBooking = new FacilityBookingVM();
+
+
+                // Facilities dropdown
+                using (var get = httpConnect.Initial())
+                {
+                    var client = new RpcFacility.RpcFacilityClient(get);
+                    var headers = new Metadata();
+                    headers.Add("Authorization", $"Bearer {GetSessionData()}");
+                    var input = new Empty();
+                    var reply = await client.GetAllFacilitiesAsync(input, headers);
+
+                    await get.ShutdownAsync();
+
+                    ViewBag.facilityLists = reply;
+                }
+
+                // users dropdown
+                using (var get = httpConnect.Initial())
+                {
+                    var client = new RpcUser.RpcUserClient(get);
+                    var headers = new Metadata();
+                    headers.Add("Authorization", $"Bearer {GetSessionData()}");
+                    var input = new Empty();
+                    var reply = await client.GetAllUsersAsync(input, headers);
+
+                    await get.ShutdownAsync();
+
+                    ViewBag.usersList = reply;
+                }
+
+                // list
+
+                if (FromDate.Year == 1)
+                {
+                    facilityBooking.FromDate = DateTime.Now;
+
+                }
+                if (ToDate.Year == 1)
+                {
+                    facilityBooking.ToDate = DateTime.Now;
+                }
+                facilityBooking.UserId = UserId;
+                facilityBooking.FacilityId = FacilityId;
+                facilityBooking.Status = ListStatus;
+
+                if (byFilter == true)
+                {
+                    using (var get = httpConnect.Initial())
+                    {
+                        var client = new RpcFacilityBooking.RpcFacilityBookingClient(get);
+                        var input = new FacilityBookingRequest()
+                        {
+                            ResidenceId = residenceId?.ToString(),
+                            Status = ListStatus,
+                            UserId = UserId.ToString(),
+                            FacilityId = FacilityId.ToString(),
+                            DateCreated = FromDate.ToString(),
+                            DateModified = ToDate.ToString()
+                        };
+                        //merge token to header
+                        var header = new Metadata();
+                        header.Add("Authorization", $"Bearer {GetSessionData()}");
+
+                        var reply = await client.GetAllFillterFacilityBookingsAsync(input, header);
+                        await get.ShutdownAsync();
+
+                        ViewBag.FacilityBookingList = reply;
+
+                        return View(facilityBooking);
+
+                    }
+                }
+                else
+                {
+                    using (var get = httpConnect.Initial())
+                    {
+                        var client = new RpcFacilityBooking.RpcFacilityBookingClient(get);
+                        var input = new FacilityBookingRequest()
+                        {
+                            ResidenceId = residenceId?.ToString(),
+                            Status = StatusModel.Pending,
+                            UserId = UserId.ToString(),
+                            FacilityId = FacilityId.ToString(),
+                            DateCreated = FromDate.ToString(),
+                            DateModified = ToDate.ToString()
+                        };
+                        //merge token to header
+                        var header = new Metadata();
+                        header.Add("Authorization", $"Bearer {GetSessionData()}");
+
+                        var reply = await client.GetAllFillterFacilityBookingsAsync(input, header);
+                        await get.ShutdownAsync();
+
+                        ViewBag.FacilityBookingList = reply;
+                        return View(facilityBooking);
+                    }
+                }
+
+            }
+            catch (RpcException ex)
+            {
+                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                {
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()})" });
+                }
+                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                {
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()})" });
+                }
+                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                {
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()})" });
+                }
+                else
+                {
+                    return RedirectToAction("List", "FacilityBooking", new { msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()}) Internal Server Error." });
+                }
+            }
+        }
+
+        //StatusUpdateFacilityBooking
+
+        [HttpGet]
+        public async Task<IActionResult> StatusUpdateFacilityBooking(Guid fbId, SOLRITRA.Utility.Models.Status status)
+        {
+            try
+            {
+                using (var get = httpConnect.Initial())
+                {
+                    var client = new RpcFacilityBooking.RpcFacilityBookingClient(get);
+                    var input = new FacilityBookingRequest()
+                    {
+                        FacilityBookingId = fbId.ToString(),
+                        Status = status,
+                    };
+                    //merge token to header
+                    var header = new Metadata();
+                    header.Add("Authorization", $"Bearer {GetSessionData()}");
+
+                    var reply = await client.StatusUpdateFacilityBookingAsync(input, header);
+                    await get.ShutdownAsync();
+                    if (reply.IsOk == true)
+                    {
+                        var Status = reply.Response;
+                        var IsOk = reply.IsOk;
+
+                        return RedirectToAction("List", new { msg = "Success", Status });
+                    }
+                    else
+                    {
+                        var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
+                        var IsOk = reply.IsOk;
+
+                        return RedirectToAction("List", new { msg = "Invalid", Status });
+                    }
+
+                }
+            }
+            catch (RpcException ex)
+            {
+                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                {
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()})" });
+                }
+                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                {
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()})" });
+                }
+                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                {
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()})" });
+                }
+                else
+                {
+                    return RedirectToAction("List", "FacilityBooking", new { msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()}) Internal Server Error." });
+                }
+            }
+
+        }
+
+        [HttpGet]
+        public async Task<IActionResult> DeleteFacilityBooking(Guid fbId)
+        {
+            try
+            {
+                using (var get = httpConnect.Initial())
+                {
+                    var DeleteById = new RpcFacilityBooking.RpcFacilityBookingClient(get);
+                    var input = new FacilityBookingLookupModel()
+                    {
+                        FacilityBookingId = fbId.ToString()
+                    };
+                    //merge token to header
+                    var header = new Metadata();
+                    header.Add("Authorization", $"Bearer {GetSessionData()}");
+
+                    var reply = await DeleteById.DeleteFacilityBookingAsync(input, header);
+                    await get.ShutdownAsync();
+                    if (reply.IsOk == true)
+                    {
+                        var Status = reply.Response;
+                        var IsOk = reply.IsOk;
+
+
+
+                        return RedirectToAction("List", new { msg = "Delete", Status });
+                    }
+                    else
+                    {
+                        var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
+                        var IsOk = reply.IsOk;
+
+                        return RedirectToAction("List", new { msg = "Invalid", Status });
+                    }
+
+                }
+            }
+            catch (RpcException ex)
+            {
+                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                {
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()})" });
+                }
+                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                {
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()})" });
+                }
+                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                {
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()})" });
+                }
+                else
+                {
+                    return RedirectToAction("List", "FacilityBooking", new { msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()}) Internal Server Error." });
+                }
+            }
+        }
+    }
+}

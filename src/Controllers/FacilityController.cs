@@ -1,0 +1,309 @@
+using Microsoft.AspNetCore.Mvc;
+using RpcFacility;
+using SOLRITRA.Web.Utility;
+using Grpc.Core;
+using Grpc.Net.Client;
+using SOLRITRA.Utility.Models;
+
+namespace SOLRITRA.Web.Controllers
+{
+    public class FacilityController : Controller
+    {
+        HttpConnect httpConnect = new HttpConnect();
+        private object GetSessionData()
+        {
+            object accesstoken = this.HttpContext.Session.GetObject<dynamic>("accesstoken");
+            ViewBag.Refreshtoken = this.HttpContext.Session.GetObject<dynamic>("refreshtoken");
+            if (accesstoken == null)
+            {
+                return RedirectToAction("SignIn", "Authentication");
+            }
+            return accesstoken;
+        }
+
+        //FacilityGetAdd
+        [HttpGet]
+        public async Task<IActionResult> Add(string msg, string Status, Guid fId)
+        {
+            FacilityVM facilityVM = new FacilityVM();
+            try { ViewBag.FTabExpand = "is-expanded"; ViewBag.FMenuActiveA = "active";
+                if (msg != null)
+                {
+                    switch (msg)
+                    {
+                        case "Success":
+                            TempData["Success"] = Status;
+                            break;
+                        case "Update":
+                            TempData["Update"] = Status;
+                            break;
+                        case "Delete":
+                            TempData["Delete"] = Status;
+                            break;
+                        case "Invalid":
+                            TempData["Invalid"] = Status;
+                            break;
+                    }
+                }
+                if (fId != Guid.Empty)
+                {
+                    using (GrpcChannel channel = httpConnect.Initial())
+                    {
+                        var DeleteById = new RpcFacility.RpcFacilityClient(channel);
+                        FacilityLookupModel facilityLookup = new()
+                        {
+                            FacilityId = fId.ToString(),
+                        };
+                        var headers = new Metadata();
+                        headers.Add("Authorization", $"Bearer {GetSessionData()}");
+                        FacilityRequest reply = await DeleteById.GetFacilityByIdAsync(facilityLookup, headers);
+                        await channel.ShutdownAsync();
+                        if (reply.Error == null)
+                        {
+                            facilityVM.FacilityId = Guid.Parse(reply.FacilityId);
+                            facilityVM.Name = reply.Name;
+                            facilityVM.Description = reply.Description;
+                            facilityVM.Status = reply.Status;
+                        }
+                        else
+                        {
+                            return RedirectToAction("List", "User", new
+                            {
+                                Invalid = $"{reply.Error.Message}"
+                            });
+                        }
+                    }
+                }
+                return View(facilityVM);
+            }
+            catch (Grpc.Core.RpcException ex)
+            {
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
+                {
+                    return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                }
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
+                {
+                    return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                }
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
+                {
+                    return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                }
+                return RedirectToAction("List", "User", new
+                {
+                    Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error."
+                });
+            }           
+        }
+
+        //FacilityPostAdd
+        [HttpPost]
+        public async Task<IActionResult> Add(FacilityVM facilityVM)
+        {
+            try
+            {
+                ViewBag.FTabExpand = "is-expanded"; ViewBag.FMenuActiveA = "active";
+                if (facilityVM.FacilityId == Guid.Empty)
+                {
+                    FacilityRequest Post = new()
+                    {
+                        Name = facilityVM.Name,
+                        Description = facilityVM.Description,
+                        Status = facilityVM.Status,
+                    };
+                    using (GrpcChannel channel = httpConnect.Initial())
+                    {
+                        var Add = new RpcFacility.RpcFacilityClient(channel);
+                        var headers = new Metadata();
+                        headers.Add("Authorization", $"Bearer {GetSessionData()}");
+                        FacilityResponse reply = await Add.InsertFacilityAsync(Post, headers);
+                        await channel.ShutdownAsync();
+                        if (reply.IsOk == true)
+                        {
+                            string Status = reply.Response;
+                            bool IsOk = reply.IsOk;
+                            return RedirectToAction("Add", new
+                            {
+                                Success = $"{Status}"
+                            });
+                        }
+                        string Status2 = $"(Error :{reply.Error.Code}.) {reply.Error.Message}";
+                        bool IsOk2 = reply.IsOk;
+                        return RedirectToAction("List", new
+                        {
+                            Invalid = $"{Status2}"
+                        });
+                    }
+                   
+                }
+                else
+                {
+                    FacilityRequest Put = new()
+                    {
+                        FacilityId=facilityVM.FacilityId.ToString(),
+                        Name = facilityVM.Name,
+                        Description = facilityVM.Description,
+                        Status = facilityVM.Status,
+                    };
+                    using (GrpcChannel channel = httpConnect.Initial())
+                    {
+                        var Update = new RpcFacility.RpcFacilityClient(channel);
+                        var headers = new Metadata();
+                        headers.Add("Authorization", $"Bearer {GetSessionData()}");
+                        FacilityResponse reply = await Update.UpdateFacilityAsync(Put, headers);
+                        await channel.ShutdownAsync();
+                        if (reply.IsOk == true)
+                        {
+                            string Status = reply.Response;
+                            bool IsOk = reply.IsOk;
+                            return RedirectToAction("List", new
+                            {
+                                Update = $"{Status}"
+                            });
+                        }
+                        string Status2 = $"(Error :{reply.Error.Code}.) {reply.Error.Message}";
+                        bool IsOk2 = reply.IsOk;
+                        return RedirectToAction("Add", new
+                        {
+                            Invalid = $"{Status2}"
+                        });
+                    }
+                }
+            }
+            catch (Grpc.Core.RpcException ex)
+            {
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
+                {
+                    return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                }
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
+                {
+                    return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                }
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
+                {
+                    return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                }
+                return RedirectToAction("Add", "Facility", new
+                {
+                    Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error."
+                });
+            }
+        }
+
+        //FacilityList
+        [HttpGet]
+        public async Task<IActionResult> List(string msg, string Status)
+        {
+            try
+            {
+                ViewBag.FTabExpand = "is-expanded"; ViewBag.FMenuActiveL = "active";
+                if (msg != null)
+                {
+                    switch (msg)
+                    {
+                        case "Success":
+                            TempData["Success"] = Status;
+                            break;
+                        case "Update":
+                            TempData["Update"] = Status;
+                            break;
+                        case "Delete":
+                            TempData["Delete"] = Status;
+                            break;
+                        case "Invalid":
+                            TempData["Invalid"] = Status;
+                            break;
+                    }
+                }
+                using (GrpcChannel channel = httpConnect.Initial())
+                {
+                    var allFacility = new RpcFacility.RpcFacilityClient(channel);
+                    var headers = new Metadata();
+                    headers.Add("Authorization", $"Bearer {GetSessionData()}");
+                    Empty empty = new();
+                    FacilitiesList facilityList = await allFacility.GetAllFacilitiesAsync(empty, headers);
+                    await channel.ShutdownAsync();
+                    ViewBag.facilityLists = facilityList;
+                    return View();
+                }
+            }
+            catch (Grpc.Core.RpcException ex)
+            {
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
+                {
+                    return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                }
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
+                {
+                    return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                }
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
+                {
+                    return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                }
+                return RedirectToAction("List", "Facility", new
+                {
+                    Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error."
+                });
+            }
+        }
+
+        //FacilityDelete
+        [HttpGet]
+        public async Task<IActionResult> DeleteFacility(Guid fId)
+        {
+            try
+            {
+                using (GrpcChannel channel = httpConnect.Initial())
+                {
+                    var DeleteById = new RpcFacility.RpcFacilityClient(channel);
+                    FacilityLookupModel input = new()
+                    {
+                        FacilityId = fId.ToString(),
+                    };
+                    var headers = new Metadata();
+                    headers.Add("Authorization", $"Bearer {GetSessionData()}");
+                    FacilityResponse reply = await DeleteById.DeleteFacilityAsync(input, headers);
+                    await channel.ShutdownAsync();
+                    if (reply.IsOk == true)
+                    {
+                        string Status = reply.Response;
+                        bool IsOk = reply.IsOk;
+                        return RedirectToAction("List", new
+                        {
+                            Delete = $"{Status}"
+                        });
+                    }
+                    string Status2 = $"(Error :{reply.Error.Code}.) {reply.Error.Message}";
+                    bool IsOk2 = reply.IsOk;
+                    return RedirectToAction("List", new
+                    {
+                        Invalid = $"{Status2}"
+                    });
+                }
+            }
+            catch (Grpc.Core.RpcException ex)
+            {
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
+                {
+                    return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                }
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
+                {
+                    return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                }
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
+                {
+                    return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                }
+                return RedirectToAction("List", "Facility", new
+                {
+                    Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error."
+                });
+            }
+        }
+
+    }
+}

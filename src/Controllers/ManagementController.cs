@@ -1,0 +1,464 @@
+using Grpc.Core;
+using Grpc.Net.Client;
+using Microsoft.AspNetCore.Mvc;
+using SOLRITRA.Web.Utility;
+using SOLRITRA.Utility.Models;
+using static RpcManagement;
+
+namespace SOLRITRA.Web.Controllers;
+
+public class ManagementController : Controller
+{
+    HttpConnect httpConnect = new HttpConnect();
+
+    /// <summary>
+    /// ManagementController Constructor
+    /// </summary>
+    public ManagementController()
+    {
+
+    }
+
+    /// <summary>
+    /// Get Session Data
+    /// </summary>
+    /// <returns></returns>
+    private object GetSessionData()
+    {
+        var accessToken = HttpContext.Session.GetObject("accesstoken");
+        ViewBag.Refreshtoken = HttpContext.Session.GetObject("refreshtoken");
+        if (accessToken == null)
+            return RedirectToAction(nameof(AuthenticationController.SignIn), "Authentication");
+        else
+            return accessToken;
+    }
+
+    // GET: ManagementController/Add
+    /// <summary>
+    /// open a management registration page
+    /// </summary>
+    /// <returns></returns>
+    [HttpGet]
+    public async Task<IActionResult> Add(string msg, string Status, Guid mId)
+    {
+        ManagementVM managementVM = new ManagementVM();
+        ViewBag.MTabExpand = "is-expanded";
+        ViewBag.MMenuActiveA = "active";
+        if (msg != null)
+        {
+            switch (msg)
+            {
+                case "Success":
+                    TempData["Success"] = Status;
+                    break;
+                case "Update":
+                    TempData["Update"] = Status;
+                    break;
+                case "Delete":
+                    TempData["Delete"] = Status;
+                    break;
+                case "Invalid":
+                    TempData["Invalid"] = Status;
+                    break;
+            }
+        }
+
+        if (mId != Guid.Empty)
+        {
+            //pass Mangement Id to gRPC Services
+            try
+            {
+                using GrpcChannel channel = httpConnect.Initial();
+                var getManagementByIdClient = new RpcManagement.RpcManagementClient(channel);
+                ManagementLookupModel input = new ManagementLookupModel()
+                {
+                    ManagementId = mId.ToString(),
+                };
+                Metadata headers = new Metadata
+                                {
+                                    {"Authorization", $"Bearer {GetSessionData()}" }
+                                };
+                ManagementRequest ManagementID = await getManagementByIdClient.GetManagementByIdAsync(input, headers);
+                await channel.ShutdownAsync();
+                if (ManagementID.Error == null)
+                {
+                    managementVM.ManagementId = Guid.Parse(ManagementID.ManagementId);
+                    managementVM.Name = ManagementID.Name;
+                    managementVM.PhoneNumber = ManagementID.PhoneNumber;
+                    managementVM.OfficeNumber = ManagementID.OfficeNumber;
+                    managementVM.EmailAddress = ManagementID.EmailAddress;
+                    managementVM.Address1 = ManagementID.Address1;
+                    managementVM.Address2 = ManagementID.Address2;
+                    managementVM.City = ManagementID.City;
+                    managementVM.State = ManagementID.State;
+                    managementVM.ZipCode = ManagementID.ZipCode;
+                    managementVM.Country = ManagementID.Country;
+                    managementVM.Description = ManagementID.Description;
+                    managementVM.Status = ManagementID.Status;
+                    return View(managementVM);
+                }
+                else
+                {
+                    return RedirectToAction(nameof(ManagementController.List), "Management", new { msg = "Invalid", Status = ManagementID.Error.Message });
+                }
+            }
+            catch (RpcException ex)
+            {
+                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                {
+                    return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                }
+                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                {
+                    return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                }
+                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                {
+                    return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                }
+                else
+                {
+                    return RedirectToAction(nameof(List), "Management", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
+                }
+            }
+        }
+        return View(managementVM);
+    } // Add
+
+    // POST: ManagementController/Add
+    [HttpPost]
+    public async Task<IActionResult> Add(ManagementVM managementVM)
+    {
+        ViewBag.MTabExpand = "is-expanded";
+        ViewBag.MMenuActiveA = "active";
+        if (managementVM.ManagementId == Guid.Empty)
+        {
+            ManagementRequest ManagementRequest = new ManagementRequest()
+            {
+                Name = managementVM.Name,
+                PhoneNumber = managementVM.PhoneNumber,
+                OfficeNumber = managementVM.OfficeNumber,
+                EmailAddress = managementVM.EmailAddress,
+                Address1 = managementVM.Address1,
+                Address2 = managementVM.Address2,
+                City = managementVM.City,
+                State = managementVM.State,
+                ZipCode = managementVM.ZipCode,
+                Country = managementVM.Country,
+                Description = managementVM.Description,
+                Status = managementVM.Status,
+            };
+            if (managementVM.ManagementDocs != null)
+            {
+                foreach (var File in managementVM.ManagementDocs)
+                {
+                    var ManagementDocModel = new ManagementDocModel
+                    {
+                        FileName = File.FileName,
+                        FileType = File.ContentType
+                    };
+                    using (var stream = new MemoryStream())
+                    {
+                        await File.CopyToAsync(stream);
+                        ManagementDocModel.File = Google.Protobuf.ByteString.CopyFrom(stream.ToArray());
+                    }
+                    ManagementRequest.ManagementDocs.Add(ManagementDocModel);
+                }
+            }
+
+            //insert new Management document
+            try
+            {
+                using GrpcChannel channel = httpConnect.Initial();
+                var insertManagementClient = new RpcManagement.RpcManagementClient(channel);
+                Metadata headers = new Metadata
+                            {
+                                {"Authorization", $"Bearer {GetSessionData()}" }
+                            };
+                ManagementResponse reply = await insertManagementClient.InsertManagementAsync(ManagementRequest, headers);
+                await channel.ShutdownAsync();
+                if (reply.IsOk)
+                {
+                    var Status = reply.Response;
+                    var IsOk = reply.IsOk;
+                    return RedirectToAction(nameof(ManagementController.Add), new { msg = "Success", Status = Status });
+                }
+                else
+                {
+                    var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
+                    var IsOk = reply.IsOk;
+                    return RedirectToAction(nameof(ManagementController.List), new { msg = "Invalid", Status = Status });
+                }
+            }
+            catch (RpcException ex)
+            {
+                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                {
+                    return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                }
+                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                {
+                    return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                }
+                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                {
+                    return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                }
+                else
+                {
+                    return RedirectToAction(nameof(Add), "Management", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
+                }
+            }
+        }
+        else //update Management document
+        {
+            ManagementRequest ManagementRequest = new ManagementRequest()
+            {
+                ManagementId = managementVM.ManagementId.ToString(),
+                Name = managementVM.Name,
+                PhoneNumber = managementVM.PhoneNumber,
+                OfficeNumber = managementVM.OfficeNumber,
+                EmailAddress = managementVM.EmailAddress,
+                Address1 = managementVM.Address1,
+                Address2 = managementVM.Address2,
+                City = managementVM.City,
+                State = managementVM.State,
+                ZipCode = managementVM.ZipCode,
+                Country = managementVM.Country,
+                Description = managementVM.Description,
+                Status = managementVM.Status,
+            };
+            if (managementVM.ManagementDocs != null)
+            {
+                foreach (var File in managementVM.ManagementDocs)
+                {
+                    var ManagementDocModel = new ManagementDocModel
+                    {
+                        FileName = File.FileName,
+                        FileType = File.ContentType
+                    };
+                    using (var stream = new MemoryStream())
+                    {
+                        await File.CopyToAsync(stream);
+                        ManagementDocModel.File = Google.Protobuf.ByteString.CopyFrom(stream.ToArray());
+                    }
+                    ManagementRequest.ManagementDocs.Add(ManagementDocModel);
+                }
+            }
+            try
+            {
+                //update Management document
+                using GrpcChannel channel = httpConnect.Initial();
+                var updateManagementClient = new RpcManagement.RpcManagementClient(channel);
+                Metadata headers = new Metadata
+                            {
+                                {"Authorization", $"Bearer {GetSessionData()}" }
+                            };
+                ManagementResponse reply = await updateManagementClient.UpdateManagementAsync(ManagementRequest, headers);
+                await channel.ShutdownAsync();
+                if (reply.IsOk)
+                {
+                    var Status = reply.Response;
+                    var IsOk = reply.IsOk;
+                    return RedirectToAction(nameof(ManagementController.List), new { msg = "Update", Status = Status });
+                }
+                else
+                {
+                    var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
+                    var IsOk = reply.IsOk;
+                    return RedirectToAction(nameof(ManagementController.Add), new { msg = "Invalid", Status = Status });
+                }
+            }
+            catch (RpcException ex)
+            {
+                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                {
+                    return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                }
+                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                {
+                    return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                }
+                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                {
+                    return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                }
+                else
+                {
+                    return RedirectToAction(nameof(Add), "Management", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
+                }
+            }
+        }
+    } // Add
+
+    // GET: ManagementController/list
+    /// <summary>
+    /// open management list and return all management
+    /// </summary>
+    /// <returns></returns>
+    [HttpGet]
+    public async Task<IActionResult> List(string msg, string Status)
+    {
+        ViewBag.MTabExpand = "is-expanded";
+        ViewBag.MMenuActiveL = "active";
+        if (msg != null)
+        {
+            switch (msg)
+            {
+                case "Success":
+                    TempData["Success"] = Status;
+                    break;
+                case "Update":
+                    TempData["Update"] = Status;
+                    break;
+                case "Delete":
+                    TempData["Delete"] = Status;
+                    break;
+                case "Invalid":
+                    TempData["Invalid"] = Status;
+                    break;
+            }
+        }
+        try
+        {
+            using GrpcChannel channel = httpConnect.Initial();
+            var allManagementClient = new RpcManagement.RpcManagementClient(channel);
+            Metadata headers = new Metadata
+                            {
+                                {"Authorization", $"Bearer {GetSessionData()}" }
+                            };
+            Empty empty = new Empty { };
+            ManagementsList ManagementList = await allManagementClient.GetAllManagementsAsync(empty, headers);
+            await channel.ShutdownAsync();
+            ViewBag.ManagementLists = ManagementList;
+            return View();
+        }
+        catch (RpcException ex)
+        {
+            if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+            {
+                return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+            }
+            else if (ex.Status.StatusCode == StatusCode.Unknown)
+            {
+                return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+            }
+            else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+            {
+                return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+            }
+            else
+            {
+                return RedirectToAction(nameof(List), "Management", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
+            }
+        }
+    } // List
+
+    /// <summary>
+    /// download the management document
+    /// </summary>
+    /// <param name="id"></param>
+    /// <returns></returns>
+    [HttpGet]
+    public async Task<IActionResult> GetDocumentById(Guid id)
+    {
+        try
+        {
+            using GrpcChannel channel = httpConnect.Initial();
+            var findManagementDocById = new RpcManagement.RpcManagementClient(channel);
+            ManagementDocLookUpModel input = new ManagementDocLookUpModel()
+            {
+                ManagementDocId = id.ToString()
+            };
+            Metadata headers = new Metadata
+                        {
+                            {"Authorization", $"Bearer {GetSessionData()}" }
+                        };
+            ManagementDocModel ManagementDoc = await findManagementDocById.GetManagementDocByIdAsync(input, headers);
+            await channel.ShutdownAsync();
+            if (ManagementDoc.Error == null)
+            {
+                return File(ManagementDoc.File.ToByteArray(), ManagementDoc.FileType, ManagementDoc.FileName);
+            }
+            else
+            {
+                return RedirectToAction(nameof(ManagementController.List), "Management", new { msg = "Invalid", Status = ManagementDoc?.Error?.Message });
+            }
+        }
+        catch (RpcException ex)
+        {
+            if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+            {
+                return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+            }
+            else if (ex.Status.StatusCode == StatusCode.Unknown)
+            {
+                return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+            }
+            else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+            {
+                return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+            }
+            else
+            {
+                return RedirectToAction(nameof(ManagementController.List), "Management", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
+            }
+        }
+    } // GetDocumentById
+
+    /// <summary>
+    /// delete management
+    /// </summary>
+    /// <param name="mId"></param>
+    /// <returns></returns>
+    [HttpGet]
+    public async Task<IActionResult> DeleteManagement(Guid mId)
+    {
+        try
+        {
+            using GrpcChannel channel = httpConnect.Initial();
+            var DeleteById = new RpcManagement.RpcManagementClient(channel);
+            ManagementLookupModel input = new ManagementLookupModel()
+            {
+                ManagementId = mId.ToString()
+            };
+            Metadata headers = new Metadata
+                        {
+                            { "Authorization", $"Bearer {GetSessionData()}" }
+                        };
+            ManagementResponse reply = await DeleteById.DeleteManagementAsync(input, headers);
+            await channel.ShutdownAsync();
+            if (reply.IsOk)
+            {
+                var Status = reply.Response;
+                var IsOk = reply.IsOk;
+                return RedirectToAction(nameof(ManagementController.List), new { msg = "Delete", Status = Status });
+            }
+            else
+            {
+                var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
+                var IsOk = reply.IsOk;
+                return RedirectToAction(nameof(ManagementController.List), new { msg = "Invalid", Status = Status });
+            }
+        }
+        catch (RpcException ex)
+        {
+            if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+            {
+                return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+            }
+            else if (ex.Status.StatusCode == StatusCode.Unknown)
+            {
+                return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+            }
+            else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+            {
+                return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+            }
+            else
+            {
+                return RedirectToAction(nameof(ManagementController.List), "Management", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
+            }
+        }
+    }
+}
