@@ -3,8 +3,6 @@ using Grpc.Net.Client;
 using Microsoft.AspNetCore.Mvc;
 using SOLRITRA.Utility.Models;
 using SOLRITRA.Web.Utility;
-using SOLRITRA.Web.Utility.GrpcProto;
-using static SOLRITRA.Web.Utility.GrpcProto.RpcAccounts;
 
 namespace SOLRITRA.Web.Controllers
 {

@@ -4,10 +4,10 @@ using Google.Protobuf;
 using Microsoft.AspNetCore.Mvc;
 using SOLRITRA.Utility.Models;
 using SOLRITRA.Web.Utility;
-using static RpcAnnouncement.RpcAnnouncement;
-using static RpcResidence.RpcResidence;
-using static RpcUnit.RpcUnit;
-using static RpcUser.RpcUser;
+using static SOLRITRA.Web.RpcAnnouncement;
+using static SOLRITRA.Web.RpcResidence;
+using static SOLRITRA.Web.RpcUnit;
+using static SOLRITRA.Web.RpcUser;
 
 namespace SOLRITRA.Web.Controllers
 {
@@ -103,15 +103,15 @@ namespace SOLRITRA.Web.Controllers
                 }
                 catch (RpcException ex)
                 {
-                    if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     {
                         return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (ex.Status.StatusCode == StatusCode.Unknown)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     {
                         return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     {
                         return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
@@ -231,15 +231,15 @@ namespace SOLRITRA.Web.Controllers
                 }
                 catch (RpcException ex)
                 {
-                    if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     {
                         return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (ex.Status.StatusCode == StatusCode.Unknown)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     {
                         return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     {
                         return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
@@ -299,15 +299,15 @@ namespace SOLRITRA.Web.Controllers
                 }
                 catch (RpcException ex)
                 {
-                    if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     {
                         return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (ex.Status.StatusCode == StatusCode.Unknown)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     {
                         return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     {
                         return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
@@ -357,15 +357,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
@@ -403,15 +403,15 @@ namespace SOLRITRA.Web.Controllers
             catch (RpcException ex)
             {
                 // Exception related to Server
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
@@ -449,15 +449,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }

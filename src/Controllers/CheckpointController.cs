@@ -88,15 +88,15 @@ namespace SOLRITRA.Web.Controllers
                 }
                 catch (RpcException ex)
                 {
-                    if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     {
                         return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (ex.Status.StatusCode == StatusCode.Unknown)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     {
                         return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     {
                         return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
@@ -154,15 +154,15 @@ namespace SOLRITRA.Web.Controllers
                 }
                 catch (RpcException ex)
                 {
-                    if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     {
                         return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (ex.Status.StatusCode == StatusCode.Unknown)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     {
                         return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     {
                         return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
@@ -214,15 +214,15 @@ namespace SOLRITRA.Web.Controllers
                 }
                 catch (RpcException ex)
                 {
-                    if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     {
                         return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (ex.Status.StatusCode == StatusCode.Unknown)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     {
                         return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     {
                         return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
@@ -275,15 +275,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
@@ -393,15 +393,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
@@ -457,15 +457,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
@@ -520,15 +520,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
@@ -574,15 +574,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }

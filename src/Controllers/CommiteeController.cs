@@ -3,16 +3,9 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
 using SOLRITRA.Utility.Models.Commitee;
-using SOLRITRA.Utility.Models.Directory;
-using SOLRITRA.Utility.Models.DirectoryCode;
 using SOLRITRA.Web.Models;
 using SOLRITRA.Web.Utility;
-using SOLRITRA.WEB;
-using SOLRITRA.WEB.RpcAuth;
-using SOLRITRA.WEB.RpcCommitee;
-using SOLRITRA.WEB.RpcDirCode;
-using SOLRITRA.WEB.RpcDirectory;
-using SOLRITRA.WEB.RpcResident;
+using static SOLRITRA.Web.RpcCommitee;
 
 namespace SOLRITRA.Web.Controllers
 {

@@ -105,15 +105,15 @@ namespace SOLRITRA.Web.Controllers
                 }
                 catch (RpcException e)
                 {
-                    if (e.Status.StatusCode == StatusCode.PermissionDenied)
+                    if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     {
                         return RedirectToAction("PermissionDenied", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                     }
-                    else if (e.Status.StatusCode == StatusCode.Unknown)
+                    else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     {
                         return RedirectToAction("Unknown", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                     }
-                    else if (e.Status.StatusCode == StatusCode.Unauthenticated)
+                    else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     {
                         return RedirectToAction("Unauthenticated", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                     }
@@ -245,15 +245,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException e)
             {
-                if (e.Status.StatusCode == StatusCode.PermissionDenied)
+                if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
-                else if (e.Status.StatusCode == StatusCode.Unknown)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
-                else if (e.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
@@ -355,15 +355,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException e)
             {
-                if (e.Status.StatusCode == StatusCode.PermissionDenied)
+                if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
-                else if (e.Status.StatusCode == StatusCode.Unknown)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
-                else if (e.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
@@ -439,15 +439,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException e)
             {
-                if (e.Status.StatusCode == StatusCode.PermissionDenied)
+                if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
-                else if (e.Status.StatusCode == StatusCode.Unknown)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
-                else if (e.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
@@ -491,15 +491,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException e)
             {
-                if (e.Status.StatusCode == StatusCode.PermissionDenied)
+                if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
-                else if (e.Status.StatusCode == StatusCode.Unknown)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
-                else if (e.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }

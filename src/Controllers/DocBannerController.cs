@@ -81,9 +81,9 @@ namespace SOLRITRA.Web.Controllers
                 }
                 catch (RpcException ex)
                 {
-                    if (ex.Status.StatusCode == StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                    else if (ex.Status.StatusCode == StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                    else if (ex.Status.StatusCode == StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
                     else { return RedirectToAction("List", "User", new { Invalid = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
                 }
             }
@@ -152,9 +152,9 @@ namespace SOLRITRA.Web.Controllers
                 }
                 catch (RpcException ex)
                 {
-                    if (ex.Status.StatusCode == StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                    else if (ex.Status.StatusCode == StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                    else if (ex.Status.StatusCode == StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
                     else { return RedirectToAction("Add", "DocBanner", new { Invalid = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
                 }
                 #endregion Connection
@@ -215,9 +215,9 @@ namespace SOLRITRA.Web.Controllers
                 }
                 catch (RpcException ex)
                 {
-                    if (ex.Status.StatusCode == StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                    else if (ex.Status.StatusCode == StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                    else if (ex.Status.StatusCode == StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
                     else { return RedirectToAction("Add", "DocBanner", new { Invalid = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
                 }
                 #endregion Connection
@@ -266,9 +266,9 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                else if (ex.Status.StatusCode == StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
                 else { return RedirectToAction("List", "DocBanner", new { Invalid = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
             }
         }
@@ -296,9 +296,9 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                else if (ex.Status.StatusCode == StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
                 else { return RedirectToAction("List", "DocBanner", new { Invalid = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
             }
         }
@@ -332,9 +332,9 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                else if (ex.Status.StatusCode == StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
                 else { return RedirectToAction("List", "DocBanner", new { Invalid = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
             }
         }

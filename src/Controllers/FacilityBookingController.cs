@@ -157,15 +157,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()})" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()})" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()})" });
                 }
@@ -189,7 +189,7 @@ namespace SOLRITRA.Web.Controllers
                     var input = new FacilityBookingRequest()
                     {
                         FacilityBookingId = fbId.ToString(),
-                        Status = status,
+                        Status = (StatusModel)status,
                     };
                     //merge token to header
                     var header = new Metadata();
@@ -216,15 +216,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()})" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()})" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()})" });
                 }
@@ -275,15 +275,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()})" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()})" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()})" });
                 }

@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Mvc;
-using RpcFacility;
 using SOLRITRA.Web.Utility;
 using Grpc.Core;
 using Grpc.Net.Client;

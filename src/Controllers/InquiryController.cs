@@ -5,10 +5,6 @@ using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using SOLRITRA.Utility.Models;
 using SOLRITRA.Utility.Models.Inquiry;
-using SOLRITRA.Utility.Models.Role;
-using SOLRITRA.Utility.Models.User;
-using SOLRITRA.WEB;
-using SOLRITRA.WEB.RpcInquiry;
 using SOLRITRA.Web.Models;
 using SOLRITRA.Web.Utility;
 

@@ -3,7 +3,6 @@ using Grpc.Net.Client;
 using Microsoft.AspNetCore.Mvc;
 using SOLRITRA.Web.Utility;
 using SOLRITRA.Utility.Models;
-using static RpcManagement;
 
 namespace SOLRITRA.Web.Controllers;
 
@@ -104,15 +103,15 @@ public class ManagementController : Controller
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
@@ -192,15 +191,15 @@ public class ManagementController : Controller
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
@@ -271,15 +270,15 @@ public class ManagementController : Controller
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
@@ -335,15 +334,15 @@ public class ManagementController : Controller
         }
         catch (RpcException ex)
         {
-            if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+            if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
             {
                 return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
             }
-            else if (ex.Status.StatusCode == StatusCode.Unknown)
+            else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
             {
                 return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
             }
-            else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+            else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
             {
                 return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
             }
@@ -387,15 +386,15 @@ public class ManagementController : Controller
         }
         catch (RpcException ex)
         {
-            if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+            if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
             {
                 return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
             }
-            else if (ex.Status.StatusCode == StatusCode.Unknown)
+            else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
             {
                 return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
             }
-            else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+            else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
             {
                 return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
             }
@@ -443,15 +442,15 @@ public class ManagementController : Controller
         }
         catch (RpcException ex)
         {
-            if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+            if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
             {
                 return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
             }
-            else if (ex.Status.StatusCode == StatusCode.Unknown)
+            else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
             {
                 return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
             }
-            else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+            else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
             {
                 return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
             }

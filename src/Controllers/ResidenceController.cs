@@ -3,13 +3,11 @@ using Newtonsoft.Json;
 using SOLRITRA.Utility.Models;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
-using SOLRITRA.Utility.Utilities;
 using System;
 using System.Collections.Generic;
 using Google.Protobuf;
 using System.Threading.Tasks;
 using SOLRITRA.Web.Utility;
-using SOLRITRA.Utility.Models.SecureKeyVM;
 using QRCoder;
 using System.Drawing.Imaging;
 using System.Drawing;
@@ -209,15 +207,15 @@ namespace SOLRITRA.Web.Controllers
                 }
                 catch (RpcException e)
                 {
-                    if (e.Status.StatusCode == StatusCode.PermissionDenied)
+                    if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     {
                         return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (e.Status.StatusCode == StatusCode.Unknown)
+                    else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     {
                         return RedirectToAction("Unknown", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (e.Status.StatusCode == StatusCode.Unauthenticated)
+                    else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     {
                         return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     }
@@ -342,15 +340,15 @@ namespace SOLRITRA.Web.Controllers
                 }
                 catch (RpcException e)
                 {
-                    if (e.Status.StatusCode == StatusCode.PermissionDenied)
+                    if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     {
                         return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (e.Status.StatusCode == StatusCode.Unknown)
+                    else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     {
                         return RedirectToAction("Unknown", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (e.Status.StatusCode == StatusCode.Unauthenticated)
+                    else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     {
                         return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     }
@@ -465,15 +463,15 @@ namespace SOLRITRA.Web.Controllers
                 }
                 catch (RpcException e)
                 {
-                    if (e.Status.StatusCode == StatusCode.PermissionDenied)
+                    if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     {
                         return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (e.Status.StatusCode == StatusCode.Unknown)
+                    else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     {
                         return RedirectToAction("Unknown", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (e.Status.StatusCode == StatusCode.Unauthenticated)
+                    else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     {
                         return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     }
@@ -537,15 +535,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException e)
             {
-                if (e.Status.StatusCode == StatusCode.PermissionDenied)
+                if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
-                else if (e.Status.StatusCode == StatusCode.Unknown)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
-                else if (e.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
@@ -590,15 +588,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException e)
             {
-                if (e.Status.StatusCode == StatusCode.PermissionDenied)
+                if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
-                else if (e.Status.StatusCode == StatusCode.Unknown)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
-                else if (e.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
@@ -658,15 +656,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException e)
             {
-                if (e.Status.StatusCode == StatusCode.PermissionDenied)
+                if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
-                else if (e.Status.StatusCode == StatusCode.Unknown)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
-                else if (e.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
@@ -719,15 +717,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException e)
             {
-                if (e.Status.StatusCode == StatusCode.PermissionDenied)
+                if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
-                else if (e.Status.StatusCode == StatusCode.Unknown)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
-                else if (e.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
@@ -789,15 +787,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException e)
             {
-                if (e.Status.StatusCode == StatusCode.PermissionDenied)
+                if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
-                else if (e.Status.StatusCode == StatusCode.Unknown)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
-                else if (e.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }

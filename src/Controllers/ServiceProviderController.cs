@@ -3,7 +3,6 @@ using Grpc.Net.Client;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using SOLRITRA.Web.Utility;
-using static RpcService1.RpcServiceResidents;
 
 namespace SOLRITRA.Web.Controllers
 {
@@ -100,15 +99,15 @@ namespace SOLRITRA.Web.Controllers
                 }
                 catch (RpcException ex)
                 {
-                    if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     {
                         return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (ex.Status.StatusCode == StatusCode.Unknown)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     {
                         return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     {
                         return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
@@ -180,15 +179,15 @@ namespace SOLRITRA.Web.Controllers
                 }
                 catch (RpcException ex)
                 {
-                    if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     {
                         return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (ex.Status.StatusCode == StatusCode.Unknown)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     {
                         return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     {
                         return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
@@ -251,15 +250,15 @@ namespace SOLRITRA.Web.Controllers
                 }
                 catch (RpcException ex)
                 {
-                    if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     {
                         return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (ex.Status.StatusCode == StatusCode.Unknown)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     {
                         return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     {
                         return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
@@ -319,15 +318,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
@@ -372,15 +371,15 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
                     return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
                     return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }

@@ -1,5 +1,4 @@
 using SOLRITRA.Utility.Models;
-using SOLRITRA.Web.Protos;
 using SOLRITRA.Web.Utility;
 using Grpc.Core;
 using Grpc.Net.Client;
@@ -123,11 +122,11 @@ namespace SOLRITRA.Web.Controllers
                 {
                     #region catch reply status
 
-                    if (e.Status.StatusCode == StatusCode.PermissionDenied)
+                    if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                         return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
-                    else if (e.Status.StatusCode == StatusCode.Unknown)
+                    else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                         return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
-                    else if (e.Status.StatusCode == StatusCode.Unauthenticated)
+                    else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                         return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     else
                         return RedirectToAction("List", "Slot", new { msg = "Invalid", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ") Internal Server Error." });
@@ -189,11 +188,11 @@ namespace SOLRITRA.Web.Controllers
                 {
                     #region catch reply status
 
-                    if (e.Status.StatusCode == StatusCode.PermissionDenied)
+                    if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                         return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
-                    else if (e.Status.StatusCode == StatusCode.Unknown)
+                    else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                         return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
-                    else if (e.Status.StatusCode == StatusCode.Unauthenticated)
+                    else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                         return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     else
                         return RedirectToAction("Add", "Slot", new { msg = "Invalid", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ") Internal Server Error." });
@@ -242,11 +241,11 @@ namespace SOLRITRA.Web.Controllers
                 {
                     #region catch reply status
 
-                    if (e.Status.StatusCode == StatusCode.PermissionDenied)
+                    if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                         return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
-                    else if (e.Status.StatusCode == StatusCode.Unknown)
+                    else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                         return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
-                    else if (e.Status.StatusCode == StatusCode.Unauthenticated)
+                    else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                         return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     else
                         return RedirectToAction("Add", "Slot", new { msg = "Invalid", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ") Internal Server Error." });
@@ -307,11 +306,11 @@ namespace SOLRITRA.Web.Controllers
             {
                 #region catch reply status
 
-                if (e.Status.StatusCode == StatusCode.PermissionDenied)
+                if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
-                else if (e.Status.StatusCode == StatusCode.Unknown)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
-                else if (e.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 else
                     return RedirectToAction("List", "Slot", new { msg = "Invalid", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ") Internal Server Error." });
@@ -355,11 +354,11 @@ namespace SOLRITRA.Web.Controllers
             {
                 #region catch reply status
 
-                if (e.Status.StatusCode == StatusCode.PermissionDenied)
+                if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
-                else if (e.Status.StatusCode == StatusCode.Unknown)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
-                else if (e.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 else
                     return RedirectToAction("List", "Slot", new { msg = "Invalid", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ") Internal Server Error." });

@@ -96,11 +96,11 @@ namespace SOLRITRA.Web.Controllers
                 {
                     switch (ex.Status.StatusCode)
                     {
-                        case StatusCode.PermissionDenied:
+                        case Grpc.Core.StatusCode.PermissionDenied:
                             return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
-                        case StatusCode.Unknown:
+                        case Grpc.Core.StatusCode.Unknown:
                             return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
-                        case StatusCode.Unauthenticated:
+                        case Grpc.Core.StatusCode.Unauthenticated:
                             return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                         default:
                             return RedirectToAction("List", "User", new { Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
@@ -213,11 +213,11 @@ namespace SOLRITRA.Web.Controllers
             catch (RpcException ex)
             {
                 switch (ex.Status.StatusCode)
-                {   case StatusCode.PermissionDenied:
+                {   case Grpc.Core.StatusCode.PermissionDenied:
                         return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
-                    case StatusCode.Unknown:
+                    case Grpc.Core.StatusCode.Unknown:
                         return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
-                    case StatusCode.Unauthenticated:
+                    case Grpc.Core.StatusCode.Unauthenticated:
                         return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     default:
                         return RedirectToAction("Add", "Technician", new { Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
@@ -304,11 +304,11 @@ namespace SOLRITRA.Web.Controllers
             {
                 switch(ex.Status.StatusCode)
                 {
-                    case StatusCode.PermissionDenied:
+                    case Grpc.Core.StatusCode.PermissionDenied:
                         return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
-                    case StatusCode.Unknown:
+                    case Grpc.Core.StatusCode.Unknown:
                         return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
-                    case StatusCode.Unauthenticated:
+                    case Grpc.Core.StatusCode.Unauthenticated:
                         return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     default:
                         return RedirectToAction("List", "Technician", new { Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
@@ -337,11 +337,11 @@ namespace SOLRITRA.Web.Controllers
             {
                 switch (ex.Status.StatusCode)
                 {
-                    case StatusCode.PermissionDenied:
+                    case Grpc.Core.StatusCode.PermissionDenied:
                         return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
-                    case StatusCode.Unknown:
+                    case Grpc.Core.StatusCode.Unknown:
                         return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
-                    case StatusCode.Unauthenticated:
+                    case Grpc.Core.StatusCode.Unauthenticated:
                         return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     default:
                         return RedirectToAction("List", "Technician", new { Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
@@ -368,11 +368,11 @@ namespace SOLRITRA.Web.Controllers
             {
                 switch (ex.Status.StatusCode)
                 {
-                    case StatusCode.PermissionDenied:
+                    case Grpc.Core.StatusCode.PermissionDenied:
                         return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
-                    case StatusCode.Unknown:
+                    case Grpc.Core.StatusCode.Unknown:
                         return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
-                    case StatusCode.Unauthenticated:
+                    case Grpc.Core.StatusCode.Unauthenticated:
                         return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     default:
                         return RedirectToAction("List", "Residence", new { Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
@@ -410,11 +410,11 @@ namespace SOLRITRA.Web.Controllers
             {
                 switch (ex.Status.StatusCode)
                 {
-                    case StatusCode.PermissionDenied:
+                    case Grpc.Core.StatusCode.PermissionDenied:
                         return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
-                    case StatusCode.Unknown:
+                    case Grpc.Core.StatusCode.Unknown:
                         return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
-                    case StatusCode.Unauthenticated:
+                    case Grpc.Core.StatusCode.Unauthenticated:
                         return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     default:
                         return RedirectToAction("List", "Technician", new { Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
@@ -452,11 +452,11 @@ namespace SOLRITRA.Web.Controllers
             {
                 switch (ex.Status.StatusCode)
                 {
-                    case StatusCode.PermissionDenied:
+                    case Grpc.Core.StatusCode.PermissionDenied:
                         return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
-                    case StatusCode.Unknown:
+                    case Grpc.Core.StatusCode.Unknown:
                         return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
-                    case StatusCode.Unauthenticated:
+                    case Grpc.Core.StatusCode.Unauthenticated:
                         return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     default:
                         return RedirectToAction("List", "Technician", new { Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });

@@ -4,10 +4,8 @@ using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.CSharp;
 using Newtonsoft.Json;
 using SOLRITRA.Web.Models;
-using SOLRITRA.Web.Models.Authentication;
 using SOLRITRA.Web.Utility;
 using SOLRITRA.Utility.Models;
-using SOLRITRA.Utility.Models.Enricher;
 
 namespace SOLRITRA.Web.Controllers;
 
@@ -265,7 +263,7 @@ public class UnitController : Controller
                     unit.UnitRole = unitRequest.UnitRole;
                     unit.UnitFurnishType = unitRequest.UnitFurnishType;
                     unit.UnitType = unitRequest.UnitType;
-                    if (unit.UnitType == (SOLRITRA.Utility.Models.UnitType)UnitTypeModel.Lease)
+                    if (unit.UnitType == (SOLRITRA.Utility.Models.UnitType)UnitTypeModel.LeaseHold)
                     {
                         unit.LeaseFrom = Convert.ToDateTime(unitRequest.LeaseFrom);
                         unit.LeaseTo = Convert.ToDateTime(unitRequest.LeaseTo);

@@ -150,13 +150,13 @@ namespace SOLRITRA.Web.Controllers
                 }
                 catch (RpcException ex)
                 {
-                    if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                         return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
-                    else if (ex.Status.StatusCode == StatusCode.Unknown)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                         return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
-                    else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                         return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else
@@ -263,13 +263,13 @@ namespace SOLRITRA.Web.Controllers
                 }
                 catch (RpcException ex)
                 {
-                    if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                         return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
-                    else if (ex.Status.StatusCode == StatusCode.Unknown)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                         return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
-                    else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                         return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else
@@ -366,13 +366,13 @@ namespace SOLRITRA.Web.Controllers
                 }
                 catch (RpcException ex)
                 {
-                    if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                         return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
-                    else if (ex.Status.StatusCode == StatusCode.Unknown)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                         return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
-                    else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                         return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else
@@ -448,13 +448,13 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
-                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                 else
@@ -502,13 +502,13 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == StatusCode.PermissionDenied)
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
-                else if (ex.Status.StatusCode == StatusCode.Unknown)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
-                else if (ex.Status.StatusCode == StatusCode.Unauthenticated)
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                 else
