@@ -375,19 +375,19 @@ namespace SOLRITRA.Web.Controllers
 						this.HttpContext.Session.SetObject("accesstoken", response.AccessToken);
 						this.HttpContext.Session.SetObject("refreshtoken", response.RefreshToken);
 
-						return RedirectToAction("Index", "Home", new { Success = "Generated Successfully" });
+						return RedirectToAction("Index", "Dashboard", new { Success = "Generated Successfully" });
 					}
-					return RedirectToAction("Index", "Home", new { Success = "Something Went Wrong" });
+					return RedirectToAction("Index", "Dashboard", new { Success = "Something Went Wrong" });
 				}
 				catch (Grpc.Core.RpcException ex)
 				{
 					var ErrorMessage = ex.Status.StatusCode;
 					var ErrorDetail = ex.Status.Detail;
-					return RedirectToAction("Index", "Home", new { ErrorMessage, ErrorDetail });
+					return RedirectToAction("Index", "Dashboard", new { ErrorMessage, ErrorDetail });
 				}
 
 			}
-			return RedirectToAction("Index", "Authentication");
+			return RedirectToAction("SignIn", "Authentication");
 		}
 
         private ErrorResponse BadRequestModelState()
