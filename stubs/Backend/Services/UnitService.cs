@@ -12,5 +12,13 @@ namespace SOLRITRA.Backend.Services
         {
             this.store = store;
         }
+
+        /// <summary>
+        /// The sold units of a building.
+        /// </summary>
+        public override Task<UnitsList> GetSoldUnitListById(UnitListLookupModel request, ServerCallContext context)
+        {
+            return Task.FromResult(new UnitsList { Items = { store.Units.Where(u => u.BuildingId == request.BuildingId && u.UnitStatus == UnitStatusModel.Sold) } });
+        }
     }
 }
