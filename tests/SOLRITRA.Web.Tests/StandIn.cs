@@ -1,6 +1,8 @@
 extern alias backend;
 
 using System.Net;
+using System.Net.Http.Headers;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
@@ -89,6 +91,35 @@ namespace SOLRITRA.Web.Tests
         public static Task<HttpResponseMessage> Post(this HttpClient browser, string url, params (string Name, string Value)[] fields)
         {
             return browser.PostAsync(url, new FormUrlEncodedContent(fields.Select(f => new KeyValuePair<string, string>(f.Name, f.Value))));
+        }
+
+        /// <summary>
+        /// Posts a multipart form: text fields and files (field name, file name, content type, bytes).
+        /// </summary>
+        public static Task<HttpResponseMessage> PostFiles(this HttpClient browser, string url, (string Name, string Value)[] fields, params (string Name, string FileName, string ContentType, byte[] Bytes)[] files)
+        {
+            var form = new MultipartFormDataContent();
+            foreach ((string name, string value) in fields)
+            {
+                form.Add(new StringContent(value), name);
+            }
+            foreach ((string name, string fileName, string contentType, byte[] bytes) in files)
+            {
+                var file = new ByteArrayContent(bytes);
+                file.Headers.ContentType = new MediaTypeHeaderValue(contentType);
+                form.Add(file, name, fileName);
+            }
+            return browser.PostAsync(url, form);
+        }
+
+        /// <summary>
+        /// The id that follows linkStart (such as "/Building/Add?bId=") in the table row of a page
+        /// that holds text.
+        /// </summary>
+        public static string IdInRow(this string page, string text, string linkStart)
+        {
+            string row = Regex.Matches(page, "<tr>.*?</tr>", RegexOptions.Singleline).Select(m => m.Value).First(r => r.Contains(text));
+            return Regex.Match(row, Regex.Escape(linkStart) + "([0-9a-f-]{36})").Groups[1].Value;
         }
 
         /// <summary>
