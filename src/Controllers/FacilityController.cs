@@ -68,7 +68,7 @@ namespace SOLRITRA.Web.Controllers
                         {
                             return RedirectToAction("List", "User", new
                             {
-                                Invalid = $"{reply.Error.Message}"
+                                msg = "Invalid", Status = $"{reply.Error.Message}"
                             });
                         }
                     }
@@ -79,19 +79,19 @@ namespace SOLRITRA.Web.Controllers
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                 }
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                 }
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                 }
                 return RedirectToAction("List", "User", new
                 {
-                    Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error."
+                    msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error."
                 });
             }           
         }
@@ -124,14 +124,14 @@ namespace SOLRITRA.Web.Controllers
                             bool IsOk = reply.IsOk;
                             return RedirectToAction("Add", new
                             {
-                                Success = $"{Status}"
+                                msg = "Success", Status = $"{Status}"
                             });
                         }
                         string Status2 = $"(Error :{reply.Error.Code}.) {reply.Error.Message}";
                         bool IsOk2 = reply.IsOk;
                         return RedirectToAction("List", new
                         {
-                            Invalid = $"{Status2}"
+                            msg = "Invalid", Status = $"{Status2}"
                         });
                     }
                    
@@ -158,14 +158,14 @@ namespace SOLRITRA.Web.Controllers
                             bool IsOk = reply.IsOk;
                             return RedirectToAction("List", new
                             {
-                                Update = $"{Status}"
+                                msg = "Update", Status = $"{Status}"
                             });
                         }
                         string Status2 = $"(Error :{reply.Error.Code}.) {reply.Error.Message}";
                         bool IsOk2 = reply.IsOk;
                         return RedirectToAction("Add", new
                         {
-                            Invalid = $"{Status2}"
+                            msg = "Invalid", Status = $"{Status2}"
                         });
                     }
                 }
@@ -174,19 +174,19 @@ namespace SOLRITRA.Web.Controllers
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                 }
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                 }
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                 }
                 return RedirectToAction("Add", "Facility", new
                 {
-                    Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error."
+                    msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error."
                 });
             }
         }
@@ -232,19 +232,19 @@ namespace SOLRITRA.Web.Controllers
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                 }
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                 }
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                 }
                 return RedirectToAction("List", "Facility", new
                 {
-                    Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error."
+                    msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error."
                 });
             }
         }
@@ -272,14 +272,14 @@ namespace SOLRITRA.Web.Controllers
                         bool IsOk = reply.IsOk;
                         return RedirectToAction("List", new
                         {
-                            Delete = $"{Status}"
+                            msg = "Delete", Status = $"{Status}"
                         });
                     }
                     string Status2 = $"(Error :{reply.Error.Code}.) {reply.Error.Message}";
                     bool IsOk2 = reply.IsOk;
                     return RedirectToAction("List", new
                     {
-                        Invalid = $"{Status2}"
+                        msg = "Invalid", Status = $"{Status2}"
                     });
                 }
             }
@@ -287,19 +287,19 @@ namespace SOLRITRA.Web.Controllers
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                 }
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                 }
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                 }
                 return RedirectToAction("List", "Facility", new
                 {
-                    Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error."
+                    msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error."
                 });
             }
         }

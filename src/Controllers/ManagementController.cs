@@ -105,15 +105,15 @@ public class ManagementController : Controller
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
                 else
                 {
@@ -193,15 +193,15 @@ public class ManagementController : Controller
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
                 else
                 {
@@ -272,15 +272,15 @@ public class ManagementController : Controller
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
                 else
                 {
@@ -336,15 +336,15 @@ public class ManagementController : Controller
         {
             if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
             {
-                return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
             }
             else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
             {
-                return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
             }
             else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
             {
-                return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
             }
             else
             {
@@ -388,15 +388,15 @@ public class ManagementController : Controller
         {
             if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
             {
-                return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
             }
             else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
             {
-                return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
             }
             else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
             {
-                return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
             }
             else
             {
@@ -444,15 +444,15 @@ public class ManagementController : Controller
         {
             if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
             {
-                return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                return RedirectToAction(nameof(ErrorController.PermissionDenied), "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
             }
             else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
             {
-                return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                return RedirectToAction(nameof(ErrorController.Unknown), "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
             }
             else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
             {
-                return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                return RedirectToAction(nameof(ErrorController.Unauthenticated), "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
             }
             else
             {

@@ -209,15 +209,15 @@ namespace SOLRITRA.Web.Controllers
                 {
                     if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     {
-                        return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     }
                     else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     {
-                        return RedirectToAction("Unknown", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("Unknown", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     }
                     else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     {
-                        return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     }
                     else
                     {
@@ -342,15 +342,15 @@ namespace SOLRITRA.Web.Controllers
                 {
                     if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     {
-                        return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     }
                     else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     {
-                        return RedirectToAction("Unknown", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("Unknown", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     }
                     else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     {
-                        return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     }
                     else
                     {
@@ -465,15 +465,15 @@ namespace SOLRITRA.Web.Controllers
                 {
                     if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     {
-                        return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     }
                     else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     {
-                        return RedirectToAction("Unknown", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("Unknown", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     }
                     else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     {
-                        return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                     }
                     else
                     {
@@ -537,15 +537,15 @@ namespace SOLRITRA.Web.Controllers
             {
                 if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
                 else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction("Unknown", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unknown", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
                 else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
                 else
                 {
@@ -590,15 +590,15 @@ namespace SOLRITRA.Web.Controllers
             {
                 if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
                 else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction("Unknown", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unknown", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
                 else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
                 else
                 {
@@ -658,15 +658,15 @@ namespace SOLRITRA.Web.Controllers
             {
                 if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
                 else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction("Unknown", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unknown", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
                 else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
                 else
                 {
@@ -719,15 +719,15 @@ namespace SOLRITRA.Web.Controllers
             {
                 if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
                 else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction("Unknown", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unknown", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
                 else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
                 else
                 {
@@ -789,15 +789,15 @@ namespace SOLRITRA.Web.Controllers
             {
                 if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("PermissionDenied", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
                 else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction("Unknown", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unknown", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
                 else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Sts = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unauthenticated", "Error", new { Msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 }
                 else
                 {

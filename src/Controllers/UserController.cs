@@ -144,23 +144,23 @@ namespace SOLRITRA.Web.Controllers
                         }
                         else
                         {
-                            return RedirectToAction("List", "User", new { tag = "Invalid", Status = $"{getuser.Error.Message}" });
+                            return RedirectToAction("List", "User", new { msg = "Invalid", Status = $"{getuser.Error.Message}" });
                         }
                     }
                 }
                 catch (RpcException ex)
                 {
                     if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                        return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                        return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                        return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else
-                        return RedirectToAction("List", "User", new { tag = "Invalid", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
+                        return RedirectToAction("List", "User", new { msg = "Invalid", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
                 }
             }
 
@@ -250,30 +250,30 @@ namespace SOLRITRA.Web.Controllers
                             var Status = $"{reply.Response}";
                             var IsOk = reply.IsOk;
 
-                            return RedirectToAction("Add", new { tag = "Success", Status = $"{Status}" });
+                            return RedirectToAction("Add", new { msg = "Success", Status = $"{Status}" });
                         }
                         else
                         {
                             var Status = $"(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
                             var IsOk = reply.IsOk;
 
-                            return RedirectToAction("List", new { tag = "Invalid", Status = $"{Status}" });
+                            return RedirectToAction("List", new { msg = "Invalid", Status = $"{Status}" });
                         }
                     }
                 }
                 catch (RpcException ex)
                 {
                     if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                        return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                        return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                        return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else
-                        return RedirectToAction("Add", "User", new { tag = "Invalid", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
+                        return RedirectToAction("Add", "User", new { msg = "Invalid", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
                 }
 
             }
@@ -353,30 +353,30 @@ namespace SOLRITRA.Web.Controllers
                             var Status = $"{reply.Response}";
                             var IsOk = reply.IsOk;
 
-                            return RedirectToAction("List", new { tag = "Update", Status = $"{Status}" });
+                            return RedirectToAction("List", new { msg = "Update", Status = $"{Status}" });
                         }
                         else
                         {
                             var Status = $"(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
                             var IsOk = reply.IsOk;
 
-                            return RedirectToAction("Add", new { tag = "Invalid", Status = $"{Status}" });
+                            return RedirectToAction("Add", new { msg = "Invalid", Status = $"{Status}" });
                         }
                     }
                 }
                 catch (RpcException ex)
                 {
                     if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                        return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                        return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                        return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else
-                        return RedirectToAction("Add", "User", new { tag = "Invalid", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
+                        return RedirectToAction("Add", "User", new { msg = "Invalid", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
 
                 }
 
@@ -449,16 +449,16 @@ namespace SOLRITRA.Web.Controllers
             catch (RpcException ex)
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                    return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                    return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                    return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                 else
-                    return RedirectToAction("List", "User", new { tag = "Invalid", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
+                    return RedirectToAction("List", "User", new { msg = "Invalid", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
 
             }
         }
@@ -490,29 +490,29 @@ namespace SOLRITRA.Web.Controllers
                         Status = $"{reply.Response}";
                         IsOk = reply.IsOk;
 
-                        return RedirectToAction("List", new { tag = "Delete", Status = $"{Status}" });
+                        return RedirectToAction("List", new { msg = "Delete", Status = $"{Status}" });
                     }
 
                     Status = $"(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
                     IsOk = reply.IsOk;
 
-                    return RedirectToAction("List", new { tag = "Invalid", Status = $"{Status}" });
+                    return RedirectToAction("List", new { msg = "Invalid", Status = $"{Status}" });
 
                 }
             }
             catch (RpcException ex)
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                    return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                    return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                    return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                 else
-                    return RedirectToAction("List", "Residence", new { tag = "Invalid", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
+                    return RedirectToAction("List", "Residence", new { msg = "Invalid", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
             }
         }
         #endregion
