@@ -82,7 +82,7 @@ namespace SOLRITRA.Web.Controllers
                         }
                         else
                         {
-                            return RedirectToAction("List", "User", new { Invalid = reply.Error.Message });
+                            return RedirectToAction("List", "User", new { msg = "Invalid", Status = reply.Error.Message });
                         }
                     }
                 }
@@ -90,17 +90,17 @@ namespace SOLRITRA.Web.Controllers
                 {
                     if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     {
-                        return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     {
-                        return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     {
-                        return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    return RedirectToAction("List", "Checkpoint", new { Invalid = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
+                    return RedirectToAction("List", "Checkpoint", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
                 }
             }
 
@@ -141,14 +141,14 @@ namespace SOLRITRA.Web.Controllers
                             string Status = reply.Response;
                             bool IsOk = reply.IsOk;
 
-                            return RedirectToAction("Add", new { Success = Status });
+                            return RedirectToAction("Add", new { msg = "Success", Status });
                         }
                         else
                         {
                             string Status = "(Error :" + reply.Error.Code.ToString() + ".) " + reply.Error.Message;
                             bool IsOk = reply.IsOk;
 
-                            return RedirectToAction("List", new { Invalid = Status });
+                            return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                         }
                     }
                 }
@@ -156,17 +156,17 @@ namespace SOLRITRA.Web.Controllers
                 {
                     if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     {
-                        return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     {
-                        return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     {
-                        return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    return RedirectToAction("Add", "ServiceProvider", new { Invalid = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
+                    return RedirectToAction("Add", "ServiceProvider", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
                 }
             }
             else
@@ -201,14 +201,14 @@ namespace SOLRITRA.Web.Controllers
                             string Status = reply.Response;
                             bool IsOk = reply.IsOk;
 
-                            return RedirectToAction("List", new { Update = Status });
+                            return RedirectToAction("List", new { msg = "Update", Status });
                         }
                         else
                         {
                             string Status = "(Error :" + reply.Error.Code.ToString() + ".) " + reply.Error.Message;
                             bool IsOk = reply.IsOk;
 
-                            return RedirectToAction("Add", new { Invalid = Status });
+                            return RedirectToAction("Add", new { msg = "Invalid", Status = Status });
                         }
                     }
                 }
@@ -216,17 +216,17 @@ namespace SOLRITRA.Web.Controllers
                 {
                     if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     {
-                        return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     {
-                        return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     {
-                        return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     }
-                    return RedirectToAction("Add", "ServiceProvider", new { Invalid = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
+                    return RedirectToAction("Add", "ServiceProvider", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
                 }
             }
         }
@@ -277,17 +277,17 @@ namespace SOLRITRA.Web.Controllers
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                return RedirectToAction("List", "ServiceProvider", new { Invalid = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
+                return RedirectToAction("List", "ServiceProvider", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
             }
            
 
@@ -395,17 +395,17 @@ namespace SOLRITRA.Web.Controllers
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                return RedirectToAction("List", "ServiceProvider", new { Invalid = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
+                return RedirectToAction("List", "ServiceProvider", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
             }
 
 
@@ -459,17 +459,17 @@ namespace SOLRITRA.Web.Controllers
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                return RedirectToAction("List", "Residence", new { Invalid = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
+                return RedirectToAction("List", "Residence", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
             }
 
 
@@ -504,7 +504,7 @@ namespace SOLRITRA.Web.Controllers
                         string Status = reply.Response;
                         bool IsOk = reply.IsOk;
 
-                        return RedirectToAction("List", new { Delete = Status });
+                        return RedirectToAction("List", new { msg = "Delete", Status });
 
 
                     }
@@ -513,7 +513,7 @@ namespace SOLRITRA.Web.Controllers
                         string Status = "(Error :" + reply.Error.Code.ToString() + ".) " + reply.Error.Message;
                         bool IsOk = reply.IsOk;
 
-                        return RedirectToAction("List", new { Invalid = Status });
+                        return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                     }
                 }
 
@@ -522,17 +522,17 @@ namespace SOLRITRA.Web.Controllers
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                return RedirectToAction("List", "ServiceProvider", new { Invalid = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
+                return RedirectToAction("List", "ServiceProvider", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
             }
 
         }
@@ -561,13 +561,12 @@ namespace SOLRITRA.Web.Controllers
                     {
                         {
                             byte[] bytes = residenceDoc.Proof.ToByteArray();
-                            String img = Convert.ToBase64String(bytes);
-                            return File("data:image;base64," + img, "image/jpeg", "Proof");
+                            return File(bytes, "image/jpeg", "Proof");
                         }
                     }
                     else
                     {
-                        return RedirectToAction("List", "CheckList", new { Invalid = residenceDoc?.Error?.Message });
+                        return RedirectToAction("CheckList", new { msg = "Invalid", Status = residenceDoc?.Error?.Message });
                     }
 
                 }
@@ -576,17 +575,17 @@ namespace SOLRITRA.Web.Controllers
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 }
-                return RedirectToAction("List", "Residence", new { Invalid = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
+                return RedirectToAction("List", "Residence", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
             }
            
         }

@@ -89,7 +89,7 @@ namespace SOLRITRA.Web.Controllers
                     }
                     else
                     {
-                        return RedirectToAction("List", "Technician", new { Invalid = Reply.Error.Message });
+                        return RedirectToAction("List", "Technician", new { msg = "Invalid", Status = Reply.Error.Message });
                     }
                 }
                 catch (RpcException ex)
@@ -97,13 +97,13 @@ namespace SOLRITRA.Web.Controllers
                     switch (ex.Status.StatusCode)
                     {
                         case Grpc.Core.StatusCode.PermissionDenied:
-                            return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                            return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                         case Grpc.Core.StatusCode.Unknown:
-                            return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                            return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                         case Grpc.Core.StatusCode.Unauthenticated:
-                            return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                            return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                         default:
-                            return RedirectToAction("List", "User", new { Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
+                            return RedirectToAction("List", "User", new { msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
                     }
                 }
             }
@@ -154,13 +154,13 @@ namespace SOLRITRA.Web.Controllers
                     {
                         string Status = Reply.Response;
                         var IsOk = Reply.IsOk;
-                        return RedirectToAction("Add", new { Success = Status });
+                        return RedirectToAction("Add", new { msg = "Success", Status });
                     }
                     else
                     {
                         string Status = "(Error :" + Reply.Error.Code + ".) " + Reply.Error.Message;
                         var IsOk = Reply.IsOk;
-                        return RedirectToAction("List", new { Invalid = Status });
+                        return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                     }
                 }
                 else
@@ -200,13 +200,13 @@ namespace SOLRITRA.Web.Controllers
                     {
                         string Status = Reply.Response;
                         var IsOk = Reply.IsOk;
-                        return RedirectToAction("List", new { Update = Status });
+                        return RedirectToAction("List", new { msg = "Update", Status });
                     }
                     else
                     {
                         string Status = "(Error :" + Reply.Error.Code + ".) " + Reply.Error.Message;
                         var IsOk = Reply.IsOk;
-                        return RedirectToAction("Add", new { Invalid = Status });
+                        return RedirectToAction("Add", new { msg = "Invalid", Status = Status });
                     }
                 }      
             }
@@ -214,13 +214,13 @@ namespace SOLRITRA.Web.Controllers
             {
                 switch (ex.Status.StatusCode)
                 {   case Grpc.Core.StatusCode.PermissionDenied:
-                        return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                        return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     case Grpc.Core.StatusCode.Unknown:
-                        return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                        return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     case Grpc.Core.StatusCode.Unauthenticated:
-                        return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                        return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     default:
-                        return RedirectToAction("Add", "Technician", new { Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
+                        return RedirectToAction("Add", "Technician", new { msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
                 }
             }
         }
@@ -305,13 +305,13 @@ namespace SOLRITRA.Web.Controllers
                 switch(ex.Status.StatusCode)
                 {
                     case Grpc.Core.StatusCode.PermissionDenied:
-                        return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                        return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     case Grpc.Core.StatusCode.Unknown:
-                        return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                        return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     case Grpc.Core.StatusCode.Unauthenticated:
-                        return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                        return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     default:
-                        return RedirectToAction("List", "Technician", new { Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
+                        return RedirectToAction("List", "Technician", new { msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
                 }
             }
         }
@@ -331,20 +331,20 @@ namespace SOLRITRA.Web.Controllers
                 if (residenceDoc.Error == null)
                     return File(residenceDoc.Proof.ToByteArray(), "image/png", "Proof.png");
                 else
-                    return RedirectToAction("List", "Residence", new { Invalid = residenceDoc?.Error?.Message });
+                    return RedirectToAction("List", "Residence", new { msg = "Invalid", Status = residenceDoc?.Error?.Message });
             }
             catch (RpcException ex)
             {
                 switch (ex.Status.StatusCode)
                 {
                     case Grpc.Core.StatusCode.PermissionDenied:
-                        return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                        return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     case Grpc.Core.StatusCode.Unknown:
-                        return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                        return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     case Grpc.Core.StatusCode.Unauthenticated:
-                        return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                        return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     default:
-                        return RedirectToAction("List", "Technician", new { Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
+                        return RedirectToAction("List", "Technician", new { msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
                 }
             }
         }
@@ -362,20 +362,20 @@ namespace SOLRITRA.Web.Controllers
                 if (residenceDoc.Error == null)
                     return File(residenceDoc.File.ToByteArray(), residenceDoc.FileType, residenceDoc.FileName);
                 else
-                    return RedirectToAction("List", "Technician", new { Invalid = residenceDoc?.Error?.Message });
+                    return RedirectToAction("List", "Technician", new { msg = "Invalid", Status = residenceDoc?.Error?.Message });
             }
             catch (RpcException ex)
             {
                 switch (ex.Status.StatusCode)
                 {
                     case Grpc.Core.StatusCode.PermissionDenied:
-                        return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                        return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     case Grpc.Core.StatusCode.Unknown:
-                        return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                        return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     case Grpc.Core.StatusCode.Unauthenticated:
-                        return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                        return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     default:
-                        return RedirectToAction("List", "Residence", new { Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
+                        return RedirectToAction("List", "Residence", new { msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
                 }
             }
         }
@@ -397,13 +397,13 @@ namespace SOLRITRA.Web.Controllers
                 {
                     string Status = reply.Response;
                     var IsOk = reply.IsOk;
-                    return RedirectToAction("List", new { Delete = Status });
+                    return RedirectToAction("List", new { msg = "Delete", Status });
                 }
                 else
                 {
                     string Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
                     var IsOk = reply.IsOk;
-                    return RedirectToAction("List", new { Invalid = Status });
+                    return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                 }
             }
             catch (RpcException ex)
@@ -411,13 +411,13 @@ namespace SOLRITRA.Web.Controllers
                 switch (ex.Status.StatusCode)
                 {
                     case Grpc.Core.StatusCode.PermissionDenied:
-                        return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                        return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     case Grpc.Core.StatusCode.Unknown:
-                        return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                        return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     case Grpc.Core.StatusCode.Unauthenticated:
-                        return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                        return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     default:
-                        return RedirectToAction("List", "Technician", new { Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
+                        return RedirectToAction("List", "Technician", new { msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
                 }
             }
         }
@@ -439,13 +439,13 @@ namespace SOLRITRA.Web.Controllers
                 {
                     string Status = reply.Response;
                     var IsOk = reply.IsOk;
-                    return RedirectToAction("Add", new { Delete = Status, tId = tId });
+                    return RedirectToAction("Add", new { msg = "Delete", Status, tId = tId });
                 }
                 else
                 {
                     string Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
                     var IsOk = reply.IsOk;
-                    return RedirectToAction("Add", new { Invalid = Status, tId = tId });
+                    return RedirectToAction("Add", new { msg = "Invalid", Status = Status, tId = tId });
                 }
             }
             catch (RpcException ex)
@@ -453,13 +453,13 @@ namespace SOLRITRA.Web.Controllers
                 switch (ex.Status.StatusCode)
                 {
                     case Grpc.Core.StatusCode.PermissionDenied:
-                        return RedirectToAction("PermissionDenied", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                        return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     case Grpc.Core.StatusCode.Unknown:
-                        return RedirectToAction("Unknown", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                        return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     case Grpc.Core.StatusCode.Unauthenticated:
-                        return RedirectToAction("Unauthenticated", "Error", new { Error = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
+                        return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     default:
-                        return RedirectToAction("List", "Technician", new { Invalid = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
+                        return RedirectToAction("List", "Technician", new { msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
                 }
             }
         }
