@@ -1,0 +1,68 @@
+using Xunit;
+
+namespace SOLRITRA.Web.Tests
+{
+    [Collection("StandIn")]
+    public class FacilityBookingTests
+    {
+        private const string Pool = "44444444-4444-4444-4444-444444444401";
+        private const string Hall = "44444444-4444-4444-4444-444444444402";
+        private readonly StandIn standIn;
+
+        public FacilityBookingTests(StandIn standIn)
+        {
+            this.standIn = standIn;
+        }
+
+        private static string Filter(string facility, string status)
+        {
+            return $"/FacilityBooking/List?byFilter=true&FromDate=&ToDate=&UserId={Guid.Empty}&FacilityId={facility}&ListStatus={status}";
+        }
+
+        [Fact]
+        public async Task TheFilterKeepsTheBookingsOfTheFacilityAndStatus()
+        {
+            HttpClient browser = await standIn.Manager();
+
+            string pending = await browser.Page(Filter(Pool, "Pending"));
+            string block = await browser.Page(Filter(Pool, "Block"));
+
+            Assert.Contains("fbId=88888888-8888-8888-8888-888888888801", pending);
+            Assert.Contains("<td>Ahmad Rahman</td>", pending);
+            Assert.DoesNotContain("fbId=88888888-8888-8888-8888-888888888802", pending);
+            Assert.DoesNotContain("fbId=88888888-8888-8888-8888-888888888801", block);
+        }
+
+        [Fact]
+        public async Task ApprovingABookingMakesItActive()
+        {
+            HttpClient browser = await standIn.Manager();
+
+            string list = await browser.Page("/FacilityBooking/StatusUpdateFacilityBooking?fbId=88888888-8888-8888-8888-888888888802&status=Active");
+            string active = await browser.Page(Filter(Hall, "Active"));
+
+            Assert.Contains("Facility booking set to Active.", list);
+            Assert.Contains("fbId=88888888-8888-8888-8888-888888888802", active);
+        }
+
+        [Fact]
+        public async Task ApprovingAMissingBookingSaysSo()
+        {
+            string list = await (await standIn.Manager()).Page($"/FacilityBooking/StatusUpdateFacilityBooking?fbId={Guid.NewGuid()}&status=Active");
+
+            Assert.Contains("Facility booking not found.", list);
+        }
+
+        [Fact]
+        public async Task DeletingABookingRemovesIt()
+        {
+            HttpClient browser = await standIn.Manager();
+
+            string list = await browser.Page("/FacilityBooking/DeleteFacilityBooking?fbId=88888888-8888-8888-8888-888888888803");
+            string all = await browser.Page(Filter(Guid.Empty.ToString(), "Snull"));
+
+            Assert.Contains("Facility booking deleted.", list);
+            Assert.DoesNotContain("88888888-8888-8888-8888-888888888803", all);
+        }
+    }
+}

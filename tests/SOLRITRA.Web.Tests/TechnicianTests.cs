@@ -1,0 +1,108 @@
+using Google.Protobuf;
+using Xunit;
+
+namespace SOLRITRA.Web.Tests
+{
+    [Collection("StandIn")]
+    public class TechnicianTests
+    {
+        private const string Hafiz = "66666666-6666-6666-6666-666666666606";
+        private static readonly byte[] Licence = "licence text"u8.ToArray();
+        private static readonly byte[] Certificate = "%PDF-1.4 certificate"u8.ToArray();
+        private readonly StandIn standIn;
+
+        public TechnicianTests(StandIn standIn)
+        {
+            this.standIn = standIn;
+        }
+
+        /// <summary>
+        /// Adds a technician with a licence and a certificate and returns its id.
+        /// </summary>
+        private static async Task<string> AddTechnician(HttpClient browser, string jobTitle, string status, string priority)
+        {
+            await browser.PostFiles("/Technician/Add",
+                new[] { ("TechnicianId", Guid.Empty.ToString()), ("TechnicianUserId", Hafiz), ("JobTitle", jobTitle), ("Description", "Wiring"),
+                    ("TechStatus", status), ("Priorities", priority) },
+                ("TechnicianDocs", "licence.txt", "text/plain", Licence), ("TechnicianDocs", "certificate.pdf", "application/pdf", Certificate));
+            return (await browser.Page("/Technician/List?byFilter=true")).IdInRow(jobTitle, "/Technician/Add?tId=");
+        }
+
+        [Fact]
+        public async Task AddingATechnicianKeepsItsTwoDocuments()
+        {
+            HttpClient browser = await standIn.Manager();
+            string jobTitle = "Electrician " + Guid.NewGuid().ToString("N")[..6];
+
+            string id = await AddTechnician(browser, jobTitle, "Active", "High");
+            string form = await browser.Page($"/Technician/Add?tId={id}");
+
+            Assert.Contains("Edit technician Hafiz Osman", form);
+            Assert.Contains("<td>licence.txt</td>", form);
+            Assert.Contains("<td>certificate.pdf</td>", form);
+        }
+
+        [Fact]
+        public async Task ADocumentIsViewedAndAnotherDeletedOnItsOwn()
+        {
+            HttpClient browser = await standIn.Manager();
+            string id = await AddTechnician(browser, "Plumber " + Guid.NewGuid().ToString("N")[..6], "Active", "Medium");
+            string form = await browser.Page($"/Technician/Add?tId={id}");
+            string licence = form.IdInRow("licence.txt", "/Technician/ViewDocument?id=");
+            string certificate = form.IdInRow("certificate.pdf", "/Technician/ViewDocument?id=");
+
+            HttpResponseMessage viewed = await browser.GetAsync($"/Technician/ViewDocument?id={licence}");
+            string after = await browser.Page($"/Technician/DeleteTechnicianDocument?tdId={certificate}&tId={id}");
+
+            Assert.Equal(Licence, await viewed.Content.ReadAsByteArrayAsync());
+            Assert.Equal("text/plain", viewed.Content.Headers.ContentType.MediaType);
+            Assert.Contains("Document deleted.", after);
+            Assert.Contains("<td>licence.txt</td>", after);
+            Assert.DoesNotContain("certificate.pdf", after);
+        }
+
+        [Fact]
+        public async Task TheFilterKeepsTheTechniciansOfThePriorityAndStatus()
+        {
+            HttpClient browser = await standIn.Manager();
+            string high = "Painter " + Guid.NewGuid().ToString("N")[..6], low = "Gardener " + Guid.NewGuid().ToString("N")[..6];
+            await AddTechnician(browser, high, "Active", "High");
+            await AddTechnician(browser, low, "Block", "Low");
+
+            string page = await browser.Page($"/Technician/List?byFilter=true&FromDate=&ToDate=&TechnicianUserId={Guid.Empty}&Priorities=High&TechStatus=Active");
+
+            Assert.Contains(high, page);
+            Assert.DoesNotContain(low, page);
+        }
+
+        [Fact]
+        public async Task TheProofDownloadsByteForByte()
+        {
+            HttpClient browser = await standIn.Manager();
+            string id = await AddTechnician(browser, "Welder " + Guid.NewGuid().ToString("N")[..6], "Active", "Low");
+            byte[] proof = { 0x89, (byte)'P', (byte)'N', (byte)'G', 1, 2, 3 };
+            // The technician's mobile app sends the proof image; no page does.
+            var technician = standIn.Store.Technicians.Find(id);
+            technician.Proof = ByteString.CopyFrom(proof);
+            standIn.Store.Technicians.Update(technician);
+
+            HttpResponseMessage response = await browser.GetAsync($"/Technician/GetDocumentById?id={id}");
+
+            Assert.Equal(proof, await response.Content.ReadAsByteArrayAsync());
+            Assert.Equal("image/png", response.Content.Headers.ContentType.MediaType);
+        }
+
+        [Fact]
+        public async Task DeletingATechnicianRemovesIt()
+        {
+            HttpClient browser = await standIn.Manager();
+            string jobTitle = "Cleaner " + Guid.NewGuid().ToString("N")[..6];
+            string id = await AddTechnician(browser, jobTitle, "Active", "Low");
+
+            string list = await browser.Page($"/Technician/DeleteTechnician?tId={id}");
+
+            Assert.Contains("Technician deleted.", list);
+            Assert.DoesNotContain(jobTitle, await browser.Page("/Technician/List?byFilter=true"));
+        }
+    }
+}
