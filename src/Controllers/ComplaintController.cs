@@ -100,26 +100,26 @@ namespace SOLRITRA.Web.Controllers
                     }
                     else
                     {
-                        return RedirectToAction("List", "User", new { Invalid = reply.Error.Message });
+                        return RedirectToAction("List", "User", new { msg = "Invalid", Status = reply.Error.Message });
                     }
                 }
                 catch (RpcException e)
                 {
                     if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                     {
-                        return RedirectToAction("PermissionDenied", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
+                        return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                     }
                     else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                     {
-                        return RedirectToAction("Unknown", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
+                        return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                     }
                     else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     {
-                        return RedirectToAction("Unauthenticated", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
+                        return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                     }
                     else
                     {
-                        return RedirectToAction("List", "User", new { Invalid = e.Status.Detail + " (" + e.Status.StatusCode + ") Internal Server Error." });
+                        return RedirectToAction("List", "User", new { msg = "Invalid", Status = e.Status.Detail + " (" + e.Status.StatusCode + ") Internal Server Error." });
                     }
                 }
             }
@@ -180,7 +180,7 @@ namespace SOLRITRA.Web.Controllers
                     {
                         var Status = reply.Response;
                         var IsOk = reply.IsOk;
-                        return RedirectToAction("Add", new { Success = Status });
+                        return RedirectToAction("Add", new { msg = "Success", Status = Status });
                     }
                     else
                     {
@@ -189,7 +189,7 @@ namespace SOLRITRA.Web.Controllers
                         // false.
                         var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
                         var IsOk = reply.IsOk;
-                        return RedirectToAction("List", new { Invalid = Status });
+                        return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                     }
                 }
                 else
@@ -233,13 +233,13 @@ namespace SOLRITRA.Web.Controllers
                     {
                         var Status = reply.Response;
                         var IsOk = reply.IsOk;
-                        return RedirectToAction("List", new { Update = Status });
+                        return RedirectToAction("List", new { msg = "Update", Status = Status });
                     }
                     else
                     {
                         var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
                         var IsOk = reply.IsOk;
-                        return RedirectToAction("Add", new { Invalid = Status });
+                        return RedirectToAction("Add", new { msg = "Invalid", Status = Status });
                     }
                 }
             }
@@ -247,19 +247,19 @@ namespace SOLRITRA.Web.Controllers
             {
                 if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction("PermissionDenied", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
                 else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction("Unknown", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
                 else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction("Unauthenticated", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
                 else
                 {
-                    return RedirectToAction("Add", "Complaint", new { Invalid = e.Status.Detail + " (" + e.Status.StatusCode + ") Internal Server Error." });
+                    return RedirectToAction("Add", "Complaint", new { msg = "Invalid", Status = e.Status.Detail + " (" + e.Status.StatusCode + ") Internal Server Error." });
                 }
             }
         }
@@ -357,19 +357,19 @@ namespace SOLRITRA.Web.Controllers
             {
                 if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction("PermissionDenied", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
                 else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction("Unknown", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
                 else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction("Unauthenticated", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
                 else
                 {
-                    return RedirectToAction("List", "Complaint", new { Invalid = e.Status.Detail + " (" + e.Status.StatusCode + ") Internal Server Error." });
+                    return RedirectToAction("List", "Complaint", new { msg = "Invalid", Status = e.Status.Detail + " (" + e.Status.StatusCode + ") Internal Server Error." });
                 }
             }
         }
@@ -434,26 +434,26 @@ namespace SOLRITRA.Web.Controllers
                 {
                     // The null-conditional operators allow a missing message, in which case the
                     // list opens with an empty Invalid value.
-                    return RedirectToAction("List", "Complaint", new { Invalid = ComplaintDoc?.Error?.Message });
+                    return RedirectToAction("List", "Complaint", new { msg = "Invalid", Status = ComplaintDoc?.Error?.Message });
                 }
             }
             catch (RpcException e)
             {
                 if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction("PermissionDenied", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
                 else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction("Unknown", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
                 else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction("Unauthenticated", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
                 else
                 {
-                    return RedirectToAction("List", "Complaint", new { Invalid = e.Status.Detail + " (" + e.Status.StatusCode + ") Internal Server Error." });
+                    return RedirectToAction("List", "Complaint", new { msg = "Invalid", Status = e.Status.Detail + " (" + e.Status.StatusCode + ") Internal Server Error." });
                 }
             }
         }
@@ -478,7 +478,7 @@ namespace SOLRITRA.Web.Controllers
                 {
                     var Status = reply.Response;
                     var IsOk = reply.IsOk;
-                    return RedirectToAction("List", new { Delete = Status });
+                    return RedirectToAction("List", new { msg = "Delete", Status = Status });
                 }
                 else
                 {
@@ -486,26 +486,26 @@ namespace SOLRITRA.Web.Controllers
                     // whenever IsOk is false.
                     var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
                     var IsOk = reply.IsOk;
-                    return RedirectToAction("List", new { Invalid = Status });
+                    return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                 }
             }
             catch (RpcException e)
             {
                 if (e.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
                 {
-                    return RedirectToAction("PermissionDenied", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
                 else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
                 {
-                    return RedirectToAction("Unknown", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
                 else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 {
-                    return RedirectToAction("Unauthenticated", "Error", new { Error = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode + ")" });
                 }
                 else
                 {
-                    return RedirectToAction("List", "Complaint", new { Invalid = e.Status.Detail + " (" + e.Status.StatusCode + ") Internal Server Error." });
+                    return RedirectToAction("List", "Complaint", new { msg = "Invalid", Status = e.Status.Detail + " (" + e.Status.StatusCode + ") Internal Server Error." });
                 }
             }
         }

@@ -76,15 +76,15 @@ namespace SOLRITRA.Web.Controllers
                     }
                     else
                     {
-                        return RedirectToAction("List", "User", new { Invalid = docBanner.Error.Message });
+                        return RedirectToAction("List", "User", new { msg = "Invalid", Status = docBanner.Error.Message });
                     }
                 }
                 catch (RpcException ex)
                 {
-                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                    else { return RedirectToAction("List", "User", new { Invalid = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
+                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                    else { return RedirectToAction("List", "User", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
                 }
             }
             return View(docBannerVM);
@@ -141,21 +141,21 @@ namespace SOLRITRA.Web.Controllers
                     {
                         string Status = reply.Response;
                         bool IsOk = reply.IsOk;
-                        return RedirectToAction("Add", new { Success = Status });
+                        return RedirectToAction("Add", new { msg = "Success", Status = Status });
                     }
                     else
                     {
                         string Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
                         bool IsOk = reply.IsOk;
-                        return RedirectToAction("List", new { Invalid = Status });
+                        return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                     }
                 }
                 catch (RpcException ex)
                 {
-                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                    else { return RedirectToAction("Add", "DocBanner", new { Invalid = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
+                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                    else { return RedirectToAction("Add", "DocBanner", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
                 }
                 #endregion Connection
             }
@@ -204,21 +204,21 @@ namespace SOLRITRA.Web.Controllers
                     {
                         string Status = reply.Response;
                         bool IsOk = reply.IsOk;
-                        return RedirectToAction("List", new { Update = Status });
+                        return RedirectToAction("List", new { msg = "Update", Status = Status });
                     }
                     else
                     {
                         string Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
                         bool IsOk = reply.IsOk;
-                        return RedirectToAction("Add", new { Invalid = Status });
+                        return RedirectToAction("Add", new { msg = "Invalid", Status = Status });
                     }
                 }
                 catch (RpcException ex)
                 {
-                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                    else { return RedirectToAction("Add", "DocBanner", new { Invalid = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
+                    if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                    else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                    else { return RedirectToAction("Add", "DocBanner", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
                 }
                 #endregion Connection
             }
@@ -266,10 +266,10 @@ namespace SOLRITRA.Web.Controllers
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                else { return RedirectToAction("List", "DocBanner", new { Invalid = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                else { return RedirectToAction("List", "DocBanner", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
             }
         }
         [HttpGet]
@@ -292,14 +292,14 @@ namespace SOLRITRA.Web.Controllers
 
                     return File(docBannerDoc.File.ToByteArray(), docBannerDoc.FileType, docBannerDoc.FileName);
                 }
-                else { return RedirectToAction("List", "DocBanner", new { Invalid = docBannerDoc?.Error?.Message }); }
+                else { return RedirectToAction("List", "DocBanner", new { msg = "Invalid", Status = docBannerDoc?.Error?.Message }); }
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                else { return RedirectToAction("List", "DocBanner", new { Invalid = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                else { return RedirectToAction("List", "DocBanner", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
             }
         }
         [HttpGet]
@@ -321,21 +321,21 @@ namespace SOLRITRA.Web.Controllers
                 {
                     string Status = reply.Response;
                     bool IsOk = reply.IsOk;
-                    return RedirectToAction("List", new { Delete = Status });
+                    return RedirectToAction("List", new { msg = "Delete", Status = Status });
                 }
                 else
                 {
                     string Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
                     bool IsOk = reply.IsOk;
-                    return RedirectToAction("List", new { Invalid = Status });
+                    return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                 }
             }
             catch (RpcException ex)
             {
-                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                else { return RedirectToAction("List", "DocBanner", new { Invalid = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
+                else { return RedirectToAction("List", "DocBanner", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
             }
         }
     }
