@@ -1,7 +1,7 @@
 // Stand-in backend: the in-memory store behind every service. At start it loads data.json: the
-// records only the residents' and guards' mobile app makes (visitors, facility bookings,
-// checkpoint visits, unit requests), with the residence, buildings, units, facilities,
-// checkpoints and users they belong to.
+// records only the residents', guards' and technicians' mobile app makes (visitors, facility
+// bookings, checkpoint visits, unit requests, a technician's proof image), with the residence,
+// buildings, units, facilities, checkpoints and users they belong to.
 using System.Collections.Concurrent;
 using System.Text.Json;
 using Google.Protobuf;
@@ -73,6 +73,7 @@ namespace SOLRITRA.Backend
             Load(root, "FacilityBookings", FacilityBookings);
             Load(root, "Checkpoints", Checkpoints);
             Load(root, "CheckpointVisits", CheckpointVisits);
+            Load(root, "Technicians", Technicians);
             foreach (JsonProperty password in root.GetProperty("Passwords").EnumerateObject())
             {
                 Passwords[password.Name] = password.Value.GetString();

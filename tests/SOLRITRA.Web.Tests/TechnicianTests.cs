@@ -1,4 +1,3 @@
-using Google.Protobuf;
 using Xunit;
 
 namespace SOLRITRA.Web.Tests
@@ -79,14 +78,10 @@ namespace SOLRITRA.Web.Tests
         public async Task TheProofDownloadsByteForByte()
         {
             HttpClient browser = await standIn.Manager();
-            string id = await AddTechnician(browser, "Welder " + Guid.NewGuid().ToString("N")[..6], "Active", "Low");
-            byte[] proof = { 0x89, (byte)'P', (byte)'N', (byte)'G', 1, 2, 3 };
-            // The technician's mobile app sends the proof image; no page does.
-            var technician = standIn.Store.Technicians.Find(id);
-            technician.Proof = ByteString.CopyFrom(proof);
-            standIn.Store.Technicians.Update(technician);
+            // The technician's mobile app sends the proof image, so the data file's technician has one.
+            byte[] proof = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8/5+hHgAHggJ/PchI7wAAAABJRU5ErkJggg==");
 
-            HttpResponseMessage response = await browser.GetAsync($"/Technician/GetDocumentById?id={id}");
+            HttpResponseMessage response = await browser.GetAsync("/Technician/GetDocumentById?id=bbbbbbbb-bbbb-bbbb-bbbb-bbbbbbbbbb01");
 
             Assert.Equal(proof, await response.Content.ReadAsByteArrayAsync());
             Assert.Equal("image/png", response.Content.Headers.ContentType.MediaType);
