@@ -64,11 +64,11 @@ namespace SOLRITRA.Web.Controllers
                 catch (RpcException ex)
                 {
                     if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                        return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                        return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                        return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                        return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                     return RedirectToAction("List", "User", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
                 }
@@ -167,11 +167,11 @@ namespace SOLRITRA.Web.Controllers
             catch (RpcException ex)
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                    return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                    return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                    return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                 return RedirectToAction("Add", "Technician", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
             }
@@ -220,11 +220,11 @@ namespace SOLRITRA.Web.Controllers
             catch (RpcException ex)
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                    return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                    return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                    return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                 return RedirectToAction("Add", "Technician", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
             }
@@ -272,11 +272,11 @@ namespace SOLRITRA.Web.Controllers
             catch (RpcException ex)
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                    return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                    return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                    return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                 return RedirectToAction("Add", "Technician", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
             }
@@ -321,11 +321,11 @@ namespace SOLRITRA.Web.Controllers
             catch (RpcException ex)
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                    return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                    return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                    return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                 return RedirectToAction("List", "Technician", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
             }
@@ -390,11 +390,11 @@ namespace SOLRITRA.Web.Controllers
             catch (RpcException ex)
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                    return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                    return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                    return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                 return RedirectToAction("List", "Technician", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
             }
@@ -429,11 +429,11 @@ namespace SOLRITRA.Web.Controllers
             catch (RpcException ex)
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                    return RedirectToAction("PermissionDenied", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                    return RedirectToAction("Unknown", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                    return RedirectToAction("Unauthenticated", "Error", new { Error = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                 return RedirectToAction("List", "Technician", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
 

@@ -342,7 +342,7 @@ public class UnitController : Controller
                     var IsOk = reply.IsOk;
                     if (unit.FromRequest == "yes")
                     {
-                        return RedirectToAction("Add", "Accounts", new { unitId = unit.UnitId });
+                        return RedirectToAction("Add", "Accounts", new { uId = unit.UnitId });
                     }
                     else
                     {
@@ -601,7 +601,7 @@ public class UnitController : Controller
             }
             else
             {
-                return RedirectToAction("ViewUnit", "Facility", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode + ") Internal Server Error.", bId });
+                return RedirectToAction("ViewUnit", "Unit", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode + ") Internal Server Error.", bId });
             }
         }
     }
@@ -652,7 +652,7 @@ public class UnitController : Controller
             }
             else
             {
-                return RedirectToAction("ViewBuilding", "Facility", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode + ") Internal Server Error.", rId });
+                return RedirectToAction("ViewBuilding", "Unit", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode + ") Internal Server Error.", rId });
             }
         }
     }
