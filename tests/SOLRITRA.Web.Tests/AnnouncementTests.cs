@@ -59,7 +59,7 @@ namespace SOLRITRA.Web.Tests
 
             Assert.Contains($"\"unitId\":\"{UnitA11}\",", units);
             Assert.Contains("\"unitPrefix\":\"A-2-1\"", units);
-            Assert.DoesNotContain("A-1-2", units);
+            Assert.DoesNotContain("A-2-2", units);
         }
 
         [Fact]

@@ -88,7 +88,7 @@ namespace SOLRITRA.Web.Tests
             string units = await (await browser.Post("/Complaint/AjaxMethod", ("buildingId", "33333333-3333-3333-3333-33333333333a"))).Content.ReadAsStringAsync();
 
             Assert.Contains("\"unitPrefix\":\"A-1-1\"", units);
-            Assert.DoesNotContain("A-1-2", units);
+            Assert.DoesNotContain("A-2-2", units);
         }
 
         [Fact]

@@ -21,13 +21,13 @@ namespace SOLRITRA.Web.Tests
         /// A new active residence with two buildings of 2 floors and 2 units a floor, prefixed
         /// prefix + "1" and prefix + "2": the residence's id and the buildings' ids.
         /// </summary>
-        internal static async Task<(string Residence, string[] Buildings)> NewResidence(StandIn standIn, HttpClient browser, string prefix)
+        internal static async Task<(string Residence, string[] Buildings)> NewResidence(HttpClient browser, string prefix)
         {
             var buildings = new List<string>();
             foreach (string name in new[] { prefix + "1", prefix + "2" })
             {
                 await browser.Post("/Building/Add", ("BuildingName", "Block " + name), ("BuildingPrefix", name), ("TotalFloor", "2"), ("UnitPerFloor", "2"), ("Description", ""), ("Status", "Active"));
-                buildings.Add(standIn.Store.Buildings.All().Single(b => b.BuildingName == "Block " + name).BuildingId);
+                buildings.Add((await browser.Page("/Building/List")).IdInRow($"<td>Block {name}</td>", "/Building/Add?bId="));
             }
             var fields = new List<(string, string)> { ("ResidenceName", "Residence " + prefix), ("Status", "Active"), ("Management", "22222222-2222-2222-2222-222222222222") };
             fields.AddRange(new[] { "PhoneNumber", "OfficeNumber", "EmailAddress", "Address1", "Address2", "City", "ZipCode", "Country", "Description", "SubscriptionStart", "SubscriptionEnd" }.Select(f => (f, "")));
@@ -69,7 +69,7 @@ namespace SOLRITRA.Web.Tests
         public async Task GeneratingTheUnitsOfBothBuildingsListsThemPerBuilding()
         {
             HttpClient browser = await standIn.Admin();
-            (string residence, string[] buildings) = await NewResidence(standIn, browser, "GN");
+            (string residence, string[] buildings) = await NewResidence(browser, "GN");
 
             string form = await browser.Page($"/Unit/View?rId={residence}");
             string first = await Generate(browser, residence, buildings[0], "GN1");
@@ -93,7 +93,7 @@ namespace SOLRITRA.Web.Tests
         public async Task AUnitAssignedAndSoldIsAmongTheSoldUnits()
         {
             HttpClient browser = await standIn.Admin();
-            (string residence, string[] buildings) = await NewResidence(standIn, browser, "AS");
+            (string residence, string[] buildings) = await NewResidence(browser, "AS");
             await Generate(browser, residence, buildings[0], "AS1");
             string unit = (await browser.Page($"/Unit/ViewUnit?bId={buildings[0]}")).IdInRow("AS1-1-2", "/Unit/Edit?uId=");
 
@@ -146,7 +146,7 @@ namespace SOLRITRA.Web.Tests
         public async Task DeletingAUnitRemovesItFromItsBuilding()
         {
             HttpClient browser = await standIn.Admin();
-            (string residence, string[] buildings) = await NewResidence(standIn, browser, "DU");
+            (string residence, string[] buildings) = await NewResidence(browser, "DU");
             await Generate(browser, residence, buildings[0], "DU1");
             string unit = (await browser.Page($"/Unit/ViewUnit?bId={buildings[0]}")).IdInRow("DU1-2-1", "/Unit/DeleteUnit?uId=");
 
@@ -161,7 +161,7 @@ namespace SOLRITRA.Web.Tests
         public async Task DeletingAllUnitsOfABuildingLeavesTheOtherBuildingsUnits()
         {
             HttpClient browser = await standIn.Admin();
-            (string residence, string[] buildings) = await NewResidence(standIn, browser, "DA");
+            (string residence, string[] buildings) = await NewResidence(browser, "DA");
             await Generate(browser, residence, buildings[0], "DA1");
             await Generate(browser, residence, buildings[1], "DA2");
 
