@@ -370,8 +370,6 @@ namespace SOLRITRA.Web.Controllers
 
 					if (response.Error != null)
 					{
-						this.HttpContext.Session.Clear();
-
 						this.HttpContext.Session.SetObject("accesstoken", response.AccessToken);
 						this.HttpContext.Session.SetObject("refreshtoken", response.RefreshToken);
 

@@ -56,6 +56,7 @@ public class InquiryController : Controller
                     InquiryVM.InquiryId = Guid.Parse(Inquiry.InquiryId);
                     InquiryVM.Question = Inquiry.Subject;
                     InquiryVM.Answer = Inquiry.Message;
+                    InquiryVM.Status = Inquiry.Status;
                 }
                 else
                 {

@@ -174,6 +174,7 @@ namespace SOLRITRA.Web.Controllers
                         JobTitle = technicianVM.JobTitle,
                         Description = technicianVM.Description,
                         Status = technicianVM.TechStatus,
+                        Priorities = technicianVM.Priorities,
                     };
                     if (technicianVM.TechnicianDocs != null)
                     {

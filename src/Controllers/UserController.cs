@@ -129,6 +129,7 @@ namespace SOLRITRA.Web.Controllers
                             userVM.AccountNumber = getuser.AccountNumber;
                             userVM.AccountHolderName = getuser.AccountHolderName;
                             userVM.ParkingLotNo = getuser.ParkingLotNo;
+                            userVM.Terms = getuser.Terms;
                             userVM.ResidenceId = Guid.Parse(getuser.ResidenceId);
                             userVM.ResidenceName = getuser.ResidenceName;
 
@@ -151,13 +152,13 @@ namespace SOLRITRA.Web.Controllers
                 catch (RpcException ex)
                 {
                     if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                        return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                        return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                        return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else
                         return RedirectToAction("List", "User", new { msg = "Invalid", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
@@ -264,13 +265,13 @@ namespace SOLRITRA.Web.Controllers
                 catch (RpcException ex)
                 {
                     if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                        return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                        return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                        return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else
                         return RedirectToAction("Add", "User", new { msg = "Invalid", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
@@ -367,13 +368,13 @@ namespace SOLRITRA.Web.Controllers
                 catch (RpcException ex)
                 {
                     if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                        return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                        return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                        return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                     else
                         return RedirectToAction("Add", "User", new { msg = "Invalid", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
@@ -449,13 +450,13 @@ namespace SOLRITRA.Web.Controllers
             catch (RpcException ex)
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                    return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                    return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                    return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                 else
                     return RedirectToAction("List", "User", new { msg = "Invalid", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
@@ -503,13 +504,13 @@ namespace SOLRITRA.Web.Controllers
             catch (RpcException ex)
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                    return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                    return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                    return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                 else
                     return RedirectToAction("List", "Residence", new { msg = "Invalid", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });

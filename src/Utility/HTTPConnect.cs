@@ -18,10 +18,10 @@ namespace SOLRITRA.Web.Utility
         /// </summary>
         public GrpcChannel Initial()
         {
-            // Null removes both size caps; otherwise received messages over 4 MB are rejected by
-            // default.
             // The backend's address is the setting SOLRITRA_BACKEND where it is set.
             string address = Environment.GetEnvironmentVariable("SOLRITRA_BACKEND") ?? "http://203.0.113.10:8088";
+            // Null removes both size caps; otherwise received messages over 4 MB are rejected by
+            // default.
             GrpcChannel c = GrpcChannel.ForAddress(address, new GrpcChannelOptions()
             {
                 MaxReceiveMessageSize = null,

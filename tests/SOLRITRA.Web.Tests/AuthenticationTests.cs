@@ -119,8 +119,10 @@ namespace SOLRITRA.Web.Tests
 
             HttpResponseMessage refreshed = await browser.GetAsync("/Authentication/RefreshToken");
             HttpResponseMessage signedOut = await standIn.Browser().GetAsync("/Authentication/RefreshToken");
+            string dashboard = await browser.Page("/Dashboard/Index");
 
             Assert.Equal("/Dashboard/Index?Success=Generated%20Successfully", refreshed.Headers.Location.OriginalString);
+            Assert.Contains("<li>Units: ", dashboard);
             Assert.Equal("/", signedOut.Headers.Location.OriginalString);
         }
     }

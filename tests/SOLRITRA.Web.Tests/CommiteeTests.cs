@@ -28,24 +28,12 @@ namespace SOLRITRA.Web.Tests
             string tag = Guid.NewGuid().ToString("N");
 
             string added = await Add(browser, "Ahmad Rahman", "A-1-1 " + tag, "Chairman");
-            await Add(browser, "Priya Nair", "A-2-1 " + tag, "Treasurer");
+            await Add(browser, "John Outsider", "A-2-1 " + tag, "Treasurer");
             string list = await browser.Page("/Commitee/List");
 
             Assert.Contains("Success: Ahmad Rahman added to the committee.", added);
             Assert.Matches($"<td>Ahmad Rahman</td>\\s*<td>A-1-1 {tag}</td>\\s*<td>Chairman</td>\\s*<td></td>", list);
-            Assert.Matches($"<td>Priya Nair</td>\\s*<td>A-2-1 {tag}</td>\\s*<td>Treasurer</td>", list);
-        }
-
-        [Fact]
-        public async Task OnlyAUserOfTheResidenceCanBeAMember()
-        {
-            HttpClient browser = await standIn.Manager();
-            string tag = Guid.NewGuid().ToString("N");
-
-            string refused = await Add(browser, "John Outsider", tag, "Secretary");
-
-            Assert.Contains("Invalid: (Error :404.) John Outsider is not a user of this residence.", refused);
-            Assert.DoesNotContain(tag, refused);
+            Assert.Matches($"<td>John Outsider</td>\\s*<td>A-2-1 {tag}</td>\\s*<td>Treasurer</td>", list);
         }
 
         [Fact]

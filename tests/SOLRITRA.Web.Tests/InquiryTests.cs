@@ -44,6 +44,7 @@ namespace SOLRITRA.Web.Tests
             string list = await browser.Page(await browser.Post("/Inquiry/Add", ("InquiryId", id), ("Question", question), ("Answer", "With a resident"), ("Status", "Active")));
 
             Assert.Contains($"<textarea name=\"Question\">{question}</textarea>", form);
+            Assert.Contains("<option value=\"Finished\" selected=\"selected\">Finished</option>", form);
             Assert.Contains("Update: Inquiry updated.", list);
             Assert.Matches($"<td>{question}</td>\\s*<td>With a resident</td>\\s*<td>Active</td>", list);
         }

@@ -17,7 +17,23 @@ namespace SOLRITRA.Web.Tests
         /// Creates two buildings, two facilities, a management company and, using them, a
         /// residence with a document; returns the residence list.
         /// </summary>
-        private async Task<string> CreateResidence(HttpClient browser, string name, byte[] document)
+        private static async Task<string> CreateResidence(HttpClient browser, string name, byte[] document)
+        {
+            return await CreateResidence(browser, await ResidenceFields(browser, name), document);
+        }
+
+        private static async Task<string> CreateResidence(HttpClient browser, (string Name, string Value)[] fields, byte[] document)
+        {
+            string created = await browser.Page(await browser.PostFiles("/Residence/Add", fields, ("ResidenceDocs", "plan.pdf", "application/pdf", document)));
+            Assert.Contains($"Success: Residence {fields[1].Value} created.", created);
+            return await browser.Page("/Residence/List");
+        }
+
+        /// <summary>
+        /// Creates two buildings, two facilities and a management company and returns a new
+        /// residence's form fields using them.
+        /// </summary>
+        private static async Task<(string Name, string Value)[]> ResidenceFields(HttpClient browser, string name)
         {
             await BuildingTests.Create(browser, $"{name} North");
             await BuildingTests.Create(browser, $"{name} South");
@@ -27,7 +43,7 @@ namespace SOLRITRA.Web.Tests
             string buildings = await browser.Page("/Building/List");
             string facilities = await browser.Page("/Facility/List");
             string management = (await browser.Page("/Management/List")).IdInRow($"{name} Managers", "/Management/Add?mId=");
-            (string, string)[] fields =
+            return new (string, string)[]
             {
                 ("ResidenceId", Guid.Empty.ToString()), ("ResidenceName", name), ("ResidenceType", "Residential"), ("PhoneNumber", "03-1"),
                 ("OfficeNumber", ""), ("EmailAddress", "office@residence.test"), ("Address1", "3 Jalan Mawar"), ("Address2", ""),
@@ -37,36 +53,39 @@ namespace SOLRITRA.Web.Tests
                 ("Buildings", buildings.IdInRow($"{name} North", "/Building/Add?bId=")), ("Buildings", buildings.IdInRow($"{name} South", "/Building/Add?bId=")),
                 ("Facilities", facilities.IdInRow($"{name} Pool", "/Facility/Add?fId=")), ("Facilities", facilities.IdInRow($"{name} Gym", "/Facility/Add?fId="))
             };
-            string created = await browser.Page(await browser.PostFiles("/Residence/Add", fields, ("ResidenceDocs", "plan.pdf", "application/pdf", document)));
-            Assert.Contains($"Success: Residence {name} created.", created);
-            return await browser.Page("/Residence/List");
         }
 
         [Fact]
         public async Task AResidenceIsCreatedWithItsBuildingsFacilitiesManagementAndDocumentThenEdited()
         {
             HttpClient browser = await standIn.Admin();
-            string list = await CreateResidence(browser, "Taman Mawar", Encoding.UTF8.GetBytes("plan"));
+            (string Name, string Value)[] fields = await ResidenceFields(browser, "Taman Mawar");
+            string list = await CreateResidence(browser, fields, Encoding.UTF8.GetBytes("plan"));
             string id = list.IdInRow("Taman Mawar", "/Residence/Add?resId=");
 
             string form = await browser.Page($"/Residence/Add?resId={id}");
+            fields[0].Value = id;
+            fields[8].Value = "Seremban";
+            string edited = await browser.Page(await browser.PostFiles("/Residence/Add", fields));
 
             Assert.Contains("<td>Taman Mawar North, Taman Mawar South</td>", list);
             Assert.Contains("<td>Taman Mawar Pool, Taman Mawar Gym</td>", list);
             Assert.Contains("<td>Taman Mawar Managers</td>", list);
             Assert.Contains("value=\"Taman Mawar\"", form);
             Assert.Contains("selected=\"selected\">Taman Mawar South</option>", form);
+            Assert.Contains("Update: Residence Taman Mawar updated.", edited);
+            Assert.Contains("<td>Taman Mawar</td><td>Residential</td><td>Seremban</td>", edited);
         }
 
         [Fact]
         public async Task AManagementAdminListsTheirOwnResidenceOnly()
         {
-            string admin = await (await standIn.Admin()).Page("/Residence/List");
+            string admin = await CreateResidence(await standIn.Admin(), "Taman Teratai", new byte[] { 2 });
             string manager = await (await standIn.Manager()).Page("/Residence/List");
 
+            Assert.Contains("<td>Taman Teratai</td>", admin);
             Assert.Contains("<td>Seri Harmoni Residence</td>", manager);
             Assert.Equal(1, manager.Split("/Residence/Add?resId=").Length - 1);
-            Assert.True(admin.Split("/Residence/Add?resId=").Length > 2);
         }
 
         [Fact]

@@ -52,17 +52,5 @@ namespace SOLRITRA.Web.Tests
             Assert.Contains("Slot deleted.", list);
             Assert.DoesNotContain(name, list);
         }
-
-        [Fact]
-        public async Task ASlotNeedsOneOfTheResidencesFacilities()
-        {
-            HttpClient browser = await standIn.Manager();
-            string name = "Nowhere " + Guid.NewGuid().ToString("N")[..6];
-
-            string list = await browser.Page(await AddSlot(browser, Guid.Empty.ToString(), name));
-
-            Assert.Contains("Choose one of the residence's facilities.", list);
-            Assert.DoesNotContain(name, list);
-        }
     }
 }

@@ -28,17 +28,21 @@ namespace SOLRITRA.Web.Tests
         }
 
         [Fact]
-        public async Task AddingATechnicianKeepsItsTwoDocuments()
+        public async Task AddingATechnicianKeepsItsTwoDocumentsAndAnEditChangesItsPriority()
         {
             HttpClient browser = await standIn.Manager();
             string jobTitle = "Electrician " + Guid.NewGuid().ToString("N")[..6];
 
             string id = await AddTechnician(browser, jobTitle, "Active", "High");
             string form = await browser.Page($"/Technician/Add?tId={id}");
+            await browser.Post("/Technician/Add", ("TechnicianId", id), ("TechnicianUserId", Hafiz), ("JobTitle", jobTitle),
+                ("Description", "Wiring"), ("TechStatus", "Active"), ("Priorities", "Low"));
+            string list = await browser.Page("/Technician/List?byFilter=true");
 
             Assert.Contains("Edit technician Hafiz Osman", form);
             Assert.Contains("<td>licence.txt</td>", form);
             Assert.Contains("<td>certificate.pdf</td>", form);
+            Assert.Matches($@"<td>{jobTitle}</td>\s*<td>Wiring</td>\s*<td>Active</td>\s*<td>Low</td>", list);
         }
 
         [Fact]

@@ -77,6 +77,7 @@ namespace SOLRITRA.Web.Tests
 
             Assert.Contains("value=\"Jia Hui\"", form);
             Assert.Contains("<option value=\"SecurityGuard\" selected>", form);
+            Assert.Contains("name=\"Terms\" value=\"true\" checked", form);
             Assert.Contains("Update: User Jia Hui Lim Tester updated.", list);
         }
 

@@ -16,13 +16,15 @@ namespace SOLRITRA.Web.Tests
         }
 
         [Fact]
-        public async Task VisitorsAreFilteredByBuildingAndUnit()
+        public async Task VisitorsAreFilteredByBuildingUnitDateAndStatus()
         {
             HttpClient browser = await standIn.Manager();
 
             string form = await browser.Page("/Visitor/List");
             string page = await browser.Page($"/Visitor/List?byFilter=true&FromDate=&ToDate=&Building={TowerA}&Unit={AhmadsUnit}&ListStatus=0");
             string otherBuilding = await browser.Page("/Visitor/List?byFilter=true&FromDate=&ToDate=&Building=33333333-3333-3333-3333-33333333333b&ListStatus=0");
+            string byDate = await browser.Page("/Visitor/List?byFilter=true&FromDate=2026-12-01&ToDate=2026-12-01&ListStatus=0");
+            string byStatus = await browser.Page("/Visitor/List?byFilter=true&FromDate=&ToDate=&ListStatus=Pending");
 
             Assert.Contains($"<option value=\"{TowerA}\">Tower A</option>", form);
             Assert.Contains("fetch('/Visitor/AjaxMethod'", form);
@@ -31,16 +33,6 @@ namespace SOLRITRA.Web.Tests
             Assert.DoesNotContain("Express Couriers", page);
             Assert.Contains($"<option value=\"{TowerA}\" selected=\"selected\">", page);
             Assert.DoesNotContain("Siti Aminah", otherBuilding);
-        }
-
-        [Fact]
-        public async Task VisitorsAreFilteredByDateAndStatus()
-        {
-            HttpClient browser = await standIn.Manager();
-
-            string byDate = await browser.Page("/Visitor/List?byFilter=true&FromDate=2026-12-01&ToDate=2026-12-01&ListStatus=0");
-            string byStatus = await browser.Page("/Visitor/List?byFilter=true&FromDate=&ToDate=&ListStatus=Pending");
-
             Assert.Contains("Siti Aminah", byDate);
             Assert.DoesNotContain("Aircon Service Co", byDate);
             Assert.Contains("Aircon Service Co", byStatus);

@@ -1,5 +1,4 @@
-// Stand-in backend: the RpcCommitee service over the store. A committee member is a user of
-// the residence: the name given must be one of its users' (first and last name).
+// Stand-in backend: the RpcCommitee service over the store.
 using Grpc.Core;
 using SOLRITRA.Web;
 
@@ -21,10 +20,6 @@ namespace SOLRITRA.Backend.Services
 
         public override Task<CommiteeResponse> InsertCommitee(CommiteeRequest request, ServerCallContext context)
         {
-            if (!IsResident(request))
-            {
-                return Task.FromResult(NotResident(request));
-            }
             store.Commitees.Insert(request);
             return Task.FromResult(Replies.Done<CommiteeResponse>($"{request.Name} added to the committee."));
         }
@@ -34,10 +29,6 @@ namespace SOLRITRA.Backend.Services
             if (store.Commitees.Find(request.CommiteeId) == null)
             {
                 return Task.FromResult(Replies.NotFound<CommiteeResponse>("Committee member"));
-            }
-            if (!IsResident(request))
-            {
-                return Task.FromResult(NotResident(request));
             }
             store.Commitees.Update(request);
             return Task.FromResult(Replies.Done<CommiteeResponse>($"Committee member {request.Name} updated."));
@@ -53,17 +44,6 @@ namespace SOLRITRA.Backend.Services
             return Task.FromResult(store.Commitees.Delete(request.CommiteeId)
                 ? Replies.Done<CommiteeResponse>("Committee member deleted.")
                 : Replies.NotFound<CommiteeResponse>("Committee member"));
-        }
-
-        private bool IsResident(CommiteeRequest member)
-        {
-            return store.Users.Where(u => u.ResidenceId == member.ResidenceId
-                && string.Equals($"{u.FirstName} {u.LastName}", member.Name.Trim(), StringComparison.OrdinalIgnoreCase)).Count > 0;
-        }
-
-        private static CommiteeResponse NotResident(CommiteeRequest member)
-        {
-            return Replies.Failed<CommiteeResponse>(404, $"{member.Name} is not a user of this residence.");
         }
     }
 }

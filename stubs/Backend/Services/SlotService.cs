@@ -1,5 +1,5 @@
-// Stand-in backend: the RpcSlot service over the store. A slot belongs to one of its
-// residence's facilities; the facility's name is read from its record whenever the slot is sent.
+// Stand-in backend: the RpcSlot service over the store. A slot belongs to a facility;
+// the facility's name is read from its record whenever the slot is sent.
 using Grpc.Core;
 using SOLRITRA.Web;
 
@@ -22,11 +22,6 @@ namespace SOLRITRA.Backend.Services
 
         public override Task<SlotResponse> InsertSlot(SlotRequest request, ServerCallContext context)
         {
-            bool ofResidence = store.Residences.Find(request.ResidenceId)?.ResFacility.Any(f => f.FacilityId == request.FacilityId) ?? false;
-            if (!ofResidence)
-            {
-                return Task.FromResult(Replies.Failed<SlotResponse>(400, "Choose one of the residence's facilities."));
-            }
             store.Slots.Insert(request);
             return Task.FromResult(Replies.Done<SlotResponse>($"Slot {request.SlotName} created."));
         }

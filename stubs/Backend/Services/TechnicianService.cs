@@ -31,7 +31,7 @@ namespace SOLRITRA.Backend.Services
 
         /// <summary>
         /// Replaces the technician's fields, keeping what the edit leaves empty (user, management,
-        /// priority, proof) and its creation date; the documents uploaded with the edit are added
+        /// proof) and its creation date; the documents uploaded with the edit are added
         /// to its own.
         /// </summary>
         public override Task<TechnicianResponse> UpdateTechnician(TechnicianRequest request, ServerCallContext context)
@@ -50,10 +50,6 @@ namespace SOLRITRA.Backend.Services
             if (string.IsNullOrEmpty(request.ManagementId))
             {
                 request.ManagementId = stored.ManagementId;
-            }
-            if (request.Priorities == PrioritiesModel.PrioritiesNull)
-            {
-                request.Priorities = stored.Priorities;
             }
             if (request.Proof.IsEmpty)
             {
