@@ -4,7 +4,11 @@ using SOLRITRA.Web.Utility;
 var builder = WebApplication.CreateBuilder(args);
 
 // A blank text field binds as "" rather than null: the gRPC messages' string setters refuse null.
-builder.Services.AddControllersWithViews(options => options.ModelMetadataDetailsProviders.Add(new KeepEmptyStrings()));
+builder.Services.AddControllersWithViews(options =>
+{
+    options.ModelMetadataDetailsProviders.Add(new KeepEmptyStrings());
+    options.Filters.Add(new RedirectFilter());
+});
 builder.Services.AddDistributedMemoryCache();
 builder.Services.AddSession();
 builder.Services.AddAuthentication("Cookies").AddCookie("Cookies", options => options.LoginPath = "/Authentication/SignIn");

@@ -17,7 +17,7 @@ namespace SOLRITRA.Web.Controllers
             {
                 return value;
             }
-            return RedirectToAction("SignIn", "Authentication");
+            throw new RedirectException(RedirectToAction("SignIn", "Authentication"));
         }
 
         [HttpGet]
@@ -92,8 +92,8 @@ namespace SOLRITRA.Web.Controllers
                 {
                     var request = new AccountsRequest
                     {
-                        CreatedByUserId = loggedInUserId?.ToString(),
-                        ResidenceId = residenceId?.ToString(),
+                        CreatedByUserId = loggedInUserId?.ToString() ?? "",
+                        ResidenceId = residenceId?.ToString() ?? "",
                         FeeTitle = accountsVM.FeeTitle,
                         Fees = accountsVM.Fees,
                         Description = accountsVM.Description,
@@ -137,7 +137,7 @@ namespace SOLRITRA.Web.Controllers
                     var request = new AccountsRequest
                     {
                         AccountsId = accountsVM.AccountsId.ToString(),
-                        CreatedByUserId = loggedInUserId?.ToString(),
+                        CreatedByUserId = loggedInUserId?.ToString() ?? "",
                         FeeTitle = accountsVM.FeeTitle,
                         Fees = accountsVM.Fees,
                         Description = accountsVM.Description,
@@ -309,7 +309,7 @@ namespace SOLRITRA.Web.Controllers
 
 
                 var allAccounts = new RpcAccounts.RpcAccountsClient(channel);
-                var input = new ResidenceAccountsLookupModel { ResidenceId = residenceId?.ToString() };
+                var input = new ResidenceAccountsLookupModel { ResidenceId = residenceId?.ToString() ?? "" };
                 var headers = new Metadata();
                 headers.Add("Authorization", $"Bearer {GetSessionData()}");
                 var accountsList = await allAccounts.GetUnitAllAccountsAsync(input, headers: headers);
@@ -371,7 +371,7 @@ namespace SOLRITRA.Web.Controllers
                 {
                     DateCreated = FromDate.ToString(),
                     DateModified = ToDate.ToString(),
-                    ResidenceId = residenceId?.ToString(),
+                    ResidenceId = residenceId?.ToString() ?? "",
                     PaymentFor = PaymentFor,
                     PaymentStatus = PaymentStatus,
                 };
@@ -400,7 +400,8 @@ namespace SOLRITRA.Web.Controllers
             }
         }
 
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> DeleteAccounts(Guid aId)
         {
             try
@@ -452,7 +453,7 @@ namespace SOLRITRA.Web.Controllers
 
                 var getUnitsById = new RpcUnit.RpcUnitClient(channel);
                 var data = new ResidentUnitListLookupModel();
-                data.ResidentId = residenceId.ToString();
+                data.ResidentId = residenceId?.ToString() ?? "";
                 var headers = new Metadata();
                 headers.Add("Authorization", $"Bearer {GetSessionData()}");
                 var units = await getUnitsById.GetSoldUnitListAsync(data, headers: headers);

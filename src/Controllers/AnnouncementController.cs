@@ -22,7 +22,7 @@ namespace SOLRITRA.Web.Controllers
             this.ViewBag.Refreshtoken = HttpContext.Session.GetObject("refreshtoken");
 
             if (accessToken == null)
-                return RedirectToAction("SignIn", "Authentication");
+                throw new RedirectException(RedirectToAction("SignIn", "Authentication"));
 
             return accessToken;
         }
@@ -54,7 +54,7 @@ namespace SOLRITRA.Web.Controllers
             {
                 using GrpcChannel channel = httpConnect.Initial();
                 RpcUserClient allUsers = new RpcUserClient(channel);
-                ResidenceUserLookupModel input = new() { ResidenceId = residenceId?.ToString() };
+                ResidenceUserLookupModel input = new() { ResidenceId = residenceId?.ToString() ?? "" };
                 var headers = new Metadata();
                 headers.Add("Authorization", $"Bearer {GetSessionData()}");
                 UsersList usersList = await allUsers.GetAllResidentUsersAsync(input, headers);
@@ -179,8 +179,8 @@ namespace SOLRITRA.Web.Controllers
                     Description = announcementVM.Description,
                     AnnouncementType = announcementVM.AnnouncementType,
                     Building = announcementVM.Building.ToString(),
-                    ResidenceId = residenceId?.ToString(),
-                    CreatedByUserId = Id?.ToString(),
+                    ResidenceId = residenceId?.ToString() ?? "",
+                    CreatedByUserId = Id?.ToString() ?? "",
                 };
                 if (announcementVM.Unit != Guid.Empty)
                 {
@@ -256,7 +256,7 @@ namespace SOLRITRA.Web.Controllers
                     AnnouncementId = announcementVM.AnnouncementId.ToString(),
                     Title = announcementVM.Title,
                     Description = announcementVM.Description,
-                    ResidenceId = residenceId?.ToString(),
+                    ResidenceId = residenceId?.ToString() ?? "",
                 };
 
                 // File Sent from Client to API
@@ -347,7 +347,7 @@ namespace SOLRITRA.Web.Controllers
                 AnnouncementVM announcementVM = new AnnouncementVM();
                 using GrpcChannel channel = httpConnect.Initial();
                 RpcAnnouncementClient allAnnouncement = new RpcAnnouncementClient(channel);
-                ResAnnouncementLookupModel input = new() { ResidenceId = residenceId?.ToString() };
+                ResAnnouncementLookupModel input = new() { ResidenceId = residenceId?.ToString() ?? "" };
                 var headers = new Metadata();
                 headers.Add("Authorization", $"Bearer {GetSessionData()}");
                 AnnouncementsList AnnouncementList = await allAnnouncement.GetAllAnnouncementsAsync(input, headers);
@@ -371,7 +371,7 @@ namespace SOLRITRA.Web.Controllers
                 }
                 else
                 {
-                    return RedirectToAction("List", "Announcement", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
                 }
             }
         }
@@ -422,7 +422,8 @@ namespace SOLRITRA.Web.Controllers
             }
         }
 
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> DeleteAnnouncement(Guid aId)
         {
             try

@@ -19,7 +19,7 @@ namespace SOLRITRA.Web.Controllers
             if (AccessToken != null)
                 return AccessToken;
             else
-                return RedirectToAction("SignIn", "Authentication");
+                throw new RedirectException(RedirectToAction("SignIn", "Authentication"));
         }
 
         [HttpGet]
@@ -245,12 +245,13 @@ namespace SOLRITRA.Web.Controllers
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                 else
-                    return RedirectToAction("List", "Building", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
             }
         }
 
         //To delete the data by id
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> DeleteBuilding(Guid bId)
         {
             try

@@ -23,7 +23,7 @@ namespace SOLRITRA.Web.Controllers
             {
                 return accessToken;
             }
-            return RedirectToAction("SignIn", "Authentication");
+            throw new RedirectException(RedirectToAction("SignIn", "Authentication"));
         }
 
         [HttpGet]
@@ -122,7 +122,7 @@ namespace SOLRITRA.Web.Controllers
                     Description = CheckpointVM.Description,
                     CheckpointCont = CheckpointVM.NumberOfCheckpoint.ToString(),
                     Status = CheckpointVM.Status,
-                    ResidenceId = residenceId?.ToString()
+                    ResidenceId = residenceId?.ToString() ?? ""
                 };
 
 
@@ -262,7 +262,7 @@ namespace SOLRITRA.Web.Controllers
                 using (GrpcChannel channel = httpConnect.Initial())
                 {
                     RpcCheckpoint.RpcCheckpointClient allCheckpoints = new RpcCheckpoint.RpcCheckpointClient(channel);
-                    ResCheckpointLookupModel input = new() { ResidenceId = residenceId?.ToString() };
+                    ResCheckpointLookupModel input = new() { ResidenceId = residenceId?.ToString() ?? "" };
                     Metadata headers = new();
                     headers.Add("Authorization", $"Bearer {GetSessionData()}");
                     Empty empty = new Empty();
@@ -326,7 +326,7 @@ namespace SOLRITRA.Web.Controllers
                 using (GrpcChannel channel = httpConnect.Initial())
                 {
                     RpcCheckpoint.RpcCheckpointClient allCheckpoints = new RpcCheckpoint.RpcCheckpointClient(channel);
-                    ResCheckpointLookupModel input = new() { ResidenceId = residenceId?.ToString() };
+                    ResCheckpointLookupModel input = new() { ResidenceId = residenceId?.ToString() ?? "" };
                     Metadata headers = new();
                     headers.Add("Authorization", $"Bearer {GetSessionData()}");
                     Empty empty = new Empty();
@@ -478,7 +478,8 @@ namespace SOLRITRA.Web.Controllers
             return View();
         }
 
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> DeleteCheckpoint(Guid cId)
         {
             try

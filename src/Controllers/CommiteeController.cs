@@ -22,7 +22,7 @@ namespace SOLRITRA.Web.Controllers
             }
             else
             {
-                return RedirectToAction("SignIn", "Authentication");
+                throw new RedirectException(RedirectToAction("SignIn", "Authentication"));
             }
         }
 
@@ -132,7 +132,7 @@ namespace SOLRITRA.Web.Controllers
                         Unit = CommiteeVM.Unit,
                         Position = CommiteeVM.Position,
                         ContactNumber = CommiteeVM.ContactNumber,
-                        ResidenceId = residenceId?.ToString(),
+                        ResidenceId = residenceId?.ToString() ?? "",
                     };
                     using (var channel = httpConnect.Initial())
                     {
@@ -167,7 +167,7 @@ namespace SOLRITRA.Web.Controllers
                         Unit = CommiteeVM.Unit,
                         Position = CommiteeVM.Position,
                         ContactNumber = CommiteeVM.ContactNumber,
-                        ResidenceId = residenceId?.ToString()
+                        ResidenceId = residenceId?.ToString() ?? ""
                     };
                     
                     using (var channel = httpConnect.Initial())
@@ -250,7 +250,7 @@ namespace SOLRITRA.Web.Controllers
                         var allCommitee = new RpcCommiteeClient(channel);
                         var input = new ResCommiteeLookupModel
                         {
-                            ResidenceId = residenceId?.ToString(),
+                            ResidenceId = residenceId?.ToString() ?? "",
                         };
                         var headers = new Grpc.Core.Metadata();
                         headers.Add("Authorization", $"Bearer {GetSessionData()}");
@@ -278,12 +278,13 @@ namespace SOLRITRA.Web.Controllers
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode + ")" });
                 }
-                return RedirectToAction("List", "Commitee", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode + ") Internal Server Error." });
+                return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode + ") Internal Server Error." });
             }
             
         }
 
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> DeleteCommitee(Guid cId)
         {
             try

@@ -37,7 +37,7 @@ namespace SOLRITRA.Web.Controllers
             }
             else
             {
-                return RedirectToAction("SignIn", "Authentication");
+                throw new RedirectException(RedirectToAction("SignIn", "Authentication"));
             }
         }
 
@@ -145,8 +145,8 @@ namespace SOLRITRA.Web.Controllers
                         Subject = ComplaintVM.Subject,
                         Message = ComplaintVM.Message,
                         Status = ComplaintVM.Status,
-                        ResidenceId = residenceId != null ? residenceId.ToString() : null,
-                        UserId = id != null ? id.ToString() : null
+                        ResidenceId = residenceId != null ? residenceId.ToString() : "",
+                        UserId = id != null ? id.ToString() : ""
                     };
                     if (ComplaintVM.ComplaintDocs != null)
                     {
@@ -311,9 +311,9 @@ namespace SOLRITRA.Web.Controllers
 
                 using var channel = httpConnect.Initial();
                 var findById = new RpcResidence.RpcResidenceClient(channel);
-                // With no residenceId in the session, a null id is sent, and the service decides
+                // With no residenceId in the session, an empty id is sent, and the service decides
                 // how to answer.
-                var inputres = new ResidenceLookupModel { ResidenceId = residenceId?.ToString() };
+                var inputres = new ResidenceLookupModel { ResidenceId = residenceId?.ToString() ?? "" };
                 var headersres = new Metadata();
                 headersres.Add("Authorization", $"Bearer {GetSessionData()}");
                 var replyres = await findById.GetResidenceByIdAsync(inputres, headersres);
@@ -369,7 +369,7 @@ namespace SOLRITRA.Web.Controllers
                 }
                 else
                 {
-                    return RedirectToAction("List", "Complaint", new { msg = "Invalid", Status = e.Status.Detail + " (" + e.Status.StatusCode + ") Internal Server Error." });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode + ") Internal Server Error." });
                 }
             }
         }
@@ -459,10 +459,11 @@ namespace SOLRITRA.Web.Controllers
         }
 
         /// <summary>
-        /// Deletion is reached through GET with the complaint id in the query. Guid.Empty is sent
+        /// Deletion is reached through POST with the complaint id in the query. Guid.Empty is sent
         /// to the service as the all-zero GUID text.
         /// </summary>
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> DeleteComplaint(Guid cId)
         {
             try

@@ -24,7 +24,7 @@ public class DashboardController : Controller
         ViewBag.Refreshtoken = HttpContext.Session.GetObject("refreshtoken")!;
 
         if (accesstoken == null){
-            return RedirectToAction("SignIn", "Authentication");
+            throw new RedirectException(RedirectToAction("SignIn", "Authentication"));
         }else{
             return accesstoken;
         }

@@ -24,7 +24,7 @@ namespace SOLRITRA.Web.Controllers
             if (accessToken != null)
             { return accessToken; }
             else
-            { return RedirectToAction("SignIn", "Authentication"); }
+            { throw new RedirectException(RedirectToAction("SignIn", "Authentication")); }
         }
         [HttpGet]
         public async Task<IActionResult> Add(string msg, string Status, Guid dbId)
@@ -104,7 +104,7 @@ namespace SOLRITRA.Web.Controllers
                     Title = docBannerVM.Title,
                     Description = docBannerVM.Description,
                     DocBannerType = docBannerVM.DocBannerType,
-                    ResidenceId = residenceId?.ToString(),
+                    ResidenceId = residenceId?.ToString() ?? "",
                 };
                 //__________________DocBannerDocs Null Check Start_______________//
                 if (docBannerVM.DocBannerDocs is not null)
@@ -254,7 +254,7 @@ namespace SOLRITRA.Web.Controllers
                 var GetAllDocBanners = new RpcDocBanner.RpcDocBannerClient(channel);
                 var input = new ResDocBannerLookupModel()
                 {
-                    ResidenceId = residenceId?.ToString()
+                    ResidenceId = residenceId?.ToString() ?? ""
                 };
                 Metadata headers = new Metadata();
                 headers.Add("Authorization", $"Bearer {GetSessionData()}");
@@ -269,7 +269,7 @@ namespace SOLRITRA.Web.Controllers
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                else { return RedirectToAction("List", "DocBanner", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
+                else { return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
             }
         }
         [HttpGet]
@@ -302,7 +302,8 @@ namespace SOLRITRA.Web.Controllers
                 else { return RedirectToAction("List", "DocBanner", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
             }
         }
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> DeleteDocBanner(Guid dbId)
         {
             try

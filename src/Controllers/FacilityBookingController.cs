@@ -18,7 +18,7 @@ namespace SOLRITRA.Web.Controllers
             }
             else
             {
-                return RedirectToAction("SignIn", "Authentication");
+                throw new RedirectException(RedirectToAction("SignIn", "Authentication"));
             }
         }
 
@@ -171,14 +171,15 @@ namespace SOLRITRA.Web.Controllers
                 }
                 else
                 {
-                    return RedirectToAction("List", "FacilityBooking", new { msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()}) Internal Server Error." });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode.ToString()}) Internal Server Error." });
                 }
             }
         }
 
         //StatusUpdateFacilityBooking
 
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> StatusUpdateFacilityBooking(Guid fbId, SOLRITRA.Utility.Models.Status status)
         {
             try
@@ -236,7 +237,8 @@ namespace SOLRITRA.Web.Controllers
 
         }
 
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> DeleteFacilityBooking(Guid fbId)
         {
             try

@@ -15,7 +15,7 @@ namespace SOLRITRA.Web.Controllers
             ViewBag.Refreshtoken = this.HttpContext.Session.GetObject<dynamic>("refreshtoken");
             if (accesstoken == null)
             {
-                return RedirectToAction("SignIn", "Authentication");
+                throw new RedirectException(RedirectToAction("SignIn", "Authentication"));
             }
             return accesstoken;
         }
@@ -242,15 +242,16 @@ namespace SOLRITRA.Web.Controllers
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                 }
-                return RedirectToAction("List", "Facility", new
+                return RedirectToAction("Unknown", "Error", new
                 {
-                    msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error."
+                    msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error."
                 });
             }
         }
 
         //FacilityDelete
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> DeleteFacility(Guid fId)
         {
             try
@@ -297,9 +298,9 @@ namespace SOLRITRA.Web.Controllers
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                 }
-                return RedirectToAction("List", "Facility", new
+                return RedirectToAction("Unknown", "Error", new
                 {
-                    msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error."
+                    msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error."
                 });
             }
         }

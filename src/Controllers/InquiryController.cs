@@ -123,7 +123,7 @@ public class InquiryController : Controller
                     Subject = InquiryVM.Question,
                     Message = InquiryVM.Answer,
                     Status = StatusModel.Finished,
-                    ResidenceId = residenceId?.ToString()
+                    ResidenceId = residenceId?.ToString() ?? ""
                 };
                 using var channel = httpConnect.Initial();
                 var insertInquiry = new RpcInquiry.RpcInquiryClient(channel);
@@ -189,7 +189,7 @@ public class InquiryController : Controller
             var allInquiry = new RpcInquiry.RpcInquiryClient(channel);
             var input = new ResInquiryLookupModel()
             {
-                ResidenceId = residenceId?.ToString(),
+                ResidenceId = residenceId?.ToString() ?? "",
             };
             var headers = new Metadata();
             headers.Add("Authorization", $"Bearer {GetSessionData()}");
@@ -207,11 +207,12 @@ public class InquiryController : Controller
             else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
             else
-                return RedirectToAction("List", "Inquiry", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
+                return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
         }
     }
 
-    [HttpGet]
+    [HttpPost]
+    [ValidateAntiForgeryToken]
     public async Task<IActionResult> DeleteInquiry(Guid cId)
     {
         try
@@ -258,6 +259,6 @@ public class InquiryController : Controller
     {
         var acccessToken = HttpContext.Session.GetObject("accesstoken");
         ViewBag.Refreshtoken = HttpContext.Session.GetObject("refreshtoken");
-        return acccessToken == null ? RedirectToAction("SignIn", "Authentication") : acccessToken;
+        return acccessToken == null ? throw new RedirectException(RedirectToAction("SignIn", "Authentication")) : acccessToken;
     }
 }

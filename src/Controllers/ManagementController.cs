@@ -27,7 +27,7 @@ public class ManagementController : Controller
         var accessToken = HttpContext.Session.GetObject("accesstoken");
         ViewBag.Refreshtoken = HttpContext.Session.GetObject("refreshtoken");
         if (accessToken == null)
-            return RedirectToAction(nameof(AuthenticationController.SignIn), "Authentication");
+            throw new RedirectException(RedirectToAction(nameof(AuthenticationController.SignIn), "Authentication"));
         else
             return accessToken;
     }
@@ -348,7 +348,7 @@ public class ManagementController : Controller
             }
             else
             {
-                return RedirectToAction(nameof(List), "Management", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
+                return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
             }
         }
     } // List
@@ -410,7 +410,8 @@ public class ManagementController : Controller
     /// </summary>
     /// <param name="mId"></param>
     /// <returns></returns>
-    [HttpGet]
+    [HttpPost]
+    [ValidateAntiForgeryToken]
     public async Task<IActionResult> DeleteManagement(Guid mId)
     {
         try

@@ -29,7 +29,7 @@ namespace SOLRITRA.Web.Controllers
             {
                 return accessToken;
             }
-            return RedirectToAction("SignIn", "Authentication");
+            throw new RedirectException(RedirectToAction("SignIn", "Authentication"));
         }
 
         [HttpGet]
@@ -549,7 +549,7 @@ namespace SOLRITRA.Web.Controllers
                 }
                 else
                 {
-                    return RedirectToAction("List", "Residence", new { Msg = "Invalid", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ") Internal Server Error." });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ") Internal Server Error." });
                 }
             }
         }
@@ -675,7 +675,8 @@ namespace SOLRITRA.Web.Controllers
             }
         }
 
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> DeleteResidence(Guid resId)
         {
             try
@@ -770,7 +771,7 @@ namespace SOLRITRA.Web.Controllers
 
                 ResidenceLookupModel input = new()
                 {
-                    ResidenceId = residenceId?.ToString()
+                    ResidenceId = residenceId?.ToString() ?? ""
                 };
 
                 Metadata headers = new()

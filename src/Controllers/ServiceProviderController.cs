@@ -23,7 +23,7 @@ namespace SOLRITRA.Web.Controllers
             if (accesstoken != null)
                 return accesstoken;
             else
-                return RedirectToAction("SignIn", "Authentication");
+                throw new RedirectException(RedirectToAction("SignIn", "Authentication"));
         }
         [HttpGet]
         public async Task<IActionResult> Add(string msg, string Status, Guid sId)
@@ -140,7 +140,7 @@ namespace SOLRITRA.Web.Controllers
                         Price = serProviderVM.Price,
                         Natureofbusiness = serProviderVM.Natureofbusiness,
                         Status = serProviderVM.Status,
-                        ResidenceId = residenceId?.ToString(),
+                        ResidenceId = residenceId?.ToString() ?? "",
                     };
 
                     if (serProviderVM.Logo != null)
@@ -302,7 +302,7 @@ namespace SOLRITRA.Web.Controllers
                 using (var channel = httpConnect.Initial())
                 {
                     var GetAllSerProvider = new RpcSerProvider.RpcSerProviderClient(channel);
-                    var ResSerProviderLookupModel = new ResSerProviderLookupModel() { ResidenceId = residenceId?.ToString() };
+                    var ResSerProviderLookupModel = new ResSerProviderLookupModel() { ResidenceId = residenceId?.ToString() ?? "" };
                     var headers = new Metadata
                     {
                           { "Authorization", $"Bearer {GetSessionData().ToString()}" }
@@ -332,11 +332,12 @@ namespace SOLRITRA.Web.Controllers
                 }
                 else
                 {
-                    return RedirectToAction("List", "ServiceProvider", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
                 }
             }
         }
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> DeleteServiceProvider(Guid sId)
         {
 

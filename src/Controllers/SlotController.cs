@@ -19,7 +19,7 @@ namespace SOLRITRA.Web.Controllers
             {
                 return access_token;
             }
-            return RedirectToAction("SignIn", "Authentication");
+            throw new RedirectException(RedirectToAction("SignIn", "Authentication"));
         }
 
         [HttpGet]
@@ -156,7 +156,7 @@ namespace SOLRITRA.Web.Controllers
                     To = Slot.To,
                     People = Slot.People,
                     Status = Slot.Status,
-                    ResidenceId = residenceId?.ToString(),
+                    ResidenceId = residenceId?.ToString() ?? "",
                     FacilityId = Slot.Facility.ToString()
                 };
 
@@ -291,7 +291,7 @@ namespace SOLRITRA.Web.Controllers
                 var allSlots = new RpcSlot.RpcSlotClient(channel);
                 var ResidenceIdInput = new ResSlotLookupModel
                 {
-                    ResidenceId = residenceId?.ToString()
+                    ResidenceId = residenceId?.ToString() ?? ""
                 };
                 var headers = new Metadata();
                 headers.Add("Authorization", $"Bearer {GetSessionData()}");
@@ -313,13 +313,14 @@ namespace SOLRITRA.Web.Controllers
                 else if (e.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                     return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ")" });
                 else
-                    return RedirectToAction("List", "Slot", new { msg = "Invalid", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ") Internal Server Error." });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ") Internal Server Error." });
                 #endregion
             }
 
         }
 
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> DeleteSlot(Guid sId)
         {
             try

@@ -21,7 +21,7 @@ namespace SOLRITRA.Web.Controllers
         {
             object accessToken = HttpContext.Session.GetObject("accesstoken");
             ViewBag.Refreshtoken = HttpContext.Session.GetObject("refreshtoken");
-            return (accessToken == null) ? RedirectToAction("SignIn", "Authentication") : accessToken;
+            return (accessToken == null) ? throw new RedirectException(RedirectToAction("SignIn", "Authentication")) : accessToken;
         }
         [HttpGet]
         public async Task<IActionResult> Add(string msg, string Status, Guid tId) //EditEmployee
@@ -123,7 +123,7 @@ namespace SOLRITRA.Web.Controllers
                     TechnicianRequest Insert = new TechnicianRequest
                     {
                         TechnicianUserId = technicianVM.TechnicianUserId,
-                        ManagementId = managementId?.ToString(),
+                        ManagementId = managementId?.ToString() ?? "",
                         JobTitle = technicianVM.JobTitle,
                         Description = technicianVM.Description,
                         Status = technicianVM.TechStatus,
@@ -170,7 +170,7 @@ namespace SOLRITRA.Web.Controllers
                     {
                         TechnicianId = technicianVM.TechnicianId.ToString(),
                         TechnicianUserId = technicianVM.TechnicianUserId,
-                        ManagementId = managementId?.ToString(),
+                        ManagementId = managementId?.ToString() ?? "",
                         JobTitle = technicianVM.JobTitle,
                         Description = technicianVM.Description,
                         Status = technicianVM.TechStatus,
@@ -312,7 +312,7 @@ namespace SOLRITRA.Web.Controllers
                     case Grpc.Core.StatusCode.Unauthenticated:
                         return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     default:
-                        return RedirectToAction("List", "Technician", new { msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
+                        return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
                 }
             }
         }
@@ -381,7 +381,8 @@ namespace SOLRITRA.Web.Controllers
             }
         }
 
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> DeleteTechnician(Guid tId)
         {
             try
@@ -423,7 +424,8 @@ namespace SOLRITRA.Web.Controllers
             }
         }
 
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> DeleteTechnicianDocument(Guid tdId, Guid tId)
         {
             try

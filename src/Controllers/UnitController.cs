@@ -20,7 +20,7 @@ public class UnitController : Controller
         {
             return accessToken;
         }
-        return RedirectToAction("SignIn", "Authentication");
+        throw new RedirectException(RedirectToAction("SignIn", "Authentication"));
     }
 
     [HttpGet]
@@ -539,7 +539,7 @@ public class UnitController : Controller
                 var getResUnitsById = new RpcUnit.RpcUnitClient(channel);
                 ResidentUnitListLookupModel input = new ResidentUnitListLookupModel()
                 {
-                    ResidentId = residenceId?.ToString(),
+                    ResidentId = residenceId?.ToString() ?? "",
                 };
                 Metadata headers = new Metadata();
                 headers.Add("Authorization", $"Bearer {GetSessionData()}");
@@ -555,7 +555,8 @@ public class UnitController : Controller
         return View();
     }
 
-    [HttpGet]
+    [HttpPost]
+    [ValidateAntiForgeryToken]
     public async Task<IActionResult> DeleteUnit(Guid uId, Guid bId)
     {
         try

@@ -21,7 +21,7 @@ namespace SOLRITRA.Web.Controllers
             if (getToken != null)
                 return getToken;
             else
-                return RedirectToAction("SignIn", "Authentication");
+                throw new RedirectException(RedirectToAction("SignIn", "Authentication"));
         }
 
         #region CREATE & UPDATE Action Method. Load Add & Edit Page
@@ -199,7 +199,7 @@ namespace SOLRITRA.Web.Controllers
                     NRIC = userVM.NRIC,
                     Passport = userVM.Passport,
                     PhoneNumber = userVM.PhoneNumber,
-                    CreatedBy = createBy?.ToString(),
+                    CreatedBy = createBy?.ToString() ?? "",
                     BankName = userVM.BankName,
                     AccountHolderName = userVM.AccountHolderName,
                     AccountNumber = userVM.AccountNumber,
@@ -303,7 +303,7 @@ namespace SOLRITRA.Web.Controllers
                     NRIC = userVM.NRIC,
                     Passport = userVM.Passport,
                     PhoneNumber = userVM.PhoneNumber,
-                    ModifiedBy = modifiedby?.ToString(),
+                    ModifiedBy = modifiedby?.ToString() ?? "",
                     BankName = userVM.BankName,
                     AccountHolderName = userVM.AccountHolderName,
                     AccountNumber = userVM.AccountNumber,
@@ -459,13 +459,14 @@ namespace SOLRITRA.Web.Controllers
                     return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
 
                 else
-                    return RedirectToAction("List", "User", new { msg = "Invalid", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
 
             }
         }
         #endregion
         #region DELETE
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> DeleteUser(Guid id)
         {
             try

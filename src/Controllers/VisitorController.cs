@@ -28,7 +28,7 @@ namespace SOLRITRA.Web.Controllers
             {
                 return token;
             }
-            return RedirectToAction("SignIn", "Authentication");
+            throw new RedirectException(RedirectToAction("SignIn", "Authentication"));
         }
 
         [HttpGet]
@@ -84,7 +84,7 @@ namespace SOLRITRA.Web.Controllers
                 // it if the call throws.
                 using var channel = httpConnect.Initial();
                 var allVisitor = new RpcResidence.RpcResidenceClient(channel);
-                ResidenceLookupModel input = new ResidenceLookupModel { ResidenceId = residenceId?.ToString() };
+                ResidenceLookupModel input = new ResidenceLookupModel { ResidenceId = residenceId?.ToString() ?? "" };
 
                 var headers = new Grpc.Core.Metadata();
                 headers.Add("Authorization", $"Bearer {GetSessionData()}");
@@ -144,9 +144,9 @@ namespace SOLRITRA.Web.Controllers
                 }
                 else
                 {
-                    // Redirecting to this same action passes msg and Status as query values, so
-                    // the error shows in the list view's Invalid alert.
-                    return RedirectToAction("List", "Visitor", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
+                    // The error page shows Status; redirecting to this same action would repeat the
+                    // failing call.
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
                 }
             }
         }
@@ -195,7 +195,8 @@ namespace SOLRITRA.Web.Controllers
 
 
         //Delete Visitor 
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> DeleteVisitor(Guid vId)
         {
             try

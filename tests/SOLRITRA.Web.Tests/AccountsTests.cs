@@ -111,25 +111,16 @@ namespace SOLRITRA.Web.Tests
         public async Task DeletingAFeeRemovesItOnce()
         {
             HttpClient browser = await standIn.Admin();
-            string fee = (await AddFee(browser, "Pest control DF", "Maintenance")).IdInRow("Pest control DF", "/Accounts/DeleteAccounts?aId=");
+            string fees = await AddFee(browser, "Pest control DF", "Maintenance");
+            string fee = fees.IdInRow("Pest control DF", "/Accounts/DeleteAccounts?aId=");
 
-            string page = await browser.Page($"/Accounts/DeleteAccounts?aId={fee}");
-            string again = await browser.Page($"/Accounts/DeleteAccounts?aId={fee}");
+            await browser.AssertOnlyItsFormPosts($"/Accounts/DeleteAccounts?aId={fee}");
+            string page = await browser.Page(await browser.Press(fees, $"/Accounts/DeleteAccounts?aId={fee}"));
+            string again = await browser.Page(await browser.Press(fees, $"/Accounts/DeleteAccounts?aId={fee}"));
 
             Assert.Contains("Delete: Fee deleted.", page);
             Assert.DoesNotContain("Pest control DF", page);
             Assert.Contains("Invalid: (Error :404.) Fee not found.", again);
-        }
-
-        [Fact]
-        public async Task ASignedOutDeleteShowsTheBackendsMessageOnTheErrorPage()
-        {
-            HttpClient browser = standIn.Browser();
-
-            HttpResponseMessage response = await browser.GetAsync($"/Accounts/DeleteAccounts?aId={Guid.NewGuid()}");
-
-            Assert.StartsWith("/Error/Unauthenticated?msg=Error&Status=", response.Headers.Location.OriginalString);
-            Assert.Contains("the access token is missing, invalid or expired (Unauthenticated)", await browser.Page(response));
         }
     }
 }

@@ -104,8 +104,11 @@ namespace SOLRITRA.Web.Tests
             string title = "Delete " + Guid.NewGuid().ToString("N");
             string id = await Post(browser, title, "");
 
-            string deleted = await browser.Page($"/Announcement/DeleteAnnouncement?aId={id}");
-            string again = await browser.Page($"/Announcement/DeleteAnnouncement?aId={id}");
+            string list = await browser.Page("/Announcement/List");
+
+            await browser.AssertOnlyItsFormPosts($"/Announcement/DeleteAnnouncement?aId={id}");
+            string deleted = await browser.Page(await browser.Press(list, $"/Announcement/DeleteAnnouncement?aId={id}"));
+            string again = await browser.Page(await browser.Press(list, $"/Announcement/DeleteAnnouncement?aId={id}"));
 
             Assert.Contains("Delete: Announcement deleted.", deleted);
             Assert.DoesNotContain(title, deleted);

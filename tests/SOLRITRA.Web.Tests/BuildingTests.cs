@@ -48,9 +48,11 @@ namespace SOLRITRA.Web.Tests
         {
             HttpClient browser = await standIn.Admin();
             await Create(browser, "Tower Cempaka");
-            string id = (await browser.Page("/Building/List")).IdInRow("Tower Cempaka", "/Building/Add?bId=");
+            string page = await browser.Page("/Building/List");
+            string id = page.IdInRow("Tower Cempaka", "/Building/Add?bId=");
 
-            string list = await browser.Page($"/Building/DeleteBuilding?bId={id}");
+            await browser.AssertOnlyItsFormPosts($"/Building/DeleteBuilding?bId={id}");
+            string list = await browser.Page(await browser.Press(page, $"/Building/DeleteBuilding?bId={id}"));
 
             Assert.Contains("Delete: Building deleted.", list);
             Assert.DoesNotContain("Tower Cempaka", list);

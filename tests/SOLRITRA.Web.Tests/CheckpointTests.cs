@@ -105,7 +105,10 @@ namespace SOLRITRA.Web.Tests
             string title = "Store " + Guid.NewGuid().ToString("N")[..6];
             string id = await AddCheckpoint(browser, title, "Basement 2");
 
-            string list = await browser.Page($"/Checkpoint/DeleteCheckpoint?cId={id}");
+            string page = await browser.Page("/Checkpoint/List");
+
+            await browser.AssertOnlyItsFormPosts($"/Checkpoint/DeleteCheckpoint?cId={id}");
+            string list = await browser.Page(await browser.Press(page, $"/Checkpoint/DeleteCheckpoint?cId={id}"));
 
             Assert.Contains("Checkpoint deleted.", list);
             Assert.DoesNotContain(title, list);

@@ -59,9 +59,11 @@ namespace SOLRITRA.Web.Tests
             HttpClient browser = await standIn.Manager();
             string unit = "A-1-1 " + Guid.NewGuid().ToString("N");
             await Add(browser, "Ahmad Rahman", unit, "Secretary");
-            string id = (await browser.Page("/Commitee/List")).IdInRow(unit, "/Commitee/Add?cId=");
+            string list = await browser.Page("/Commitee/List");
+            string id = list.IdInRow(unit, "/Commitee/Add?cId=");
 
-            string deleted = await browser.Page($"/Commitee/DeleteCommitee?cId={id}");
+            await browser.AssertOnlyItsFormPosts($"/Commitee/DeleteCommitee?cId={id}");
+            string deleted = await browser.Page(await browser.Press(list, $"/Commitee/DeleteCommitee?cId={id}"));
 
             Assert.Contains("Delete: Committee member deleted.", deleted);
             Assert.DoesNotContain(unit, deleted);

@@ -113,10 +113,12 @@ namespace SOLRITRA.Web.Tests
             HttpClient browser = await standIn.Manager();
             string subject = "Delete " + Guid.NewGuid().ToString("N");
             await FileComplaint(browser, subject, "Pending");
-            string id = (await Listed(browser, "Pending")).IdInRow(subject, "/Complaint/Add?cId=");
+            string list = await Listed(browser, "Pending");
+            string id = list.IdInRow(subject, "/Complaint/Add?cId=");
 
-            string deleted = await browser.Page($"/Complaint/DeleteComplaint?cId={id}");
-            string again = await browser.Page($"/Complaint/DeleteComplaint?cId={id}");
+            await browser.AssertOnlyItsFormPosts($"/Complaint/DeleteComplaint?cId={id}");
+            string deleted = await browser.Page(await browser.Press(list, $"/Complaint/DeleteComplaint?cId={id}"));
+            string again = await browser.Page(await browser.Press(list, $"/Complaint/DeleteComplaint?cId={id}"));
 
             Assert.Contains("Delete: Complaint deleted.", deleted);
             Assert.DoesNotContain(subject, await Listed(browser, "Pending"));

@@ -38,16 +38,30 @@ namespace SOLRITRA.Web.Tests
             this.standIn = standIn;
         }
 
-        [Fact]
-        public async Task ASignedOutVisitLandsOnUnauthenticatedWithTheBackendsMessage()
+        [Theory]
+        [InlineData("/Accounts/ViewSoldUnit")]
+        [InlineData("/Announcement/List")]
+        [InlineData("/Building/List")]
+        [InlineData("/Checkpoint/List")]
+        [InlineData("/Commitee/Add?cId=99999999-9999-9999-9999-999999999901")]
+        [InlineData("/Complaint/List")]
+        [InlineData("/DocBanner/List")]
+        [InlineData("/FacilityBooking/List")]
+        [InlineData("/Facility/List")]
+        [InlineData("/Inquiry/List")]
+        [InlineData("/Management/List")]
+        [InlineData("/Residence/List")]
+        [InlineData("/ServiceProvider/List")]
+        [InlineData("/Slot/Add")]
+        [InlineData("/Technician/List")]
+        [InlineData("/Unit/Edit?uId=55555555-5555-5555-5555-555555555511")]
+        [InlineData("/User/List")]
+        [InlineData("/Visitor/List")]
+        public async Task ASignedOutVisitIsSentToSignIn(string url)
         {
-            HttpClient browser = standIn.Browser();
+            HttpResponseMessage response = await standIn.Browser().GetAsync(url);
 
-            HttpResponseMessage response = await browser.GetAsync("/User/List");
-            string page = await browser.Page(response);
-
-            Assert.StartsWith("/Error/Unauthenticated", response.Headers.Location.OriginalString);
-            Assert.Contains("the access token is missing, invalid or expired (Unauthenticated)", page);
+            Assert.Equal("/", response.Headers.Location?.OriginalString);
         }
 
         [Fact]

@@ -78,9 +78,11 @@ namespace SOLRITRA.Web.Tests
             HttpClient browser = await standIn.Manager();
             string title = "Delete " + Guid.NewGuid().ToString("N");
             await Add(browser, title, "Document");
-            string id = (await browser.Page("/DocBanner/List")).IdInRow(title, "/DocBanner/Add?dbId=");
+            string list = await browser.Page("/DocBanner/List");
+            string id = list.IdInRow(title, "/DocBanner/Add?dbId=");
 
-            string deleted = await browser.Page($"/DocBanner/DeleteDocBanner?dbId={id}");
+            await browser.AssertOnlyItsFormPosts($"/DocBanner/DeleteDocBanner?dbId={id}");
+            string deleted = await browser.Page(await browser.Press(list, $"/DocBanner/DeleteDocBanner?dbId={id}"));
 
             Assert.Contains("Delete: Document or banner deleted.", deleted);
             Assert.DoesNotContain(title, deleted);

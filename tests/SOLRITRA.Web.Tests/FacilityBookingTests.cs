@@ -38,7 +38,11 @@ namespace SOLRITRA.Web.Tests
         {
             HttpClient browser = await standIn.Manager();
 
-            string list = await browser.Page("/FacilityBooking/StatusUpdateFacilityBooking?fbId=88888888-8888-8888-8888-888888888802&status=Active");
+            string pending = await browser.Page(Filter(Hall, "Pending"));
+            string approve = "/FacilityBooking/StatusUpdateFacilityBooking?fbId=88888888-8888-8888-8888-888888888802&status=Active";
+
+            await browser.AssertOnlyItsFormPosts(approve);
+            string list = await browser.Page(await browser.Press(pending, approve));
             string active = await browser.Page(Filter(Hall, "Active"));
 
             Assert.Contains("Facility booking set to Active.", list);
@@ -48,7 +52,10 @@ namespace SOLRITRA.Web.Tests
         [Fact]
         public async Task ApprovingAMissingBookingSaysSo()
         {
-            string list = await (await standIn.Manager()).Page($"/FacilityBooking/StatusUpdateFacilityBooking?fbId={Guid.NewGuid()}&status=Active");
+            HttpClient browser = await standIn.Manager();
+            string pending = await browser.Page(Filter(Pool, "Pending"));
+
+            string list = await browser.Page(await browser.Press(pending, $"/FacilityBooking/StatusUpdateFacilityBooking?fbId={Guid.NewGuid()}&status=Active"));
 
             Assert.Contains("Facility booking not found.", list);
         }
@@ -58,7 +65,11 @@ namespace SOLRITRA.Web.Tests
         {
             HttpClient browser = await standIn.Manager();
 
-            string list = await browser.Page("/FacilityBooking/DeleteFacilityBooking?fbId=88888888-8888-8888-8888-888888888803");
+            string before = await browser.Page(Filter(Guid.Empty.ToString(), "Snull"));
+            string delete = "/FacilityBooking/DeleteFacilityBooking?fbId=88888888-8888-8888-8888-888888888803";
+
+            await browser.AssertOnlyItsFormPosts(delete);
+            string list = await browser.Page(await browser.Press(before, delete));
             string all = await browser.Page(Filter(Guid.Empty.ToString(), "Snull"));
 
             Assert.Contains("Facility booking deleted.", list);

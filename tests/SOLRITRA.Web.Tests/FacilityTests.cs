@@ -45,9 +45,11 @@ namespace SOLRITRA.Web.Tests
         {
             HttpClient browser = await standIn.Admin();
             await Create(browser, "Squash Court");
-            string id = (await browser.Page("/Facility/List")).IdInRow("Squash Court", "/Facility/Add?fId=");
+            string page = await browser.Page("/Facility/List");
+            string id = page.IdInRow("Squash Court", "/Facility/Add?fId=");
 
-            string list = await browser.Page($"/Facility/DeleteFacility?fId={id}");
+            await browser.AssertOnlyItsFormPosts($"/Facility/DeleteFacility?fId={id}");
+            string list = await browser.Page(await browser.Press(page, $"/Facility/DeleteFacility?fId={id}"));
 
             Assert.Contains("Delete: Facility deleted.", list);
             Assert.DoesNotContain("Squash Court", list);

@@ -56,7 +56,10 @@ namespace SOLRITRA.Web.Tests
             string question = "Parking " + Guid.NewGuid().ToString("N");
             string id = await Ask(browser, question);
 
-            string deleted = await browser.Page($"/Inquiry/DeleteInquiry?cId={id}");
+            string list = await browser.Page("/Inquiry/List");
+
+            await browser.AssertOnlyItsFormPosts($"/Inquiry/DeleteInquiry?cId={id}");
+            string deleted = await browser.Page(await browser.Press(list, $"/Inquiry/DeleteInquiry?cId={id}"));
 
             Assert.Contains("Delete: Inquiry deleted.", deleted);
             Assert.DoesNotContain(question, deleted);

@@ -69,9 +69,11 @@ namespace SOLRITRA.Web.Tests
         {
             HttpClient browser = await standIn.Admin();
             await Create(browser, "Gone Managers", new byte[] { 1 });
-            string id = (await browser.Page("/Management/List")).IdInRow("Gone Managers", "/Management/Add?mId=");
+            string page = await browser.Page("/Management/List");
+            string id = page.IdInRow("Gone Managers", "/Management/Add?mId=");
 
-            string list = await browser.Page($"/Management/DeleteManagement?mId={id}");
+            await browser.AssertOnlyItsFormPosts($"/Management/DeleteManagement?mId={id}");
+            string list = await browser.Page(await browser.Press(page, $"/Management/DeleteManagement?mId={id}"));
 
             Assert.Contains("Delete: Management company deleted.", list);
             Assert.DoesNotContain("Gone Managers", list);

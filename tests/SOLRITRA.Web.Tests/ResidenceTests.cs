@@ -117,9 +117,11 @@ namespace SOLRITRA.Web.Tests
         public async Task ADeletedResidenceLeavesTheList()
         {
             HttpClient browser = await standIn.Admin();
-            string id = (await CreateResidence(browser, "Taman Orkid", new byte[] { 1 })).IdInRow("Taman Orkid", "/Residence/Add?resId=");
+            string page = await CreateResidence(browser, "Taman Orkid", new byte[] { 1 });
+            string id = page.IdInRow("Taman Orkid", "/Residence/Add?resId=");
 
-            string list = await browser.Page($"/Residence/DeleteResidence?resId={id}");
+            await browser.AssertOnlyItsFormPosts($"/Residence/DeleteResidence?resId={id}");
+            string list = await browser.Page(await browser.Press(page, $"/Residence/DeleteResidence?resId={id}"));
 
             Assert.Contains("Delete: Residence deleted.", list);
             Assert.DoesNotContain("<td>Taman Orkid</td>", list);

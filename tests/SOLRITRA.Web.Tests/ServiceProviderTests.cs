@@ -45,9 +45,11 @@ namespace SOLRITRA.Web.Tests
             HttpClient browser = await standIn.Manager();
             string name = "Bersih " + Guid.NewGuid().ToString("N")[..6];
             await browser.PostFiles("/ServiceProvider/Add", Fields(Guid.Empty.ToString(), name, "https://bersih.example"));
-            string id = (await browser.Page("/ServiceProvider/List")).IdInRow(name, "/ServiceProvider/Add?sId=");
+            string page = await browser.Page("/ServiceProvider/List");
+            string id = page.IdInRow(name, "/ServiceProvider/Add?sId=");
 
-            string list = await browser.Page($"/ServiceProvider/DeleteServiceProvider?sId={id}");
+            await browser.AssertOnlyItsFormPosts($"/ServiceProvider/DeleteServiceProvider?sId={id}");
+            string list = await browser.Page(await browser.Press(page, $"/ServiceProvider/DeleteServiceProvider?sId={id}"));
 
             Assert.Contains("Service provider deleted.", list);
             Assert.DoesNotContain(name, list);

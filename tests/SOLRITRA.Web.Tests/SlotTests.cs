@@ -45,9 +45,11 @@ namespace SOLRITRA.Web.Tests
             HttpClient browser = await standIn.Manager();
             string name = "Noon " + Guid.NewGuid().ToString("N")[..6];
             await AddSlot(browser, Pool, name);
-            string id = (await browser.Page("/Slot/List")).IdInRow(name, "/Slot/Add?sId=");
+            string page = await browser.Page("/Slot/List");
+            string id = page.IdInRow(name, "/Slot/Add?sId=");
 
-            string list = await browser.Page($"/Slot/DeleteSlot?sId={id}");
+            await browser.AssertOnlyItsFormPosts($"/Slot/DeleteSlot?sId={id}");
+            string list = await browser.Page(await browser.Press(page, $"/Slot/DeleteSlot?sId={id}"));
 
             Assert.Contains("Slot deleted.", list);
             Assert.DoesNotContain(name, list);

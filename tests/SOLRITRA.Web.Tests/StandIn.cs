@@ -113,6 +113,25 @@ namespace SOLRITRA.Web.Tests
         }
 
         /// <summary>
+        /// Presses a button of page that posts to url, such as Delete: the page's anti-forgery token
+        /// goes with it.
+        /// </summary>
+        public static Task<HttpResponseMessage> Press(this HttpClient browser, string page, string url)
+        {
+            string token = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+            return browser.Post(url, ("__RequestVerificationToken", token));
+        }
+
+        /// <summary>
+        /// A link to url, or a post to it without a page's anti-forgery token, is refused.
+        /// </summary>
+        public static async Task AssertOnlyItsFormPosts(this HttpClient browser, string url)
+        {
+            Assert.Equal(HttpStatusCode.MethodNotAllowed, (await browser.GetAsync(url)).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, (await browser.PostAsync(url, null)).StatusCode);
+        }
+
+        /// <summary>
         /// The id that follows linkStart (such as "/Building/Add?bId=") in the table row of a page
         /// that holds text.
         /// </summary>

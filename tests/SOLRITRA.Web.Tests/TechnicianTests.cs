@@ -55,7 +55,8 @@ namespace SOLRITRA.Web.Tests
             string certificate = form.IdInRow("certificate.pdf", "/Technician/ViewDocument?id=");
 
             HttpResponseMessage viewed = await browser.GetAsync($"/Technician/ViewDocument?id={licence}");
-            string after = await browser.Page($"/Technician/DeleteTechnicianDocument?tdId={certificate}&tId={id}");
+            await browser.AssertOnlyItsFormPosts($"/Technician/DeleteTechnicianDocument?tdId={certificate}&tId={id}");
+            string after = await browser.Page(await browser.Press(form, $"/Technician/DeleteTechnicianDocument?tdId={certificate}&tId={id}"));
 
             Assert.Equal(Licence, await viewed.Content.ReadAsByteArrayAsync());
             Assert.Equal("text/plain", viewed.Content.Headers.ContentType.MediaType);
@@ -98,7 +99,10 @@ namespace SOLRITRA.Web.Tests
             string jobTitle = "Cleaner " + Guid.NewGuid().ToString("N")[..6];
             string id = await AddTechnician(browser, jobTitle, "Active", "Low");
 
-            string list = await browser.Page($"/Technician/DeleteTechnician?tId={id}");
+            string page = await browser.Page("/Technician/List?byFilter=true");
+
+            await browser.AssertOnlyItsFormPosts($"/Technician/DeleteTechnician?tId={id}");
+            string list = await browser.Page(await browser.Press(page, $"/Technician/DeleteTechnician?tId={id}"));
 
             Assert.Contains("Technician deleted.", list);
             Assert.DoesNotContain(jobTitle, await browser.Page("/Technician/List?byFilter=true"));

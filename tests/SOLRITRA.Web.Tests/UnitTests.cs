@@ -148,9 +148,11 @@ namespace SOLRITRA.Web.Tests
             HttpClient browser = await standIn.Admin();
             (string residence, string[] buildings) = await NewResidence(browser, "DU");
             await Generate(browser, residence, buildings[0], "DU1");
-            string unit = (await browser.Page($"/Unit/ViewUnit?bId={buildings[0]}")).IdInRow("DU1-2-1", "/Unit/DeleteUnit?uId=");
+            string units = await browser.Page($"/Unit/ViewUnit?bId={buildings[0]}");
+            string unit = units.IdInRow("DU1-2-1", "/Unit/DeleteUnit?uId=");
 
-            string page = await browser.Page($"/Unit/DeleteUnit?uId={unit}&bId={buildings[0]}");
+            await browser.AssertOnlyItsFormPosts($"/Unit/DeleteUnit?uId={unit}&bId={buildings[0]}");
+            string page = await browser.Page(await browser.Press(units, $"/Unit/DeleteUnit?uId={unit}&bId={buildings[0]}"));
 
             Assert.Contains("Delete: Unit deleted.", page);
             Assert.DoesNotContain("DU1-2-1", page);

@@ -95,9 +95,11 @@ namespace SOLRITRA.Web.Tests
         {
             HttpClient admin = await standIn.Admin();
             await Save(admin, "Gone", "gone@solritra.test");
-            string id = (await admin.Page("/User/List")).IdInRow("gone@solritra.test", "/User/Add?uId=");
+            string page = await admin.Page("/User/List");
+            string id = page.IdInRow("gone@solritra.test", "/User/Add?uId=");
 
-            string list = await admin.Page($"/User/DeleteUser?id={id}");
+            await admin.AssertOnlyItsFormPosts($"/User/DeleteUser?id={id}");
+            string list = await admin.Page(await admin.Press(page, $"/User/DeleteUser?id={id}"));
 
             Assert.Contains("Delete: User deleted.", list);
             Assert.DoesNotContain("gone@solritra.test", list);

@@ -54,25 +54,16 @@ namespace SOLRITRA.Web.Tests
         public async Task DeletingAVisitorRemovesItOnce()
         {
             HttpClient browser = await standIn.Manager();
-            string visitor = (await browser.Page("/Visitor/List?byFilter=true&FromDate=&ToDate=")).IdInRow("Express Couriers", "/Visitor/DeleteVisitor?vId=");
+            string list = await browser.Page("/Visitor/List?byFilter=true&FromDate=&ToDate=");
+            string visitor = list.IdInRow("Express Couriers", "/Visitor/DeleteVisitor?vId=");
 
-            string page = await browser.Page($"/Visitor/DeleteVisitor?vId={visitor}");
-            string again = await browser.Page($"/Visitor/DeleteVisitor?vId={visitor}");
+            await browser.AssertOnlyItsFormPosts($"/Visitor/DeleteVisitor?vId={visitor}");
+            string page = await browser.Page(await browser.Press(list, $"/Visitor/DeleteVisitor?vId={visitor}"));
+            string again = await browser.Page(await browser.Press(list, $"/Visitor/DeleteVisitor?vId={visitor}"));
 
             Assert.Contains("Delete: Visitor deleted.", page);
             Assert.Contains("Invalid: (Error :404.) Visitor not found.", again);
             Assert.DoesNotContain("Express Couriers", await browser.Page("/Visitor/List?byFilter=true&FromDate=&ToDate="));
-        }
-
-        [Fact]
-        public async Task ASignedOutDeleteShowsTheBackendsMessageOnTheErrorPage()
-        {
-            HttpClient browser = standIn.Browser();
-
-            HttpResponseMessage response = await browser.GetAsync($"/Visitor/DeleteVisitor?vId={Guid.NewGuid()}");
-
-            Assert.StartsWith("/Error/Unauthenticated?msg=Error&Status=", response.Headers.Location.OriginalString);
-            Assert.Contains("the access token is missing, invalid or expired (Unauthenticated)", await browser.Page(response));
         }
     }
 }
