@@ -97,7 +97,7 @@ namespace SOLRITRA.Web.Controllers
                     // Invalid Request (Invalid InputData or DB NotFound)
                     else
                     {
-                        return RedirectToAction("List", "User", new { msg = "Invalid", Status = announcement.Error.Message });
+                        return RedirectToAction("List", "Announcement", new { msg = "Invalid", Status = announcement.Error.Message });
                     }
                     
                 }
@@ -117,20 +117,42 @@ namespace SOLRITRA.Web.Controllers
                     }
                     else
                     {
-                        return RedirectToAction("List", "User", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
+                        return RedirectToAction("List", "Announcement", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
                     }
                 }
             }
 
-            using (GrpcChannel channel = httpConnect.Initial())
+            try
             {
-                RpcResidenceClient allVisitor = new RpcResidenceClient(channel);
-                ResidenceLookupModel input = new() { ResidenceId = residenceId?.ToString() };
-                var headers = new Metadata();
-                headers.Add("Authorization", $"Bearer {GetSessionData()}");
-                ResidenceRequest visitorList = await allVisitor.GetResidenceByIdAsync(input, headers);
-                await channel.ShutdownAsync();
-                this.ViewBag.UnitList = visitorList;
+                using (GrpcChannel channel = httpConnect.Initial())
+                {
+                    RpcResidenceClient allVisitor = new RpcResidenceClient(channel);
+                    ResidenceLookupModel input = new() { ResidenceId = residenceId?.ToString() };
+                    var headers = new Metadata();
+                    headers.Add("Authorization", $"Bearer {GetSessionData()}");
+                    ResidenceRequest visitorList = await allVisitor.GetResidenceByIdAsync(input, headers);
+                    await channel.ShutdownAsync();
+                    this.ViewBag.UnitList = visitorList;
+                }
+            }
+            catch (RpcException ex)
+            {
+                if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
+                {
+                    return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                }
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
+                {
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                }
+                else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
+                {
+                    return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
+                }
+                else
+                {
+                    return RedirectToAction("List", "Announcement", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" + " Internal Server Error." });
+                }
             }
 
             return View(announcementVM);

@@ -105,7 +105,7 @@ namespace SOLRITRA.Web.Controllers
 
 						var principal = new ClaimsPrincipal(identity);
 
-						var login = HttpContext.SignInAsync("Cookies", principal);
+						await HttpContext.SignInAsync("Cookies", principal);
 					}
 					
 					if (!string.IsNullOrWhiteSpace(userVM.ReturnUrl) && Url.IsLocalUrl(userVM.ReturnUrl))
@@ -368,7 +368,7 @@ namespace SOLRITRA.Web.Controllers
 
 					await channel.ShutdownAsync();
 
-					if (response.Error != null)
+					if (response.Error.IsOk)
 					{
 						this.HttpContext.Session.SetObject("accesstoken", response.AccessToken);
 						this.HttpContext.Session.SetObject("refreshtoken", response.RefreshToken);

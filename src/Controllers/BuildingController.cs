@@ -74,7 +74,7 @@ namespace SOLRITRA.Web.Controllers
                         buildingVM.Status = reply.Status;
                     }
                     else
-                        return RedirectToAction("List", "User", new { msg = "Invalid", Status = reply.Error.Message });
+                        return RedirectToAction("List", "Building", new { msg = "Invalid", Status = reply.Error.Message });
                 }
                 catch (Grpc.Core.RpcException ex)
                 {
@@ -85,7 +85,7 @@ namespace SOLRITRA.Web.Controllers
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                         return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
                     else
-                        return RedirectToAction("List", "User", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
+                        return RedirectToAction("List", "Building", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
                 }
             }
 

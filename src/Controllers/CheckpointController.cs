@@ -82,7 +82,7 @@ namespace SOLRITRA.Web.Controllers
                         }
                         else
                         {
-                            return RedirectToAction("List", "User", new { msg = "Invalid", Status = reply.Error.Message });
+                            return RedirectToAction("List", "Checkpoint", new { msg = "Invalid", Status = reply.Error.Message });
                         }
                     }
                 }

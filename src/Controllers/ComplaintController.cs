@@ -100,7 +100,7 @@ namespace SOLRITRA.Web.Controllers
                     }
                     else
                     {
-                        return RedirectToAction("List", "User", new { msg = "Invalid", Status = reply.Error.Message });
+                        return RedirectToAction("List", "Complaint", new { msg = "Invalid", Status = reply.Error.Message });
                     }
                 }
                 catch (RpcException e)
@@ -119,7 +119,7 @@ namespace SOLRITRA.Web.Controllers
                     }
                     else
                     {
-                        return RedirectToAction("List", "User", new { msg = "Invalid", Status = e.Status.Detail + " (" + e.Status.StatusCode + ") Internal Server Error." });
+                        return RedirectToAction("List", "Complaint", new { msg = "Invalid", Status = e.Status.Detail + " (" + e.Status.StatusCode + ") Internal Server Error." });
                     }
                 }
             }

@@ -76,7 +76,7 @@ namespace SOLRITRA.Web.Controllers
                     }
                     else
                     {
-                        return RedirectToAction("List", "User", new { msg = "Invalid", Status = docBanner.Error.Message });
+                        return RedirectToAction("List", "DocBanner", new { msg = "Invalid", Status = docBanner.Error.Message });
                     }
                 }
                 catch (RpcException ex)
@@ -84,7 +84,7 @@ namespace SOLRITRA.Web.Controllers
                     if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied) { return RedirectToAction("PermissionDenied", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown) { return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated) { return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" }); }
-                    else { return RedirectToAction("List", "User", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
+                    else { return RedirectToAction("List", "DocBanner", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." }); }
                 }
             }
             return View(docBannerVM);

@@ -66,7 +66,7 @@ namespace SOLRITRA.Web.Controllers
                         }
                         else
                         {
-                            return RedirectToAction("List", "User", new
+                            return RedirectToAction("List", "Facility", new
                             {
                                 msg = "Invalid", Status = $"{reply.Error.Message}"
                             });
@@ -89,7 +89,7 @@ namespace SOLRITRA.Web.Controllers
                 {
                     return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                 }
-                return RedirectToAction("List", "User", new
+                return RedirectToAction("List", "Facility", new
                 {
                     msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error."
                 });

@@ -60,7 +60,7 @@ public class InquiryController : Controller
                 }
                 else
                 {
-                    return RedirectToAction("List", "User", new { msg = "Invalid", Status = Inquiry.Error.Message });
+                    return RedirectToAction("List", "Inquiry", new { msg = "Invalid", Status = Inquiry.Error.Message });
                 }
             }
             catch (RpcException ex)
@@ -72,7 +72,7 @@ public class InquiryController : Controller
             else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
                 return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
             else
-                return RedirectToAction("List", "User", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
+                return RedirectToAction("List", "Inquiry", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
             }   
         }
         return View(InquiryVM);

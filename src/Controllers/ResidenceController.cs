@@ -221,7 +221,7 @@ namespace SOLRITRA.Web.Controllers
                     }
                     else
                     {
-                        return RedirectToAction("List", "User", new { Msg = "Invalid", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ") Internal Server Error." });
+                        return RedirectToAction("List", "Residence", new { Msg = "Invalid", Status = e.Status.Detail + " (" + e.Status.StatusCode.ToString() + ") Internal Server Error." });
                     }
                 }
             }

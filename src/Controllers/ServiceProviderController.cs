@@ -93,7 +93,7 @@ namespace SOLRITRA.Web.Controllers
                         }
                         else
                         {
-                            return RedirectToAction("List", "User", new { msg = "Invalid", Status = reply.Error.Message });
+                            return RedirectToAction("List", "ServiceProvider", new { msg = "Invalid", Status = reply.Error.Message });
                         }
                     }
                 }

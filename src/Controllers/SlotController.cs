@@ -115,7 +115,7 @@ namespace SOLRITRA.Web.Controllers
                     }
                     else
                     {
-                        return RedirectToAction("List", "User", new { msg = "Invalid", Status = reply.Error.Message });
+                        return RedirectToAction("List", "Slot", new { msg = "Invalid", Status = reply.Error.Message });
                     }
                 }
                 catch (RpcException e)

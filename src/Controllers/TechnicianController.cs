@@ -103,7 +103,7 @@ namespace SOLRITRA.Web.Controllers
                         case Grpc.Core.StatusCode.Unauthenticated:
                             return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                         default:
-                            return RedirectToAction("List", "User", new { msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
+                            return RedirectToAction("List", "Technician", new { msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
                     }
                 }
             }
@@ -312,7 +312,7 @@ namespace SOLRITRA.Web.Controllers
                     case Grpc.Core.StatusCode.Unauthenticated:
                         return RedirectToAction("Unauthenticated", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode})" });
                     default:
-                        return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
+                        return RedirectToAction("List", "Technician", new { msg = "Invalid", Status = $"{ex.Status.Detail} ({ex.Status.StatusCode}) Internal Server Error." });
                 }
             }
         }

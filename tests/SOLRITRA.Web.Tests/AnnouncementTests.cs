@@ -114,5 +114,15 @@ namespace SOLRITRA.Web.Tests
             Assert.DoesNotContain(title, deleted);
             Assert.Contains("Invalid: (Error :404.) Announcement not found.", again);
         }
+
+        [Fact]
+        public async Task TheAddPageOfABackendThatCannotGiveTheResidenceGoesToTheList()
+        {
+            HttpClient browser = await standIn.Manager();
+
+            HttpResponseMessage response = await standIn.WhileBackendIsDown(() => browser.GetAsync("/Announcement/Add"));
+
+            Assert.StartsWith("/Announcement/List?msg=Invalid&Status=", response.Headers.Location?.OriginalString);
+        }
     }
 }

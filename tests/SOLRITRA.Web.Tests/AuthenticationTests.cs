@@ -120,10 +120,16 @@ namespace SOLRITRA.Web.Tests
             HttpResponseMessage refreshed = await browser.GetAsync("/Authentication/RefreshToken");
             HttpResponseMessage signedOut = await standIn.Browser().GetAsync("/Authentication/RefreshToken");
             string dashboard = await browser.Page("/Dashboard/Index");
+            // Signing in elsewhere replaces the refresh token this browser holds.
+            await standIn.Manager();
+            HttpResponseMessage refused = await browser.GetAsync("/Authentication/RefreshToken");
+            string kept = await browser.Page("/Dashboard/Index");
 
             Assert.Equal("/Dashboard/Index?Success=Generated%20Successfully", refreshed.Headers.Location.OriginalString);
             Assert.Contains("<li>Units: ", dashboard);
             Assert.Equal("/", signedOut.Headers.Location.OriginalString);
+            Assert.Equal("/Dashboard/Index?Success=Something%20Went%20Wrong", refused.Headers.Location.OriginalString);
+            Assert.Contains("<li>Units: ", kept);
         }
     }
 }

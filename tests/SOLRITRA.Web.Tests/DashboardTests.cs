@@ -64,6 +64,31 @@ namespace SOLRITRA.Web.Tests
             Assert.Equal("/", response.Headers.Location?.OriginalString);
         }
 
+        [Theory]
+        [InlineData("/Announcement/List")]
+        [InlineData("/Building/List")]
+        [InlineData("/Commitee/List")]
+        [InlineData("/Complaint/List")]
+        [InlineData("/DocBanner/List")]
+        [InlineData("/FacilityBooking/List")]
+        [InlineData("/Facility/List")]
+        [InlineData("/Inquiry/List")]
+        [InlineData("/Management/List")]
+        [InlineData("/Residence/List")]
+        [InlineData("/ServiceProvider/List")]
+        [InlineData("/Slot/List")]
+        [InlineData("/User/List")]
+        [InlineData("/Visitor/List")]
+        public async Task AListTheBackendCannotGiveEndsOnTheErrorPage(string url)
+        {
+            HttpClient browser = await standIn.Admin();
+
+            HttpResponseMessage response = await standIn.WhileBackendIsDown(() => browser.GetAsync(url));
+
+            Assert.StartsWith("/Error/Unknown?msg=Error&Status=", response.Headers.Location?.OriginalString);
+            Assert.Contains("(Unavailable) Internal Server Error.", await browser.Page(response));
+        }
+
         [Fact]
         public async Task AnErrorPageShowsItsStatus()
         {

@@ -2,6 +2,7 @@ extern alias backend;
 
 using System.Net;
 using System.Net.Http.Headers;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -68,6 +69,27 @@ namespace SOLRITRA.Web.Tests
         public Task<HttpClient> Admin() => SignedIn(AdminEmail, AdminPassword);
 
         public Task<HttpClient> Manager() => SignedIn(ManagerEmail, ManagerPassword);
+
+        /// <summary>
+        /// Runs a request while the web app's backend address is a closed loopback port: the tests
+        /// of this collection run one at a time.
+        /// </summary>
+        public async Task<T> WhileBackendIsDown<T>(Func<Task<T>> request)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Environment.SetEnvironmentVariable("SOLRITRA_BACKEND", $"http://127.0.0.1:{port}");
+            try
+            {
+                return await request();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SOLRITRA_BACKEND", backendApp.Urls.First());
+            }
+        }
 
         /// <summary>
         /// The last mail sent to this address.

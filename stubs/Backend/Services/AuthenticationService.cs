@@ -70,15 +70,14 @@ namespace SOLRITRA.Backend.Services
         }
 
         /// <summary>
-        /// New tokens for a valid refresh token. As the web app tests it, success is a reply with
-        /// Error set, failure one without.
+        /// New tokens for a valid refresh token.
         /// </summary>
         public override Task<AuthenticationResponse> RefreshToken(AuthenticationRequest request, ServerCallContext context)
         {
             UserRequest user = store.Users.Find(request.Id);
             if (user == null || !store.RefreshTokens.TryGetValue(user.UserId, out string refreshToken) || refreshToken != request.RefreshToken)
             {
-                return Task.FromResult(new AuthenticationResponse { Response = "Invalid refresh token." });
+                return Task.FromResult(Failure("Invalid refresh token."));
             }
             return Task.FromResult(Issue(user));
         }
