@@ -356,6 +356,8 @@ namespace SOLRITRA.Web.Controllers
             {
                 AccountsVM accountsVM = new AccountsVM();
 
+                accountsVM.FromDate = FromDate;
+                accountsVM.ToDate = ToDate;
                 if (FromDate.Year == 1)
                 {
                     accountsVM.FromDate = DateTime.Now;

@@ -348,6 +348,8 @@ namespace SOLRITRA.Web.Controllers
                     ViewBag.usersList = usersList;
 
                 }
+                checkpointVM.FromDate = FromDate;
+                checkpointVM.ToDate = ToDate;
                 if (FromDate.Year == 1)
                 {
                     checkpointVM.FromDate = DateTime.Now;

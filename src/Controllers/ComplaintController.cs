@@ -297,8 +297,10 @@ namespace SOLRITRA.Web.Controllers
             try
             {
                 // A DateTime that was not bound from the query keeps its default value, whose year
-                // is 1. Only the view model's dates are replaced with now; the filter request
-                // below still uses the bound values.
+                // is 1. The view model keeps the chosen dates and puts now in place of a missing
+                // one; the filter request below still uses the bound values.
+                complaintVM.FromDate = FromDate;
+                complaintVM.ToDate = ToDate;
                 if (FromDate.Year == 1)
                 {
                     complaintVM.FromDate = DateTime.Now;

@@ -88,6 +88,8 @@ namespace SOLRITRA.Web.Controllers
 
                 // list
 
+                facilityBooking.FromDate = FromDate;
+                facilityBooking.ToDate = ToDate;
                 if (FromDate.Year == 1)
                 {
                     facilityBooking.FromDate = DateTime.Now;

@@ -264,6 +264,8 @@ namespace SOLRITRA.Web.Controllers
                     var responseUsers = await getAllUsers.GetAllUsersAsync(reqUsr, headers);
                     await channel.ShutdownAsync();
                     ViewBag.usersList = responseUsers; ;
+                    technician.FromDate = FromDate;
+                    technician.ToDate = ToDate;
                     if (FromDate.Year == 1)
                     {
                         technician.FromDate = DateTime.Now;

@@ -59,7 +59,7 @@ namespace SOLRITRA.Web.Controllers
             }
 
             // Read before the try so every back-end call below uses the same residence id; a
-            // missing id is sent as null.
+            // missing id is sent as an empty id.
             object? residenceId = HttpContext.Session.GetObject<object?>("residenceId");
 
             try
@@ -68,6 +68,8 @@ namespace SOLRITRA.Web.Controllers
 
                 // An unbound DateTime arrives as DateTime.MinValue, year 1, so the form defaults
                 // to today. The filter request below still sends the raw values.
+                visitorVM.FromDate = FromDate;
+                visitorVM.ToDate = ToDate;
                 if (FromDate.Year == 1)
                 {
                     visitorVM.FromDate = DateTime.Now;

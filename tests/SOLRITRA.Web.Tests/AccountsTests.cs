@@ -101,6 +101,7 @@ namespace SOLRITRA.Web.Tests
             Assert.Contains("Lift repair FI", byToday);
             Assert.Contains("Service charge FI", byToday);
             Assert.DoesNotContain("FI</td>", byTomorrow);
+            Assert.Contains($"name=\"FromDate\" value=\"{tomorrow}\"", byTomorrow);
             Assert.Contains("Lift repair FI", byBill);
             Assert.DoesNotContain("Service charge FI", byBill);
             Assert.Contains("<option value=\"Renovation\" selected=\"selected\">", byBill);

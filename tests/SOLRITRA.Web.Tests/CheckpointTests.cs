@@ -70,11 +70,12 @@ namespace SOLRITRA.Web.Tests
         {
             HttpClient browser = await standIn.Manager();
 
-            string page = await browser.Page($"/Checkpoint/CheckList?byFilter=true&FromDate=&ToDate=&GuardUserId=66666666-6666-6666-6666-666666666605&CheckpointId={Empty}");
+            string page = await browser.Page($"/Checkpoint/CheckList?byFilter=true&FromDate=2000-01-01&ToDate=&GuardUserId=66666666-6666-6666-6666-666666666605&CheckpointId={Empty}");
 
             Assert.Contains("/Checkpoint/GetDocumentById?id=aaaaaaaa-aaaa-aaaa-aaaa-aaaaaaaaaa03", page);
             Assert.Contains("<td>Lee Wong</td>", page);
             Assert.DoesNotContain("aaaaaaaa-aaaa-aaaa-aaaa-aaaaaaaaaa01", page);
+            Assert.Contains("name=\"FromDate\" value=\"2000-01-01\"", page);
         }
 
         [Fact]

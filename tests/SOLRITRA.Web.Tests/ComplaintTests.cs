@@ -61,6 +61,7 @@ namespace SOLRITRA.Web.Tests
             Assert.Contains("Pending " + tag, any);
             Assert.Contains("Processing " + tag, any);
             Assert.DoesNotContain(tag, lastYear);
+            Assert.Contains($"name=\"FromDate\" value=\"{DateTime.Now.Year - 1}-01-01\"", lastYear);
         }
 
         [Fact]

@@ -26,11 +26,14 @@ namespace SOLRITRA.Web.Tests
 
             string pending = await browser.Page(Filter(Pool, "Pending"));
             string block = await browser.Page(Filter(Pool, "Block"));
+            string dated = await browser.Page(Filter(Pool, "Pending").Replace("FromDate=&", "FromDate=2000-01-01&"));
 
             Assert.Contains("fbId=88888888-8888-8888-8888-888888888801", pending);
             Assert.Contains("<td>Ahmad Rahman</td>", pending);
             Assert.DoesNotContain("fbId=88888888-8888-8888-8888-888888888802", pending);
             Assert.DoesNotContain("fbId=88888888-8888-8888-8888-888888888801", block);
+            Assert.Contains("fbId=88888888-8888-8888-8888-888888888801", dated);
+            Assert.Contains("name=\"FromDate\" value=\"2000-01-01\"", dated);
         }
 
         [Fact]

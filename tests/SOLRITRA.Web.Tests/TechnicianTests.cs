@@ -73,10 +73,11 @@ namespace SOLRITRA.Web.Tests
             await AddTechnician(browser, high, "Active", "High");
             await AddTechnician(browser, low, "Block", "Low");
 
-            string page = await browser.Page($"/Technician/List?byFilter=true&FromDate=&ToDate=&TechnicianUserId={Guid.Empty}&Priorities=High&TechStatus=Active");
+            string page = await browser.Page($"/Technician/List?byFilter=true&FromDate=2000-01-01&ToDate=&TechnicianUserId={Guid.Empty}&Priorities=High&TechStatus=Active");
 
             Assert.Contains(high, page);
             Assert.DoesNotContain(low, page);
+            Assert.Contains("name=\"FromDate\" value=\"2000-01-01\"", page);
         }
 
         [Fact]

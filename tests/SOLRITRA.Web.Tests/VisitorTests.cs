@@ -35,6 +35,7 @@ namespace SOLRITRA.Web.Tests
             Assert.DoesNotContain("Siti Aminah", otherBuilding);
             Assert.Contains("Siti Aminah", byDate);
             Assert.DoesNotContain("Aircon Service Co", byDate);
+            Assert.Contains("name=\"FromDate\" value=\"2026-12-01\"", byDate);
             Assert.Contains("Aircon Service Co", byStatus);
             Assert.DoesNotContain("Siti Aminah", byStatus);
         }
