@@ -374,6 +374,18 @@ namespace SOLRITRA.Web.Controllers
                 headers.Add("Authorization", $"Bearer {GetSessionData()}");
                 AnnouncementsList AnnouncementList = await allAnnouncement.GetAllAnnouncementsAsync(input, headers);
                 await channel.ShutdownAsync();
+                if (byFilter)
+                {
+                    // The service gives every announcement of the residence: the filter keeps those
+                    // sent to the chosen building and unit on the chosen days. They carry no status.
+                    AnnouncementList = new AnnouncementsList { Items = { AnnouncementList.Items.Where(a =>
+                        (Building == Guid.Empty || a.Building == Building.ToString()) && (Unit == Guid.Empty || a.Users == Unit.ToString())
+                        && (FromDate.Year == 1 || DateTime.Parse(a.DateCreated).Date >= FromDate.Date) && (ToDate.Year == 1 || DateTime.Parse(a.DateCreated).Date <= ToDate.Date)) } };
+                    announcementVM.Building = Building;
+                    announcementVM.Unit = Unit;
+                    announcementVM.FromDate = FromDate;
+                    announcementVM.ToDate = ToDate;
+                }
                 this.ViewBag.AnnouncementList = AnnouncementList;
                 return View(announcementVM);
             }

@@ -182,6 +182,8 @@ namespace SOLRITRA.Utility.Models
         public Guid Unit { get; set; }
         public List<Guid> Users { get; set; }
         public List<IFormFile> AnnouncementDocs { get; set; }
+        public DateTime FromDate { get; set; }
+        public DateTime ToDate { get; set; }
     }
 
     public class ComplaintVM

@@ -63,7 +63,7 @@ namespace SOLRITRA.Web.Tests
         }
 
         [Fact]
-        public async Task FilteringTheListByUnitShowsOnlyWhatWentToIt()
+        public async Task FilteringTheListByUnitAndDaysShowsOnlyWhatWentToThem()
         {
             HttpClient browser = await standIn.Manager();
             string tag = Guid.NewGuid().ToString("N");
@@ -73,6 +73,9 @@ namespace SOLRITRA.Web.Tests
             string all = await browser.Page("/Announcement/List");
             string unit = await browser.Page($"/Announcement/List?byFilter=true&Building={TowerA}&Unit={UnitA11}");
             string otherUnit = await browser.Page($"/Announcement/List?byFilter=true&Building={TowerA}&Unit=55555555-5555-5555-5555-555555555521");
+            string today = DateTime.Now.ToString("yyyy-MM-dd"), tomorrow = DateTime.Now.AddDays(1).ToString("yyyy-MM-dd");
+            string byToday = await browser.Page($"/Announcement/List?byFilter=true&FromDate={today}&ToDate={today}");
+            string fromTomorrow = await browser.Page($"/Announcement/List?byFilter=true&FromDate={tomorrow}&ToDate=");
 
             Assert.Contains("All " + tag, all);
             Assert.Contains("Unit " + tag, all);
@@ -80,6 +83,10 @@ namespace SOLRITRA.Web.Tests
             Assert.Contains("Unit " + tag, unit);
             Assert.DoesNotContain("All " + tag, unit);
             Assert.DoesNotContain(tag, otherUnit);
+            Assert.Contains("All " + tag, byToday);
+            Assert.Contains("Unit " + tag, byToday);
+            Assert.DoesNotContain(tag, fromTomorrow);
+            Assert.Contains($"name=\"FromDate\" value=\"{tomorrow}\"", fromTomorrow);
         }
 
         [Fact]

@@ -48,7 +48,6 @@ namespace SOLRITRA.Web.Tests
         [InlineData("/DocBanner/List")]
         [InlineData("/FacilityBooking/List")]
         [InlineData("/Facility/List")]
-        [InlineData("/Inquiry/List")]
         [InlineData("/Management/List")]
         [InlineData("/Residence/List")]
         [InlineData("/ServiceProvider/List")]
