@@ -23,9 +23,9 @@ namespace SOLRITRA.Web.Controllers
         private HttpConnect httpConnect = new HttpConnect();
 
         /// <summary>
-        /// Returns the stored access token when the session has one; otherwise it returns a
-        /// redirect result object instead of a token. Callers put the returned object straight into
-        /// the Bearer header text. It also copies the refresh token into ViewBag on every call.
+        /// Returns the stored access token when the session has one; otherwise it throws, and the
+        /// user is redirected to sign in. Callers put the returned object straight into the Bearer
+        /// header text. It also copies the refresh token into ViewBag on every call.
         /// </summary>
         private object GetSessionData()
         {

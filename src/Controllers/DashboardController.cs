@@ -16,8 +16,8 @@ public class DashboardController : Controller
 {
     private SOLRITRA.Web.Utility.HttpConnect httpConnect = new();
     /// <summary>
-    /// Returns the session access token. If there is none, it returns a redirect to SignIn instead,
-    /// so callers receive an object rather than a string.
+    /// Returns the session access token. If there is none, it throws a redirect to SignIn instead,
+    /// so the action ends there.
     /// </summary>
     private object GetSessionData(){
         object accesstoken = HttpContext.Session.GetObject("accesstoken")!;

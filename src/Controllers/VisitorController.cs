@@ -17,8 +17,8 @@ namespace SOLRITRA.Web.Controllers
         HttpConnect httpConnect = new HttpConnect();
 
         /// <summary>
-        /// Returns the access token string when the session holds one; otherwise returns a redirect
-        /// result, which callers interpolate into the bearer header as text.
+        /// Returns the access token string when the session holds one, which callers interpolate into
+        /// the bearer header as text; otherwise throws a redirect to sign in.
         /// </summary>
         private object GetSessionData()
         {
