@@ -122,13 +122,11 @@ namespace SOLRITRA.Web.Controllers
                     if (reply.IsOk)
                     {
                         var Status = reply.Response;
-                        var IsOk = reply.IsOk;
                         return RedirectToAction("Add", new { msg = "Success", Status = Status, uId = accountsVM.UnitId.ToString() });
                     }
                     else
                     {
                         var Status = "(Error :" + reply.Error.Code.ToString() + ".) " + reply.Error.Message;
-                        var IsOk = reply.IsOk;
                         return RedirectToAction("List", new { msg = "Invalid", Status = Status, uId = accountsVM.UnitId.ToString() });
                     }
                 }
@@ -153,13 +151,11 @@ namespace SOLRITRA.Web.Controllers
                     if (reply.IsOk)
                     {
                         var Status = reply.Response;
-                        var IsOk = reply.IsOk;
                         return RedirectToAction("List", new { msg = "Update", Status = Status, uId = accountsVM.UnitId.ToString() });
                     }
                     else
                     {
                         var Status = "(Error :" + reply.Error.Code.ToString() + ".) " + reply.Error.Message;
-                        var IsOk = reply.IsOk;
                         return RedirectToAction("Add", new { msg = "Invalid", Status = Status, uId = accountsVM.UnitId.ToString() });
                     }
                 }
@@ -207,13 +203,11 @@ namespace SOLRITRA.Web.Controllers
                 if (reply.IsOk)
                 {
                     var Status = reply.Response;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("AccountList", new { msg = "Update", Status = Status, uId = accountsVM.UnitId.ToString() });
                 }
                 else
                 {
                     var Status = "(Error :" + reply.Error.Code.ToString() + ".) " + reply.Error.Message;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("AccountList", new { msg = "Invalid", Status = Status, uId = accountsVM.UnitId.ToString() });
                 }
             }
@@ -259,13 +253,11 @@ namespace SOLRITRA.Web.Controllers
                 if (reply.IsOk)
                 {
                     var Status = reply.Response;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("Add", new { msg = "Update", Status = Status, uId = accountsVM.UnitId.ToString() });
                 }
                 else
                 {
                     var Status = "(Error :" + reply.Error.Code.ToString() + ".) " + reply.Error.Message;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("Add", new { msg = "Invalid", Status = Status, uId = accountsVM.UnitId.ToString() });
                 }
             }
@@ -419,13 +411,11 @@ namespace SOLRITRA.Web.Controllers
                 if (reply.IsOk)
                 {
                     var Status = reply.Response;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("List", new { msg = "Delete", Status = Status });
                 }
                 else
                 {
                     var Status = "(Error :" + reply.Error.Code.ToString() + ".) " + reply.Error.Message;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                 }
             }

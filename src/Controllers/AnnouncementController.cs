@@ -241,13 +241,11 @@ namespace SOLRITRA.Web.Controllers
                     if (reply.IsOk)
                     {
                         string Status = reply.Response;
-                        bool IsOk = reply.IsOk;
                         return RedirectToAction("Add", new { msg = "Success", Status = Status });
                     }
                     else
                     {
                         string Status = "(Error :" + reply.Error.Code.ToString() + ".) " + reply.Error.Message;
-                        bool IsOk = reply.IsOk;
                         return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                     }
                 }
@@ -309,13 +307,11 @@ namespace SOLRITRA.Web.Controllers
                     if (reply.IsOk)
                     {
                         string Status = reply.Response;
-                        bool IsOk = reply.IsOk;
                         return RedirectToAction("List", new { msg = "Update", Status = Status });
                     }
                     else
                     {
                         string Status = "(Error :" + reply.Error.Code.ToString() + ".) " + reply.Error.Message;
-                        bool IsOk = reply.IsOk;
                         return RedirectToAction("Add", new { msg = "Invalid", Status = Status });
                     }
                 }
@@ -472,13 +468,11 @@ namespace SOLRITRA.Web.Controllers
                 if (reply.IsOk)
                 {
                     string Status = reply.Response;
-                    bool IsOk = reply.IsOk;
                     return RedirectToAction("List", new { msg = "Delete", Status = Status });
                 }
                 else
                 {
                     string Status = "(Error :" + reply.Error.Code.ToString() + ".) " + reply.Error.Message;
-                    bool IsOk = reply.IsOk;
                     return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                 }
             }

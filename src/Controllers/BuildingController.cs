@@ -125,13 +125,11 @@ namespace SOLRITRA.Web.Controllers
                     if (reply.IsOk)
                     {
                         var Status = reply.Response;
-                        var IsOk = reply.IsOk;
                         return RedirectToAction("Add", new { msg = "Success", Status = Status });
                     }
                     else
                     {
                         var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                        var IsOk = reply.IsOk;
                         return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                     }
                 }
@@ -175,13 +173,11 @@ namespace SOLRITRA.Web.Controllers
                     if (reply.IsOk)
                     {
                         var Status = reply.Response;
-                        var IsOk = reply.IsOk;
                         return RedirectToAction("List", new { msg = "Update", Status = Status });
                     }
                     else
                     {
                         var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                        var IsOk = reply.IsOk;
                         return RedirectToAction("Add", new { msg = "Invalid", Status = Status });
                     }
                 }
@@ -272,13 +268,11 @@ namespace SOLRITRA.Web.Controllers
                 if (reply.IsOk)
                 {
                     var Status = reply.Response;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("List", new { msg = "Delete", Status = Status });
                 }
                 else
                 {
                     var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                 }
             }

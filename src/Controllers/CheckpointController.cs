@@ -139,14 +139,12 @@ namespace SOLRITRA.Web.Controllers
                         if (reply.IsOk)
                         {
                             string Status = reply.Response;
-                            bool IsOk = reply.IsOk;
 
                             return RedirectToAction("Add", new { msg = "Success", Status });
                         }
                         else
                         {
                             string Status = "(Error :" + reply.Error.Code.ToString() + ".) " + reply.Error.Message;
-                            bool IsOk = reply.IsOk;
 
                             return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                         }
@@ -199,14 +197,12 @@ namespace SOLRITRA.Web.Controllers
                         if (reply.IsOk)
                         {
                             string Status = reply.Response;
-                            bool IsOk = reply.IsOk;
 
                             return RedirectToAction("List", new { msg = "Update", Status });
                         }
                         else
                         {
                             string Status = "(Error :" + reply.Error.Code.ToString() + ".) " + reply.Error.Message;
-                            bool IsOk = reply.IsOk;
 
                             return RedirectToAction("Add", new { msg = "Invalid", Status = Status });
                         }
@@ -505,7 +501,6 @@ namespace SOLRITRA.Web.Controllers
                     if (reply.IsOk)
                     {
                         string Status = reply.Response;
-                        bool IsOk = reply.IsOk;
 
                         return RedirectToAction("List", new { msg = "Delete", Status });
 
@@ -514,7 +509,6 @@ namespace SOLRITRA.Web.Controllers
                     else
                     {
                         string Status = "(Error :" + reply.Error.Code.ToString() + ".) " + reply.Error.Message;
-                        bool IsOk = reply.IsOk;
 
                         return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                     }

@@ -147,13 +147,11 @@ namespace SOLRITRA.Web.Controllers
                         if (reply.IsOk)
                         {
                             var Status = reply.Response;
-                            var IsOk = reply.IsOk;
                             return RedirectToAction("Add", new { msg = "Success", Status = Status });
                         }
                         else
                         {
                             var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                            var IsOk = reply.IsOk;
                             return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                         }
                     }
@@ -183,13 +181,11 @@ namespace SOLRITRA.Web.Controllers
                         if (reply.IsOk)
                         {
                             var Status = reply.Response;
-                            var IsOk = reply.IsOk;
                                 return RedirectToAction("List", new { msg = "Update", Status = Status });
                         }
                         else
                         {
                             var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                            var IsOk = reply.IsOk;
                             return RedirectToAction("Add", new { msg = "Invalid", Status = Status });
                         }
                     }
@@ -305,13 +301,11 @@ namespace SOLRITRA.Web.Controllers
                     if (reply.IsOk)
                     {
                         var Status = reply.Response;
-                        var IsOk = reply.IsOk;
                         return RedirectToAction("List", new { msg = "Delete", Status = Status });
                     }
                     else
                     {
                         var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                        var IsOk = reply.IsOk;
                         return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                     }
                 }

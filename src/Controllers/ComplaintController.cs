@@ -179,7 +179,6 @@ namespace SOLRITRA.Web.Controllers
                     if (reply.IsOk == true)
                     {
                         var Status = reply.Response;
-                        var IsOk = reply.IsOk;
                         return RedirectToAction("Add", new { msg = "Success", Status = Status });
                     }
                     else
@@ -188,7 +187,6 @@ namespace SOLRITRA.Web.Controllers
                         // error code and text. This expects Error to be set whenever IsOk is
                         // false.
                         var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                        var IsOk = reply.IsOk;
                         return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                     }
                 }
@@ -232,13 +230,11 @@ namespace SOLRITRA.Web.Controllers
                     if (reply.IsOk == true)
                     {
                         var Status = reply.Response;
-                        var IsOk = reply.IsOk;
                         return RedirectToAction("List", new { msg = "Update", Status = Status });
                     }
                     else
                     {
                         var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                        var IsOk = reply.IsOk;
                         return RedirectToAction("Add", new { msg = "Invalid", Status = Status });
                     }
                 }
@@ -480,7 +476,6 @@ namespace SOLRITRA.Web.Controllers
                 if (reply.IsOk == true)
                 {
                     var Status = reply.Response;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("List", new { msg = "Delete", Status = Status });
                 }
                 else
@@ -488,7 +483,6 @@ namespace SOLRITRA.Web.Controllers
                     // Same message format as insert and update, which expects Error to be present
                     // whenever IsOk is false.
                     var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                 }
             }

@@ -140,13 +140,11 @@ namespace SOLRITRA.Web.Controllers
                     if (reply.IsOk)
                     {
                         string Status = reply.Response;
-                        bool IsOk = reply.IsOk;
                         return RedirectToAction("Add", new { msg = "Success", Status = Status });
                     }
                     else
                     {
                         string Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                        bool IsOk = reply.IsOk;
                         return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                     }
                 }
@@ -203,13 +201,11 @@ namespace SOLRITRA.Web.Controllers
                     if (reply.IsOk)
                     {
                         string Status = reply.Response;
-                        bool IsOk = reply.IsOk;
                         return RedirectToAction("List", new { msg = "Update", Status = Status });
                     }
                     else
                     {
                         string Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                        bool IsOk = reply.IsOk;
                         return RedirectToAction("Add", new { msg = "Invalid", Status = Status });
                     }
                 }
@@ -321,13 +317,11 @@ namespace SOLRITRA.Web.Controllers
                 if (reply.IsOk)
                 {
                     string Status = reply.Response;
-                    bool IsOk = reply.IsOk;
                     return RedirectToAction("List", new { msg = "Delete", Status = Status });
                 }
                 else
                 {
                     string Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                    bool IsOk = reply.IsOk;
                     return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                 }
             }

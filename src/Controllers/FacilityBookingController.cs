@@ -203,14 +203,12 @@ namespace SOLRITRA.Web.Controllers
                     if (reply.IsOk == true)
                     {
                         var Status = reply.Response;
-                        var IsOk = reply.IsOk;
 
                         return RedirectToAction("List", new { msg = "Success", Status });
                     }
                     else
                     {
                         var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                        var IsOk = reply.IsOk;
 
                         return RedirectToAction("List", new { msg = "Invalid", Status });
                     }
@@ -261,7 +259,6 @@ namespace SOLRITRA.Web.Controllers
                     if (reply.IsOk == true)
                     {
                         var Status = reply.Response;
-                        var IsOk = reply.IsOk;
 
 
 
@@ -270,7 +267,6 @@ namespace SOLRITRA.Web.Controllers
                     else
                     {
                         var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                        var IsOk = reply.IsOk;
 
                         return RedirectToAction("List", new { msg = "Invalid", Status });
                     }

@@ -121,14 +121,12 @@ namespace SOLRITRA.Web.Controllers
                         if (reply.IsOk == true)
                         {
                             string Status = reply.Response;
-                            bool IsOk = reply.IsOk;
                             return RedirectToAction("Add", new
                             {
                                 msg = "Success", Status = $"{Status}"
                             });
                         }
                         string Status2 = $"(Error :{reply.Error.Code}.) {reply.Error.Message}";
-                        bool IsOk2 = reply.IsOk;
                         return RedirectToAction("List", new
                         {
                             msg = "Invalid", Status = $"{Status2}"
@@ -155,14 +153,12 @@ namespace SOLRITRA.Web.Controllers
                         if (reply.IsOk == true)
                         {
                             string Status = reply.Response;
-                            bool IsOk = reply.IsOk;
                             return RedirectToAction("List", new
                             {
                                 msg = "Update", Status = $"{Status}"
                             });
                         }
                         string Status2 = $"(Error :{reply.Error.Code}.) {reply.Error.Message}";
-                        bool IsOk2 = reply.IsOk;
                         return RedirectToAction("Add", new
                         {
                             msg = "Invalid", Status = $"{Status2}"
@@ -270,14 +266,12 @@ namespace SOLRITRA.Web.Controllers
                     if (reply.IsOk == true)
                     {
                         string Status = reply.Response;
-                        bool IsOk = reply.IsOk;
                         return RedirectToAction("List", new
                         {
                             msg = "Delete", Status = $"{Status}"
                         });
                     }
                     string Status2 = $"(Error :{reply.Error.Code}.) {reply.Error.Message}";
-                    bool IsOk2 = reply.IsOk;
                     return RedirectToAction("List", new
                     {
                         msg = "Invalid", Status = $"{Status2}"

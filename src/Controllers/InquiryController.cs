@@ -106,13 +106,11 @@ public class InquiryController : Controller
                 if (reply.IsOk)
                 {
                     var Status = reply.Response;
-                    var IsOk = reply.IsOk;
                         return RedirectToAction("List", new { msg = "Update", Status = Status });
                 }
                 else
                 {
                     var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                    var IsOk = reply.IsOk;
                         return RedirectToAction("Add", new { msg = "Invalid", Status = Status });
                 }
             }
@@ -135,13 +133,11 @@ public class InquiryController : Controller
                 if (reply.IsOk)
                 {
                     var Status = reply.Response;
-                    var IsOk = reply.IsOk;
                         return RedirectToAction("Add", new { msg = "Success", Status = Status});
                 }
                 else
                 {
                     var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                    var IsOk = reply.IsOk;
                         return RedirectToAction("List", new { msg = "Invalid", Status = Status});
                 }
             }
@@ -231,13 +227,11 @@ public class InquiryController : Controller
             if (reply.IsOk)
             {
                 var Status = reply.Response;
-                var IsOk = reply.IsOk;
                 return RedirectToAction("List", new { msg = "Delete", Status = Status });
             }
             else
             {
                 var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                var IsOk = reply.IsOk;
                 return RedirectToAction("List", new { msg = "Invalid", Status = Status});
             }
 

@@ -179,13 +179,11 @@ public class ManagementController : Controller
                 if (reply.IsOk)
                 {
                     var Status = reply.Response;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction(nameof(ManagementController.Add), new { msg = "Success", Status = Status });
                 }
                 else
                 {
                     var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction(nameof(ManagementController.List), new { msg = "Invalid", Status = Status });
                 }
             }
@@ -258,13 +256,11 @@ public class ManagementController : Controller
                 if (reply.IsOk)
                 {
                     var Status = reply.Response;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction(nameof(ManagementController.List), new { msg = "Update", Status = Status });
                 }
                 else
                 {
                     var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction(nameof(ManagementController.Add), new { msg = "Invalid", Status = Status });
                 }
             }
@@ -431,13 +427,11 @@ public class ManagementController : Controller
             if (reply.IsOk)
             {
                 var Status = reply.Response;
-                var IsOk = reply.IsOk;
                 return RedirectToAction(nameof(ManagementController.List), new { msg = "Delete", Status = Status });
             }
             else
             {
                 var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                var IsOk = reply.IsOk;
                 return RedirectToAction(nameof(ManagementController.List), new { msg = "Invalid", Status = Status });
             }
         }

@@ -322,18 +322,15 @@ namespace SOLRITRA.Web.Controllers
                     await channel.ShutdownAsync();
 
                     string Status;
-                    bool IsOk;
                     if (reply.IsOk)
                     {
                         Status = reply.Response;
-                        IsOk = reply.IsOk;
 
                         return RedirectToAction("Add", new { msg = "Success", Status = Status });
                     }
                     else
                     {
                         Status = "(Error :" + reply.Error.Code.ToString() + ".) " + reply.Error.Message;
-                        IsOk = reply.IsOk;
 
                         return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                     }
@@ -445,18 +442,15 @@ namespace SOLRITRA.Web.Controllers
                     await channel.ShutdownAsync();
 
                     string Status;
-                    bool IsOk;
                     if (reply.IsOk)
                     {
                         Status = reply.Response;
-                        IsOk = reply.IsOk;
 
                         return RedirectToAction("List", new { msg = "Update", Status = Status });
                     }
                     else
                     {
                         Status = "(Error :" + reply.Error.Code.ToString() + ".) " + reply.Error.Message;
-                        IsOk = reply.IsOk;
 
                         return RedirectToAction("Add", new { msg = "Invalid", Status = Status });
                     }
@@ -700,18 +694,15 @@ namespace SOLRITRA.Web.Controllers
                 await channel.ShutdownAsync();
 
                 string? Status;
-                bool IsOk;
                 if (reply.IsOk)
                 {
                     Status = reply.Response;
-                    IsOk = reply.IsOk;
 
                     return RedirectToAction("List", new { msg = "Delete", Status = Status });
                 }
                 else
                 {
                     Status = "(Error :" + reply.Error.Code.ToString() + ".) " + reply.Error.Message;
-                    IsOk = reply.IsOk;
 
                     return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                 }

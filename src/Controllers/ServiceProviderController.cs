@@ -165,13 +165,11 @@ namespace SOLRITRA.Web.Controllers
                         if (reply.IsOk)
                         {
                             var msg = reply.Response;
-                            var IsOk = reply.IsOk;
                             return RedirectToAction("Add", new { msg = "Success", Status = msg });
                         }
                         else
                         {
                             var Status = "(Error :" + reply.Error.Code.ToString() + ".) " + reply.Error.Message;
-                            var IsOk = reply.IsOk;
                             return RedirectToAction("List", new { msg = "Invalid", Status });
                         }
 
@@ -236,13 +234,11 @@ namespace SOLRITRA.Web.Controllers
                         if (reply.IsOk)
                         {
                             var msg = reply.Response;
-                            var IsOk = reply.IsOk;
                             return RedirectToAction("List", new { msg = "Update", Status = msg });
                         }
                         else
                         {
                             var Status = "(Error :" + reply.Error.Code.ToString() + ".) " + reply.Error.Message;
-                            var IsOk = reply.IsOk;
                             return RedirectToAction("Add", new { msg = "Invalid", Status });
                         }
 
@@ -358,13 +354,11 @@ namespace SOLRITRA.Web.Controllers
                     if (reply.IsOk)
                     {
                         var Status = reply.Response;
-                        var IsOk = reply.IsOk;
                         return RedirectToAction("List", new { msg = "Delete", Status = Status });
                     }
                     else
                     {
                         var Status = "(Error :" + reply.Error.Code.ToString() + ".) " + reply.Error.Message;
-                        var IsOk = reply.IsOk;
                         return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                     }
 

@@ -170,17 +170,15 @@ namespace SOLRITRA.Web.Controllers
                     var reply = await InsertSlot.InsertSlotAsync(insertSlot, headers);
                     await channel.ShutdownAsync();
 
-                    string Status; bool IsOk;
+                    string Status;
                     if (reply.IsOk is true)
                     {
                         Status = reply.Response;
-                        IsOk = reply.IsOk;
                         return RedirectToAction("Add", new { msg = "Success", Status = Status });
                     }
                     else
                     {
                         Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                        IsOk = reply.IsOk;
                         return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                     }
                 }
@@ -223,17 +221,15 @@ namespace SOLRITRA.Web.Controllers
                     var reply = await UpdateSlot.UpdateSlotAsync(updateSlot, headers);
                     await channel.ShutdownAsync();
 
-                    string Status; bool IsOk;
+                    string Status;
                     if (reply.IsOk is true)
                     {
                         Status = reply.Response;
-                        IsOk = reply.IsOk;
                         return RedirectToAction("List", new { msg = "Update", Status = Status });
                     }
                     else
                     {
                         Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                        IsOk = reply.IsOk;
                         return RedirectToAction("Add", new { msg = "Invalid", Status = Status });
                     }
                 }
@@ -337,17 +333,15 @@ namespace SOLRITRA.Web.Controllers
                 var reply = await DeleteById.DeleteSlotAsync(input, headers);
                 await channel.ShutdownAsync();
 
-                string Status; bool IsOk;
+                string Status;
                 if (reply.IsOk is true)
                 {
                     Status = reply.Response;
-                    IsOk = reply.IsOk;
                     return RedirectToAction("List", new { msg = "Delete", Status = Status });
                 }
                 else
                 {
                     Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                    IsOk = reply.IsOk;
                     return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                 }
             }

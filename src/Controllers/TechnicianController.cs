@@ -153,13 +153,11 @@ namespace SOLRITRA.Web.Controllers
                     if (Reply.IsOk)
                     {
                         string Status = Reply.Response;
-                        var IsOk = Reply.IsOk;
                         return RedirectToAction("Add", new { msg = "Success", Status });
                     }
                     else
                     {
                         string Status = "(Error :" + Reply.Error.Code + ".) " + Reply.Error.Message;
-                        var IsOk = Reply.IsOk;
                         return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                     }
                 }
@@ -200,13 +198,11 @@ namespace SOLRITRA.Web.Controllers
                     if (Reply.IsOk)
                     {
                         string Status = Reply.Response;
-                        var IsOk = Reply.IsOk;
                         return RedirectToAction("List", new { msg = "Update", Status });
                     }
                     else
                     {
                         string Status = "(Error :" + Reply.Error.Code + ".) " + Reply.Error.Message;
-                        var IsOk = Reply.IsOk;
                         return RedirectToAction("Add", new { msg = "Invalid", Status = Status });
                     }
                 }      
@@ -400,13 +396,11 @@ namespace SOLRITRA.Web.Controllers
                 if (reply.IsOk)
                 {
                     string Status = reply.Response;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("List", new { msg = "Delete", Status });
                 }
                 else
                 {
                     string Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                 }
             }
@@ -443,13 +437,11 @@ namespace SOLRITRA.Web.Controllers
                 if (reply.IsOk)
                 {
                     string Status = reply.Response;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("Add", new { msg = "Delete", Status, tId = tId });
                 }
                 else
                 {
                     string Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("Add", new { msg = "Invalid", Status = Status, tId = tId });
                 }
             }

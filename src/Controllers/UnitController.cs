@@ -144,13 +144,11 @@ public class UnitController : Controller
                 if (reply.IsOk)
                 {
                     var Status = reply.Response;
-                    var IsOk = reply.IsOk;
                     return Json(new { redirectToUrl = Url.Action("View", "Unit", new { msg = "Success", Status, rId = model.ResidenceId }) });
                 }
                 else
                 {
                     var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                    var IsOk = reply.IsOk;
                     return Json(new { redirectToUrl = Url.Action("View", "Unit", new { msg = "Invalid", Status, rId = model.ResidenceId }) });
                 }
             }
@@ -339,7 +337,6 @@ public class UnitController : Controller
                 if (reply.IsOk)
                 {
                     var Status = reply.Response;
-                    var IsOk = reply.IsOk;
                     if (unit.FromRequest == "yes")
                     {
                         return RedirectToAction("Add", "Accounts", new { uId = unit.UnitId });
@@ -352,7 +349,6 @@ public class UnitController : Controller
                 else
                 {
                     var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("ViewUnit", new { msg = "Invalid", Status, bId = unit.BuildingId });
                 }
             }
@@ -575,13 +571,11 @@ public class UnitController : Controller
                 if (reply.IsOk)
                 {
                     var Status = reply.Response;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("ViewUnit", new { msg = "Delete", Status, bId });
                 }
                 else
                 {
                     var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("ViewUnit", new { msg = "Invalid", Status, bId });
                 }
             }
@@ -626,13 +620,11 @@ public class UnitController : Controller
                 if (reply.IsOk)
                 {
                     var Status = reply.Response;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("ViewBuilding", new { msg = "Delete", Status, rId });
                 }
                 else
                 {
                     var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("ViewBuilding", new { msg = "Invalid", Status, rId });
                 }
             }

@@ -249,14 +249,12 @@ namespace SOLRITRA.Web.Controllers
                         if (reply.IsOk)
                         {
                             var Status = $"{reply.Response}";
-                            var IsOk = reply.IsOk;
 
                             return RedirectToAction("Add", new { msg = "Success", Status = $"{Status}" });
                         }
                         else
                         {
                             var Status = $"(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                            var IsOk = reply.IsOk;
 
                             return RedirectToAction("List", new { msg = "Invalid", Status = $"{Status}" });
                         }
@@ -352,14 +350,12 @@ namespace SOLRITRA.Web.Controllers
                         if (reply.IsOk)
                         {
                             var Status = $"{reply.Response}";
-                            var IsOk = reply.IsOk;
 
                             return RedirectToAction("List", new { msg = "Update", Status = $"{Status}" });
                         }
                         else
                         {
                             var Status = $"(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                            var IsOk = reply.IsOk;
 
                             return RedirectToAction("Add", new { msg = "Invalid", Status = $"{Status}" });
                         }
@@ -486,17 +482,14 @@ namespace SOLRITRA.Web.Controllers
                     await channel.ShutdownAsync();
 
                     var Status = "";
-                    var IsOk = false;
                     if (reply.IsOk)
                     {
                         Status = $"{reply.Response}";
-                        IsOk = reply.IsOk;
 
                         return RedirectToAction("List", new { msg = "Delete", Status = $"{Status}" });
                     }
 
                     Status = $"(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                    IsOk = reply.IsOk;
 
                     return RedirectToAction("List", new { msg = "Invalid", Status = $"{Status}" });
 

@@ -216,14 +216,12 @@ namespace SOLRITRA.Web.Controllers
                 if (reply.IsOk == true)
                 {
                     var Status = reply.Response;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("List", new { msg = "Delete", Status = Status });
                 }
                 else
                 {
                     // Example: code 404 with message "Not found" gives "(Error :404.) Not found".
                     var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
-                    var IsOk = reply.IsOk;
                     return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                 }
             }
