@@ -68,7 +68,7 @@ namespace SOLRITRA.Web.Controllers
                         {
                             return RedirectToAction("List", "Facility", new
                             {
-                                msg = "Invalid", Status = $"{reply.Error.Message}"
+                                msg = "Invalid", Status = reply.Error.Message
                             });
                         }
                     }
@@ -123,13 +123,12 @@ namespace SOLRITRA.Web.Controllers
                             string Status = reply.Response;
                             return RedirectToAction("Add", new
                             {
-                                msg = "Success", Status = $"{Status}"
+                                msg = "Success", Status
                             });
                         }
-                        string Status2 = $"(Error :{reply.Error.Code}.) {reply.Error.Message}";
                         return RedirectToAction("List", new
                         {
-                            msg = "Invalid", Status = $"{Status2}"
+                            msg = "Invalid", Status = $"(Error :{reply.Error.Code}.) {reply.Error.Message}"
                         });
                     }
                    
@@ -155,13 +154,12 @@ namespace SOLRITRA.Web.Controllers
                             string Status = reply.Response;
                             return RedirectToAction("List", new
                             {
-                                msg = "Update", Status = $"{Status}"
+                                msg = "Update", Status
                             });
                         }
-                        string Status2 = $"(Error :{reply.Error.Code}.) {reply.Error.Message}";
                         return RedirectToAction("Add", new
                         {
-                            msg = "Invalid", Status = $"{Status2}"
+                            msg = "Invalid", Status = $"(Error :{reply.Error.Code}.) {reply.Error.Message}"
                         });
                     }
                 }
@@ -268,13 +266,12 @@ namespace SOLRITRA.Web.Controllers
                         string Status = reply.Response;
                         return RedirectToAction("List", new
                         {
-                            msg = "Delete", Status = $"{Status}"
+                            msg = "Delete", Status
                         });
                     }
-                    string Status2 = $"(Error :{reply.Error.Code}.) {reply.Error.Message}";
                     return RedirectToAction("List", new
                     {
-                        msg = "Invalid", Status = $"{Status2}"
+                        msg = "Invalid", Status = $"(Error :{reply.Error.Code}.) {reply.Error.Message}"
                     });
                 }
             }

@@ -145,23 +145,23 @@ namespace SOLRITRA.Web.Controllers
                         }
                         else
                         {
-                            return RedirectToAction("List", "User", new { msg = "Invalid", Status = $"{getuser.Error.Message}" });
+                            return RedirectToAction("List", "User", new { msg = "Invalid", Status = getuser.Error.Message });
                         }
                     }
                 }
                 catch (RpcException ex)
                 {
                     if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                        return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                        return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                        return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                     else
-                        return RedirectToAction("List", "User", new { msg = "Invalid", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
+                        return RedirectToAction("List", "User", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
                 }
             }
 
@@ -248,31 +248,31 @@ namespace SOLRITRA.Web.Controllers
                         //Check for success or not after insert
                         if (reply.IsOk)
                         {
-                            var Status = $"{reply.Response}";
+                            var Status = reply.Response;
 
-                            return RedirectToAction("Add", new { msg = "Success", Status = $"{Status}" });
+                            return RedirectToAction("Add", new { msg = "Success", Status = Status });
                         }
                         else
                         {
-                            var Status = $"(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
+                            var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
 
-                            return RedirectToAction("List", new { msg = "Invalid", Status = $"{Status}" });
+                            return RedirectToAction("List", new { msg = "Invalid", Status = Status });
                         }
                     }
                 }
                 catch (RpcException ex)
                 {
                     if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                        return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                        return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                        return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                     else
-                        return RedirectToAction("Add", "User", new { msg = "Invalid", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
+                        return RedirectToAction("Add", "User", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
                 }
 
             }
@@ -349,31 +349,31 @@ namespace SOLRITRA.Web.Controllers
                         //Check for success or not after update
                         if (reply.IsOk)
                         {
-                            var Status = $"{reply.Response}";
+                            var Status = reply.Response;
 
-                            return RedirectToAction("List", new { msg = "Update", Status = $"{Status}" });
+                            return RedirectToAction("List", new { msg = "Update", Status = Status });
                         }
                         else
                         {
-                            var Status = $"(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
+                            var Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
 
-                            return RedirectToAction("Add", new { msg = "Invalid", Status = $"{Status}" });
+                            return RedirectToAction("Add", new { msg = "Invalid", Status = Status });
                         }
                     }
                 }
                 catch (RpcException ex)
                 {
                     if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                        return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                        return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                     else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                        return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                        return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                     else
-                        return RedirectToAction("Add", "User", new { msg = "Invalid", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
+                        return RedirectToAction("Add", "User", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
 
                 }
 
@@ -446,16 +446,16 @@ namespace SOLRITRA.Web.Controllers
             catch (RpcException ex)
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                    return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                    return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                    return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                    return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                    return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                    return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                 else
-                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
+                    return RedirectToAction("Unknown", "Error", new { msg = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
 
             }
         }
@@ -484,30 +484,30 @@ namespace SOLRITRA.Web.Controllers
                     var Status = "";
                     if (reply.IsOk)
                     {
-                        Status = $"{reply.Response}";
+                        Status = reply.Response;
 
-                        return RedirectToAction("List", new { msg = "Delete", Status = $"{Status}" });
+                        return RedirectToAction("List", new { msg = "Delete", Status = Status });
                     }
 
-                    Status = $"(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
+                    Status = "(Error :" + reply.Error.Code + ".) " + reply.Error.Message;
 
-                    return RedirectToAction("List", new { msg = "Invalid", Status = $"{Status}" });
+                    return RedirectToAction("List", new { msg = "Invalid", Status = Status });
 
                 }
             }
             catch (RpcException ex)
             {
                 if (ex.Status.StatusCode == Grpc.Core.StatusCode.PermissionDenied)
-                    return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                    return RedirectToAction("PermissionDenied", "Error", new { tag = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unknown)
-                    return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                    return RedirectToAction("Unknown", "Error", new { tag = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                 else if (ex.Status.StatusCode == Grpc.Core.StatusCode.Unauthenticated)
-                    return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")"}" });
+                    return RedirectToAction("Unauthenticated", "Error", new { tag = "Error", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ")" });
 
                 else
-                    return RedirectToAction("List", "Residence", new { msg = "Invalid", Status = $"{ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error."}" });
+                    return RedirectToAction("List", "Residence", new { msg = "Invalid", Status = ex.Status.Detail + " (" + ex.Status.StatusCode.ToString() + ") Internal Server Error." });
             }
         }
         #endregion
