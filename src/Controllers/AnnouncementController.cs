@@ -126,13 +126,13 @@ namespace SOLRITRA.Web.Controllers
             {
                 using (GrpcChannel channel = httpConnect.Initial())
                 {
-                    RpcResidenceClient allVisitor = new RpcResidenceClient(channel);
+                    RpcResidenceClient findResidenceById = new RpcResidenceClient(channel);
                     ResidenceLookupModel input = new() { ResidenceId = residenceId?.ToString() };
                     var headers = new Metadata();
                     headers.Add("Authorization", $"Bearer {GetSessionData()}");
-                    ResidenceRequest visitorList = await allVisitor.GetResidenceByIdAsync(input, headers);
+                    ResidenceRequest residence = await findResidenceById.GetResidenceByIdAsync(input, headers);
                     await channel.ShutdownAsync();
-                    this.ViewBag.UnitList = visitorList;
+                    this.ViewBag.UnitList = residence;
                 }
             }
             catch (RpcException ex)
@@ -163,17 +163,16 @@ namespace SOLRITRA.Web.Controllers
         {
 
             using GrpcChannel channel = httpConnect.Initial();
-            RpcUnitClient allVisitor = new RpcUnitClient(channel);
+            RpcUnitClient allUnits = new RpcUnitClient(channel);
             UnitListLookupModel input = new() { BuildingId = buildingId };
             var headers = new Metadata();
             headers.Add("Authorization", $"Bearer {GetSessionData()}");
-            UnitsList visitorList = await allVisitor.GetSoldUnitListByIdAsync(input, headers);
+            UnitsList unitList = await allUnits.GetSoldUnitListByIdAsync(input, headers);
             await channel.ShutdownAsync();
-            Google.Protobuf.Collections.RepeatedField<UnitRequest> VisitorList = visitorList.Items;
             List<UnitVM> unitVMList = new();
-            if (VisitorList != null)
+            if (unitList.Items != null)
             {
-                foreach (UnitRequest item in VisitorList)
+                foreach (UnitRequest item in unitList.Items)
                 {
                     UnitVM unitVM = new UnitVM();
                     unitVM.UnitId = new Guid(item.UnitId);

@@ -29,11 +29,11 @@ namespace SOLRITRA.Web.Controllers
         /// </summary>
         private object GetSessionData()
         {
-            var accesss_token = HttpContext.Session.GetObject("accesstoken");
+            var accessToken = HttpContext.Session.GetObject("accesstoken");
             ViewBag.Refreshtoken = HttpContext.Session.GetObject("refreshtoken");
-            if (accesss_token != null)
+            if (accessToken != null)
             {
-                return accesss_token;
+                return accessToken;
             }
             else
             {
@@ -87,7 +87,7 @@ namespace SOLRITRA.Web.Controllers
                     // fully received at this point, so reading it afterwards is fine.
                     await channel.ShutdownAsync();
                     // A reply without an Error object counts as success. Any Error sends the user
-                    // back to the user list, not the complaint list.
+                    // back to the complaint list.
                     if (reply.Error == null)
                     {
                         // Guid.Parse throws FormatException if the service returns an id that is
@@ -332,19 +332,19 @@ namespace SOLRITRA.Web.Controllers
                 {
                     using var channelF = httpConnect.Initial();
                     var findlst = new RpcComplaint.RpcComplaintClient(channelF);
-                    var filterr = new ComplaintRequest();
+                    var filter = new ComplaintRequest();
                     // The dates travel as DateTime.ToString() text in the DateCreated and
                     // DateModified fields. Their format follows the server's current culture, so
                     // the service has to parse that same format.
-                    filterr.DateCreated = FromDate.ToString();
-                    filterr.DateModified = ToDate.ToString();
-                    filterr.ResidenceId = residenceId?.ToString();
+                    filter.DateCreated = FromDate.ToString();
+                    filter.DateModified = ToDate.ToString();
+                    filter.ResidenceId = residenceId?.ToString();
                     // The filter selects by date range, residence and status. The Building and
                     // Unit values are only echoed back to the view and are not sent.
-                    filterr.Status = ListStatus;
+                    filter.Status = ListStatus;
                     var headersF = new Metadata();
                     headersF.Add("Authorization", $"Bearer {GetSessionData()}");
-                    var replylst = await findlst.GetFiltterAllComplaintsAsync(filterr, headersF);
+                    var replylst = await findlst.GetFiltterAllComplaintsAsync(filter, headersF);
                     await channelF.ShutdownAsync();
                     ViewBag.ComplaintList = replylst;
                 }
@@ -380,21 +380,19 @@ namespace SOLRITRA.Web.Controllers
         public async Task<JsonResult> AjaxMethod(string buildingId)
         {
             using var channel = httpConnect.Initial();
-            var allVisitor = new RpcUnit.RpcUnitClient(channel);
+            var allUnits = new RpcUnit.RpcUnitClient(channel);
             var input = new UnitListLookupModel { BuildingId = buildingId };
             var headers = new Metadata();
             headers.Add("Authorization", $"Bearer {GetSessionData()}");
 
-            var visitorList = await allVisitor.GetSoldUnitListByIdAsync(input, headers);
+            var unitList = await allUnits.GetSoldUnitListByIdAsync(input, headers);
             await channel.ShutdownAsync();
 
             // A reply with no Items gives an empty JSON array rather than an error.
-            var VisitorList = visitorList.Items;
-
             List<UnitVM> unitVMList = new List<UnitVM>();
-            if (VisitorList != null)
+            if (unitList.Items != null)
             {
-                foreach (var v in VisitorList)
+                foreach (var v in unitList.Items)
                 {
                     var ve = new UnitVM();
                     // Guid.Parse throws if a unit id is not a GUID, and this action has no

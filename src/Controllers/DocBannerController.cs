@@ -58,14 +58,14 @@ namespace SOLRITRA.Web.Controllers
                 try
                 {
                     using var channel = httpConnect.Initial();
-                    var FindDAbyId = new RpcDocBanner.RpcDocBannerClient(channel);
+                    var findDocBannerById = new RpcDocBanner.RpcDocBannerClient(channel);
                     var input = new DocBannerLookupModel()
                     {
                         DocBannerId = dbId.ToString(),
                     };
                     Metadata headers = new Metadata();
                     headers.Add("Authorization", $"Bearer {GetSessionData()}");
-                    var docBanner = await FindDAbyId.GetDocBannerByIdAsync(input, headers);
+                    var docBanner = await findDocBannerById.GetDocBannerByIdAsync(input, headers);
                     await channel.ShutdownAsync();
                     if (docBanner.Error == null)
                     {

@@ -178,7 +178,7 @@ public class InquiryController : Controller
                 break;
         }
         
-        var residenceId = SessionExtensions.GetObject(HttpContext.Session, "residenceId");
+        var residenceId = HttpContext.Session.GetObject("residenceId");
         try
         {
             using var channel = httpConnect.Initial();
@@ -251,8 +251,8 @@ public class InquiryController : Controller
 
     private object GetSessionData()
     {
-        var acccessToken = HttpContext.Session.GetObject("accesstoken");
+        var accessToken = HttpContext.Session.GetObject("accesstoken");
         ViewBag.Refreshtoken = HttpContext.Session.GetObject("refreshtoken");
-        return acccessToken == null ? throw new RedirectException(RedirectToAction("SignIn", "Authentication")) : acccessToken;
+        return accessToken == null ? throw new RedirectException(RedirectToAction("SignIn", "Authentication")) : accessToken;
     }
 }

@@ -758,7 +758,7 @@ namespace SOLRITRA.Web.Controllers
             {
                 using var channel = httpConnect.Initial();
 
-                RpcResidence.RpcResidenceClient allVisitor = new(channel);
+                RpcResidence.RpcResidenceClient findParkingList = new(channel);
 
                 ResidenceLookupModel input = new()
                 {
@@ -770,11 +770,11 @@ namespace SOLRITRA.Web.Controllers
                         { "Authorization", $"Bearer {GetSessionData()}" }
                     };
 
-                ResidencesParkingList visitorList = await allVisitor.GetResidenceAllParkingListByIdAsync(input, headers);
+                ResidencesParkingList parkingList = await findParkingList.GetResidenceAllParkingListByIdAsync(input, headers);
 
                 await channel.ShutdownAsync();
 
-                ViewBag.UnitParkingList = visitorList;
+                ViewBag.UnitParkingList = parkingList;
                 return View();
             }
             catch (RpcException e)

@@ -51,7 +51,7 @@ namespace SOLRITRA.Web.Controllers
                 }
             }
 
-            object? residencceId = HttpContext.Session.GetObject("residenceId");
+            object? residenceId = HttpContext.Session.GetObject("residenceId");
 
             #region Load All Facilities
 
@@ -64,7 +64,7 @@ namespace SOLRITRA.Web.Controllers
                 headers.Add("Authorization", $"Bearer {GetSessionData()}");
                 var ResidenceIdInput = new ResidenceFacilityLookupModel
                 {
-                    ResidenceId = residencceId.ToString()
+                    ResidenceId = residenceId.ToString()
                 };
                 var facilityLists = await allFacilities.GetAllFacilitiesByResidenceByIdAsync(ResidenceIdInput, headers);
                 await channel.ShutdownAsync();

@@ -58,7 +58,7 @@ namespace SOLRITRA.Web.Controllers
                 Empty reqUsr = new Empty { };
                 var responseUsers = await getAllUsers.GetAllUsersAsync(reqUsr, headers);
                 await channel.ShutdownAsync();
-                ViewBag.usersList = responseUsers; ;
+                ViewBag.usersList = responseUsers;
             }
             catch (RpcException ex)
             {
@@ -259,7 +259,7 @@ namespace SOLRITRA.Web.Controllers
                     Empty reqUsr = new Empty { };
                     var responseUsers = await getAllUsers.GetAllUsersAsync(reqUsr, headers);
                     await channel.ShutdownAsync();
-                    ViewBag.usersList = responseUsers; ;
+                    ViewBag.usersList = responseUsers;
                     technician.FromDate = FromDate;
                     technician.ToDate = ToDate;
                     if (FromDate.Year == 1)

@@ -234,14 +234,14 @@ namespace SOLRITRA.Web.Controllers
                     using var channel = httpConnect.Initial();
                     {
                         //Grpc Service
-                        var reader = new RpcUser.RpcUserClient(channel);
+                        var client = new RpcUser.RpcUserClient(channel);
 
                         //Adding header value for token
                         var headers = new Metadata();
                         headers.Add("Authorization", $"Bearer {GetSessionData()}");
 
                         //Insert User
-                        var reply = await reader.InsertUserAsync(createUser, headers);
+                        var reply = await client.InsertUserAsync(createUser, headers);
 
                         //Shut the channel down
                         await channel.ShutdownAsync();
@@ -334,14 +334,14 @@ namespace SOLRITRA.Web.Controllers
                 {
                     using var channel = httpConnect.Initial();
                     {
-                        var editer = new RpcUser.RpcUserClient(channel);
+                        var client = new RpcUser.RpcUserClient(channel);
 
                         //Adding header value for token
                         var headers = new Metadata();
                         headers.Add("Authorization", $"Bearer {GetSessionData()}");
 
                         //Update User
-                        var reply = await editer.UpdateUserAsync(editUser, headers);
+                        var reply = await client.UpdateUserAsync(editUser, headers);
 
                         //Shut the channel down
                         await channel.ShutdownAsync();
@@ -471,7 +471,7 @@ namespace SOLRITRA.Web.Controllers
                 {
                     var DeleteById = new RpcUser.RpcUserClient(channel);
 
-                    UserLookupModel input = new UserLookupModel { UserId = id.ToString() }; ;
+                    UserLookupModel input = new UserLookupModel { UserId = id.ToString() };
 
                     //Adding header value for token
                     var headers = new Metadata();

@@ -85,16 +85,16 @@ namespace SOLRITRA.Web.Controllers
                 // One channel per call, shut down once the reply arrives; the using also disposes
                 // it if the call throws.
                 using var channel = httpConnect.Initial();
-                var allVisitor = new RpcResidence.RpcResidenceClient(channel);
+                var findResidenceById = new RpcResidence.RpcResidenceClient(channel);
                 ResidenceLookupModel input = new ResidenceLookupModel { ResidenceId = residenceId?.ToString() ?? "" };
 
                 var headers = new Grpc.Core.Metadata();
                 headers.Add("Authorization", $"Bearer {GetSessionData()}");
-                var Response = await allVisitor.GetResidenceByIdAsync(input, headers);
+                var residence = await findResidenceById.GetResidenceByIdAsync(input, headers);
 
                 await channel.ShutdownAsync();
 
-                ViewBag.UnitList = Response;
+                ViewBag.UnitList = residence;
                 // An empty list is set first so the view always has a visitor list, even when no
                 // filter was applied.
                 ViewBag.VisitorList = new VisitorsList();
@@ -103,8 +103,8 @@ namespace SOLRITRA.Web.Controllers
                 // visit shows units only.
                 if (byFilter == true)
                 {
-                    using var channelResponse = httpConnect.Initial();
-                    var allVisitorResponse = new RpcVisitor.RpcVisitorClient(channelResponse);
+                    using var channelVisitor = httpConnect.Initial();
+                    var allVisitor = new RpcVisitor.RpcVisitorClient(channelVisitor);
 
                     // The date range travels in the DateCreated and DateModified fields as
                     // culture-formatted strings. An empty Guid becomes
@@ -118,11 +118,11 @@ namespace SOLRITRA.Web.Controllers
                         UnitId = Unit.ToString(),
                         Status = ListStatus == null ? "0" : ListStatus
                     };
-                    var headers2 = new Grpc.Core.Metadata();
-                    headers2.Add("Authorization", $"Bearer {GetSessionData()}");
-                    var visitorList = await allVisitorResponse.FilterGetAllVisitorsAsync(visitorRequests, headers2);
+                    var headersVisitor = new Grpc.Core.Metadata();
+                    headersVisitor.Add("Authorization", $"Bearer {GetSessionData()}");
+                    var visitorList = await allVisitor.FilterGetAllVisitorsAsync(visitorRequests, headersVisitor);
 
-                    await channelResponse.ShutdownAsync();
+                    await channelVisitor.ShutdownAsync();
                     ViewBag.VisitorList = visitorList;
                 }
 
@@ -161,24 +161,22 @@ namespace SOLRITRA.Web.Controllers
         public async Task<JsonResult> AjaxMethod(string buildingId)
         {
             using var channel = httpConnect.Initial();
-            var allVisitor = new RpcUnit.RpcUnitClient(channel);
+            var allUnits = new RpcUnit.RpcUnitClient(channel);
             UnitListLookupModel input = new UnitListLookupModel { BuildingId = buildingId };
 
             var headers = new Grpc.Core.Metadata();
             headers.Add("Authorization", $"Bearer {GetSessionData()}");
             // Unlike List and DeleteVisitor, this call has no RpcException handler, so a failed
             // call escapes as an exception.
-            var visitorList = await allVisitor.GetSoldUnitListByIdAsync(input, headers);
+            var unitList = await allUnits.GetSoldUnitListByIdAsync(input, headers);
 
             await channel.ShutdownAsync();
 
-            var VisitorList = visitorList.Items;
-
             List<UnitVM> unitVMList = new List<UnitVM>();
 
-            if(VisitorList != null)
+            if(unitList.Items != null)
             {
-                foreach(UnitRequest unit in VisitorList)
+                foreach(UnitRequest unit in unitList.Items)
                 {
                     UnitVM unitVM = new UnitVM();
                     // Guid.Parse throws FormatException if the service returns a unit id that is
