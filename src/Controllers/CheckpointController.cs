@@ -440,14 +440,14 @@ namespace SOLRITRA.Web.Controllers
                 using (GrpcChannel channel = httpConnect.Initial())
                 {
                    
-                    RpcCheckpoint.RpcCheckpointClient allResidence = new RpcCheckpoint.RpcCheckpointClient(channel);
+                    RpcCheckpoint.RpcCheckpointClient findCheckpointById = new RpcCheckpoint.RpcCheckpointClient(channel);
                     Metadata headers = new();
                     headers.Add("Authorization", $"Bearer {GetSessionData()}");
-                    CheckpointLookupModel ResidenceLookupModel = new CheckpointLookupModel();
-                    ResidenceLookupModel.CheckpointId = id.ToString();
-                    CheckpointRequest residenceInfo = await allResidence.GetCheckpointByIdAsync(ResidenceLookupModel, headers);
+                    CheckpointLookupModel input = new CheckpointLookupModel();
+                    input.CheckpointId = id.ToString();
+                    CheckpointRequest checkpoint = await findCheckpointById.GetCheckpointByIdAsync(input, headers);
                     await channel.ShutdownAsync();
-                    ViewBag.residenceInfo = residenceInfo;
+                    ViewBag.residenceInfo = checkpoint;
 
                     ViewBag.residenceQR = GenerateQRCode(id.ToString());
 
@@ -541,7 +541,7 @@ namespace SOLRITRA.Web.Controllers
             {
                 using (GrpcChannel channel = httpConnect.Initial())
                 {
-                    RpcCheckpoint.RpcCheckpointClient findResidenceDocById = new RpcCheckpoint.RpcCheckpointClient(channel);
+                    RpcCheckpoint.RpcCheckpointClient findVisitById = new RpcCheckpoint.RpcCheckpointClient(channel);
 
 
 
@@ -552,18 +552,18 @@ namespace SOLRITRA.Web.Controllers
 
                     Metadata headers = new();
                     headers.Add("Authorization", $"Bearer {GetSessionData()}");
-                    CheckpointVisitRequest residenceDoc = await findResidenceDocById.GetVisiteCheckpointByIdAsync(input, headers);
+                    CheckpointVisitRequest visit = await findVisitById.GetVisiteCheckpointByIdAsync(input, headers);
                     await channel.ShutdownAsync();
-                    if (residenceDoc.Error == null)
+                    if (visit.Error == null)
                     {
                         {
-                            byte[] bytes = residenceDoc.Proof.ToByteArray();
+                            byte[] bytes = visit.Proof.ToByteArray();
                             return File(bytes, "image/jpeg", "Proof");
                         }
                     }
                     else
                     {
-                        return RedirectToAction("CheckList", new { msg = "Invalid", Status = residenceDoc?.Error?.Message });
+                        return RedirectToAction("CheckList", new { msg = "Invalid", Status = visit?.Error?.Message });
                     }
 
                 }

@@ -321,16 +321,16 @@ namespace SOLRITRA.Web.Controllers
             try
             {
                 using var channel = httpConnect.Initial();
-                var findResidenceDocById = new RpcTechnician.RpcTechnicianClient(channel);
+                var findTechnicianById = new RpcTechnician.RpcTechnicianClient(channel);
                 var input = new TechnicianLookupModel { TechnicianId = id.ToString() };
                 var headers = new Metadata();
                 headers.Add("Authorization", $"Bearer {GetSessionData()}");
-                TechnicianRequest residenceDoc = await findResidenceDocById.GetTechnicianByIdAsync(input, headers);
+                TechnicianRequest technician = await findTechnicianById.GetTechnicianByIdAsync(input, headers);
                 await channel.ShutdownAsync();
-                if (residenceDoc.Error == null)
-                    return File(residenceDoc.Proof.ToByteArray(), "image/png", "Proof.png");
+                if (technician.Error == null)
+                    return File(technician.Proof.ToByteArray(), "image/png", "Proof.png");
                 else
-                    return RedirectToAction("List", "Residence", new { msg = "Invalid", Status = residenceDoc?.Error?.Message });
+                    return RedirectToAction("List", "Residence", new { msg = "Invalid", Status = technician?.Error?.Message });
             }
             catch (RpcException ex)
             {
@@ -352,16 +352,16 @@ namespace SOLRITRA.Web.Controllers
             try
             {
                 using var channel = httpConnect.Initial();
-                var findResidenceDocById = new RpcTechnician.RpcTechnicianClient(channel);
-                var input = new TechnicianLookupModel { TechnicianId = id.ToString() };
+                var findDocById = new RpcTechnician.RpcTechnicianClient(channel);
+                var input = new TechnicianLookupModel { TechnicianId = id };
                 var headers = new Metadata();
                 headers.Add("Authorization", $"Bearer {GetSessionData()}");
-                TechnicianDocsModel residenceDoc = await findResidenceDocById.ViewTechnicianByIdAsync(input, headers);
+                TechnicianDocsModel technicianDoc = await findDocById.ViewTechnicianByIdAsync(input, headers);
                 await channel.ShutdownAsync();
-                if (residenceDoc.Error == null)
-                    return File(residenceDoc.File.ToByteArray(), residenceDoc.FileType, residenceDoc.FileName);
+                if (technicianDoc.Error == null)
+                    return File(technicianDoc.File.ToByteArray(), technicianDoc.FileType, technicianDoc.FileName);
                 else
-                    return RedirectToAction("List", "Technician", new { msg = "Invalid", Status = residenceDoc?.Error?.Message });
+                    return RedirectToAction("List", "Technician", new { msg = "Invalid", Status = technicianDoc?.Error?.Message });
             }
             catch (RpcException ex)
             {

@@ -199,11 +199,11 @@ public class UnitController : Controller
         {
             using (var channel = httpConnect.Initial())
             {
-                var findUserById = new RpcUser.RpcUserClient(channel);
+                var allUsers = new RpcUser.RpcUserClient(channel);
                 Metadata headers = new Metadata();
                 headers.Add("Authorization", $"Bearer {GetSessionData()}");
                 Empty Empty = new Empty();
-                var users = await findUserById.GetAllUsersAsync(Empty, headers);
+                var users = await allUsers.GetAllUsersAsync(Empty, headers);
                 await channel.ShutdownAsync();
                 ViewBag.userLists = users;
                 ViewBag.BId = bId;
@@ -219,14 +219,14 @@ public class UnitController : Controller
             var residenceId = HttpContext.Session.GetObject("residenceId");
             using (var channel = httpConnect.Initial())
             {
-                var findUserById = new RpcResidence.RpcResidenceClient(channel);
+                var findResidenceById = new RpcResidence.RpcResidenceClient(channel);
                 Metadata headers = new Metadata();
                 headers.Add("Authorization", $"Bearer {GetSessionData()}");
                 var input = new ResidenceLookupModel
                 {
                     ResidenceId = residenceId.ToString()
                 };
-                var userParkingLists = await findUserById.GetResidenceAvailableParkingListForuserByIdAsync(input, headers);
+                var userParkingLists = await findResidenceById.GetResidenceAvailableParkingListForuserByIdAsync(input, headers);
                 await channel.ShutdownAsync();
                 ViewBag.userParkingLists = userParkingLists;
             }
@@ -261,7 +261,7 @@ public class UnitController : Controller
                     unit.UnitRole = unitRequest.UnitRole;
                     unit.UnitFurnishType = unitRequest.UnitFurnishType;
                     unit.UnitType = unitRequest.UnitType;
-                    if (unit.UnitType == (SOLRITRA.Utility.Models.UnitType)UnitTypeModel.LeaseHold)
+                    if (unit.UnitType == SOLRITRA.Utility.Models.UnitType.LeaseHold)
                     {
                         unit.LeaseFrom = Convert.ToDateTime(unitRequest.LeaseFrom);
                         unit.LeaseTo = Convert.ToDateTime(unitRequest.LeaseTo);
