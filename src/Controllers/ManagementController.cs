@@ -77,28 +77,28 @@ public class ManagementController : Controller
                                 {
                                     {"Authorization", $"Bearer {GetSessionData()}" }
                                 };
-                ManagementRequest ManagementID = await getManagementByIdClient.GetManagementByIdAsync(input, headers);
+                ManagementRequest management = await getManagementByIdClient.GetManagementByIdAsync(input, headers);
                 await channel.ShutdownAsync();
-                if (ManagementID.Error == null)
+                if (management.Error == null)
                 {
-                    managementVM.ManagementId = Guid.Parse(ManagementID.ManagementId);
-                    managementVM.Name = ManagementID.Name;
-                    managementVM.PhoneNumber = ManagementID.PhoneNumber;
-                    managementVM.OfficeNumber = ManagementID.OfficeNumber;
-                    managementVM.EmailAddress = ManagementID.EmailAddress;
-                    managementVM.Address1 = ManagementID.Address1;
-                    managementVM.Address2 = ManagementID.Address2;
-                    managementVM.City = ManagementID.City;
-                    managementVM.State = ManagementID.State;
-                    managementVM.ZipCode = ManagementID.ZipCode;
-                    managementVM.Country = ManagementID.Country;
-                    managementVM.Description = ManagementID.Description;
-                    managementVM.Status = ManagementID.Status;
+                    managementVM.ManagementId = Guid.Parse(management.ManagementId);
+                    managementVM.Name = management.Name;
+                    managementVM.PhoneNumber = management.PhoneNumber;
+                    managementVM.OfficeNumber = management.OfficeNumber;
+                    managementVM.EmailAddress = management.EmailAddress;
+                    managementVM.Address1 = management.Address1;
+                    managementVM.Address2 = management.Address2;
+                    managementVM.City = management.City;
+                    managementVM.State = management.State;
+                    managementVM.ZipCode = management.ZipCode;
+                    managementVM.Country = management.Country;
+                    managementVM.Description = management.Description;
+                    managementVM.Status = management.Status;
                     return View(managementVM);
                 }
                 else
                 {
-                    return RedirectToAction(nameof(ManagementController.List), "Management", new { msg = "Invalid", Status = ManagementID.Error.Message });
+                    return RedirectToAction(nameof(ManagementController.List), "Management", new { msg = "Invalid", Status = management.Error.Message });
                 }
             }
             catch (RpcException ex)
