@@ -79,8 +79,6 @@ namespace SOLRITRA.Web.Controllers
         [HttpPost]
         public async Task<IActionResult> Add(AccountsVM accountsVM)
         {
-            var residents = new List<UserRequest>();
-
             ViewBag.ATabExpand = "is-expanded";
             ViewBag.AMenuActiveA = "active";
 
@@ -181,9 +179,6 @@ namespace SOLRITRA.Web.Controllers
 
             ViewBag.ATabExpand = "is-expanded";
             ViewBag.AMenuActiveA = "active";
-
-            var loggedInUserId = this.HttpContext.Session.GetObject("id");
-            var residenceId = this.HttpContext.Session.GetObject("residenceId");
             try
             {
                 var request = new AccountsRequest
@@ -231,9 +226,6 @@ namespace SOLRITRA.Web.Controllers
             ViewBag.AMenuActiveA = "active";
 
             var users = new List<UserRequest>();
-
-            var loggedInUserId = this.HttpContext.Session.GetObject("id");
-            var residenceId = this.HttpContext.Session.GetObject("residenceId");
             try
             {
                 var request = new AccountsRequest

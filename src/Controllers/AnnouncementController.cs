@@ -17,8 +17,7 @@ namespace SOLRITRA.Web.Controllers
 
         private Object GetSessionData()
         {
-            Object accessToken;
-            accessToken = HttpContext.Session.GetObject("accesstoken");
+            Object accessToken = HttpContext.Session.GetObject("accesstoken");
             this.ViewBag.Refreshtoken = HttpContext.Session.GetObject("refreshtoken");
 
             if (accessToken == null)

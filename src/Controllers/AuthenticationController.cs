@@ -127,7 +127,7 @@ namespace SOLRITRA.Web.Controllers
 
 		public IActionResult Logout()
 		{
-			var login = HttpContext.SignOutAsync("Cookies");
+			HttpContext.SignOutAsync("Cookies");
 			HttpContext.SignOutAsync();
 			this.HttpContext.Session.Clear();
 			return RedirectToAction("SignIn", "Authentication");

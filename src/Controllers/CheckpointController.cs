@@ -261,7 +261,6 @@ namespace SOLRITRA.Web.Controllers
                     ResCheckpointLookupModel input = new() { ResidenceId = residenceId?.ToString() ?? "" };
                     Metadata headers = new();
                     headers.Add("Authorization", $"Bearer {GetSessionData()}");
-                    Empty empty = new Empty();
 
                     CheckpointsList checkpointList = await allCheckpoints.GetAllCheckpointsAsync(input, headers);
                     await channel.ShutdownAsync();
@@ -325,7 +324,6 @@ namespace SOLRITRA.Web.Controllers
                     ResCheckpointLookupModel input = new() { ResidenceId = residenceId?.ToString() ?? "" };
                     Metadata headers = new();
                     headers.Add("Authorization", $"Bearer {GetSessionData()}");
-                    Empty empty = new Empty();
 
                     CheckpointsList checkpointList = await allCheckpoints.GetAllCheckpointsAsync(input, headers);
                     await channel.ShutdownAsync();
@@ -376,7 +374,6 @@ namespace SOLRITRA.Web.Controllers
                         };
                         Metadata headers = new();
                         headers.Add("Authorization", $"Bearer {GetSessionData()}");
-                        Empty empty = new Empty();
                         VisiteCheckpointsList checkpointList = await allCheckpoints.GetAllVisiteFilterCheckpointsAsync(input, headers);
                         await channel.ShutdownAsync();
                         ViewBag.CheckpointLists = checkpointList;

@@ -603,17 +603,16 @@ namespace SOLRITRA.Web.Controllers
 
         public static string GenerateQRCode(string Code)
         {
-            QRCodeGenerator _qrCode = new QRCodeGenerator();
-            QRCodeData _qrCodeData = _qrCode.CreateQrCode(Code, QRCodeGenerator.ECCLevel.Q);
-            QRCode qrCode = new QRCode(_qrCodeData);
+            QRCodeGenerator qrGenerator = new QRCodeGenerator();
+            QRCodeData qrCodeData = qrGenerator.CreateQrCode(Code, QRCodeGenerator.ECCLevel.Q);
+            QRCode qrCode = new QRCode(qrCodeData);
             using (Bitmap qrBitmap = qrCode.GetGraphic(20))
             {
                 using (MemoryStream ms = new MemoryStream())
                 {
                     qrBitmap.Save(ms, ImageFormat.Png);
                     byte[] byteImage = ms.ToArray();
-                    var SigBase64 = "data:image/png;base64," + Convert.ToBase64String(byteImage);
-                    return SigBase64;
+                    return "data:image/png;base64," + Convert.ToBase64String(byteImage);
                 }
 
             }

@@ -304,7 +304,6 @@ namespace SOLRITRA.Web.Controllers
                           { "Authorization", $"Bearer {GetSessionData().ToString()}" }
                             
                     };
-                    Empty empty = new Empty();
                     var serProviderList = await GetAllSerProvider.GetAllSerProvidersAsync(ResSerProviderLookupModel, headers);
                     await channel.ShutdownAsync();
 

@@ -24,7 +24,7 @@ namespace SOLRITRA.Web.Controllers
             return (accessToken == null) ? throw new RedirectException(RedirectToAction("SignIn", "Authentication")) : accessToken;
         }
         [HttpGet]
-        public async Task<IActionResult> Add(string msg, string Status, Guid tId) //EditEmployee
+        public async Task<IActionResult> Add(string msg, string Status, Guid tId)
         {
             TechnicianVM technicianVM = new TechnicianVM();
             ViewBag.TTabExpand = "is-expanded";
