@@ -22,12 +22,11 @@ namespace SOLRITRA.Web.Utility
             string address = Environment.GetEnvironmentVariable("SOLRITRA_BACKEND") ?? "http://203.0.113.10:8088";
             // Null removes both size caps; otherwise received messages over 4 MB are rejected by
             // default.
-            GrpcChannel c = GrpcChannel.ForAddress(address, new GrpcChannelOptions()
+            return GrpcChannel.ForAddress(address, new GrpcChannelOptions()
             {
                 MaxReceiveMessageSize = null,
                 MaxSendMessageSize = null
             });
-            return c;
         }
     }
 }
