@@ -236,10 +236,10 @@ namespace SOLRITRA.Web.Controllers
                 request.UsersList.AddRange(users);
 
                 using var channel = httpConnect.Initial();
-                var addAccounts = new RpcAccounts.RpcAccountsClient(channel);
+                var updateAccounts = new RpcAccounts.RpcAccountsClient(channel);
                 var headers = new Metadata();
                 headers.Add("Authorization", $"Bearer {GetSessionData()}");
-                var reply = await addAccounts.StatusUpdateAccountsAsync(request, headers);
+                var reply = await updateAccounts.StatusUpdateAccountsAsync(request, headers);
                 await channel.ShutdownAsync();
 
                 if (reply.IsOk)

@@ -59,29 +59,29 @@ namespace SOLRITRA.Web.Controllers
 
 
                 // Facilities dropdown
-                using (var get = httpConnect.Initial())
+                using (var channel = httpConnect.Initial())
                 {
-                    var client = new RpcFacility.RpcFacilityClient(get);
+                    var client = new RpcFacility.RpcFacilityClient(channel);
                     var headers = new Metadata();
                     headers.Add("Authorization", $"Bearer {GetSessionData()}");
                     var input = new Empty();
                     var reply = await client.GetAllFacilitiesAsync(input, headers);
 
-                    await get.ShutdownAsync();
+                    await channel.ShutdownAsync();
 
                     ViewBag.facilityLists = reply;
                 }
 
                 // users dropdown
-                using (var get = httpConnect.Initial())
+                using (var channel = httpConnect.Initial())
                 {
-                    var client = new RpcUser.RpcUserClient(get);
+                    var client = new RpcUser.RpcUserClient(channel);
                     var headers = new Metadata();
                     headers.Add("Authorization", $"Bearer {GetSessionData()}");
                     var input = new Empty();
                     var reply = await client.GetAllUsersAsync(input, headers);
 
-                    await get.ShutdownAsync();
+                    await channel.ShutdownAsync();
 
                     ViewBag.usersList = reply;
                 }
@@ -105,9 +105,9 @@ namespace SOLRITRA.Web.Controllers
 
                 if (byFilter == true)
                 {
-                    using (var get = httpConnect.Initial())
+                    using (var channel = httpConnect.Initial())
                     {
-                        var client = new RpcFacilityBooking.RpcFacilityBookingClient(get);
+                        var client = new RpcFacilityBooking.RpcFacilityBookingClient(channel);
                         var input = new FacilityBookingRequest()
                         {
                             ResidenceId = residenceId?.ToString(),
@@ -122,7 +122,7 @@ namespace SOLRITRA.Web.Controllers
                         header.Add("Authorization", $"Bearer {GetSessionData()}");
 
                         var reply = await client.GetAllFillterFacilityBookingsAsync(input, header);
-                        await get.ShutdownAsync();
+                        await channel.ShutdownAsync();
 
                         ViewBag.FacilityBookingList = reply;
 
@@ -132,9 +132,9 @@ namespace SOLRITRA.Web.Controllers
                 }
                 else
                 {
-                    using (var get = httpConnect.Initial())
+                    using (var channel = httpConnect.Initial())
                     {
-                        var client = new RpcFacilityBooking.RpcFacilityBookingClient(get);
+                        var client = new RpcFacilityBooking.RpcFacilityBookingClient(channel);
                         var input = new FacilityBookingRequest()
                         {
                             ResidenceId = residenceId?.ToString(),
@@ -149,7 +149,7 @@ namespace SOLRITRA.Web.Controllers
                         header.Add("Authorization", $"Bearer {GetSessionData()}");
 
                         var reply = await client.GetAllFillterFacilityBookingsAsync(input, header);
-                        await get.ShutdownAsync();
+                        await channel.ShutdownAsync();
 
                         ViewBag.FacilityBookingList = reply;
                         return View(facilityBooking);
@@ -186,9 +186,9 @@ namespace SOLRITRA.Web.Controllers
         {
             try
             {
-                using (var get = httpConnect.Initial())
+                using (var channel = httpConnect.Initial())
                 {
-                    var client = new RpcFacilityBooking.RpcFacilityBookingClient(get);
+                    var client = new RpcFacilityBooking.RpcFacilityBookingClient(channel);
                     var input = new FacilityBookingRequest()
                     {
                         FacilityBookingId = fbId.ToString(),
@@ -199,7 +199,7 @@ namespace SOLRITRA.Web.Controllers
                     header.Add("Authorization", $"Bearer {GetSessionData()}");
 
                     var reply = await client.StatusUpdateFacilityBookingAsync(input, header);
-                    await get.ShutdownAsync();
+                    await channel.ShutdownAsync();
                     if (reply.IsOk == true)
                     {
                         var Status = reply.Response;
@@ -243,9 +243,9 @@ namespace SOLRITRA.Web.Controllers
         {
             try
             {
-                using (var get = httpConnect.Initial())
+                using (var channel = httpConnect.Initial())
                 {
-                    var DeleteById = new RpcFacilityBooking.RpcFacilityBookingClient(get);
+                    var DeleteById = new RpcFacilityBooking.RpcFacilityBookingClient(channel);
                     var input = new FacilityBookingLookupModel()
                     {
                         FacilityBookingId = fbId.ToString()
@@ -255,7 +255,7 @@ namespace SOLRITRA.Web.Controllers
                     header.Add("Authorization", $"Bearer {GetSessionData()}");
 
                     var reply = await DeleteById.DeleteFacilityBookingAsync(input, header);
-                    await get.ShutdownAsync();
+                    await channel.ShutdownAsync();
                     if (reply.IsOk == true)
                     {
                         var Status = reply.Response;

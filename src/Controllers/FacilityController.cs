@@ -48,14 +48,14 @@ namespace SOLRITRA.Web.Controllers
                 {
                     using (GrpcChannel channel = httpConnect.Initial())
                     {
-                        var DeleteById = new RpcFacility.RpcFacilityClient(channel);
+                        var findById = new RpcFacility.RpcFacilityClient(channel);
                         FacilityLookupModel facilityLookup = new()
                         {
                             FacilityId = fId.ToString(),
                         };
                         var headers = new Metadata();
                         headers.Add("Authorization", $"Bearer {GetSessionData()}");
-                        FacilityRequest reply = await DeleteById.GetFacilityByIdAsync(facilityLookup, headers);
+                        FacilityRequest reply = await findById.GetFacilityByIdAsync(facilityLookup, headers);
                         await channel.ShutdownAsync();
                         if (reply.Error == null)
                         {
