@@ -56,7 +56,7 @@ namespace SOLRITRA.Web.Tests
         }
 
         [Fact]
-        public async Task AMissingFacilitySendsItsErrorToTheUserList()
+        public async Task AMissingFacilitySendsItsErrorToTheFacilityList()
         {
             HttpClient browser = await standIn.Admin();
 
